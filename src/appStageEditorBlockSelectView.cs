@@ -1,0 +1,6 @@
+/// <summary>
+/// Declares no members of its own; all behaviour comes from sysViewBase.
+/// </summary>
+public class appStageEditorBlockSelectView : sysViewBase
+{
+}
