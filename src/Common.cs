@@ -12,6 +12,7 @@ public class Common : MonoBehaviour
 	public Dictionary<string, object> currentAdmobData;
 	public string accoutManagerHashId;
 	public bool showAccoutManagerError = false;
+	public const int UseTransNum = 4;	// transform slots (appUserParam.GetUseTransform)
 	[SerializeField] sysValueList m_ValueList = new sysValueList();
 
     public sysValueList valueList
@@ -100,7 +101,7 @@ public class Common : MonoBehaviour
     {
         // Release builds always return false; on the Title and Splash scenes debug mode is always
         // on, and elsewhere it needs an object tagged DebugOption.
-        if( Debug.isDebugBuild == false )
+        if( UnityEngine.Debug.isDebugBuild == false )
         {
             return false;
         }

@@ -11,7 +11,9 @@ public class GameSetting : MonoBehaviour {
     
     
     public enum TimeZone{
+        NONE = -1,
         NOON,
+        DAYLIGHT = NOON,
         NIGHT
     }
     

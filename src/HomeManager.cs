@@ -509,7 +509,7 @@ public class HomeManager : ManagerBase
 				appResources.instance.DownloadCommonList("index_sound.json", "def", null);
 				
 				// チュートリアルリソースDL
-				appResources.instance.DownloadList("index_prefab.json", appResources.Prefab_PackName.tutorial.ToString());
+				appResources.instance.DownloadList("index_prefab.json", "tutorial", null);
 				return;
 			}
 		}

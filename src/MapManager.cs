@@ -192,7 +192,7 @@ public class MapManager : MonoBehaviour
 				for (int i = 0; i < textureNameList.Count; i++)
 				{
 					textureNameList[i] = textureNameList[i].Replace(".png", string.Empty);
-					sysResources.RequestInfo req = appResources.instance.Load("Model/Stages/Texture/" + textureNameList[i] + ".bin", null);
+					sysResources.RequestInfo req = appResources.instance.Load("Model/Stages/Texture/" + textureNameList[i] + ".bin", null, false);
 					while (req.isBusy)
 						yield return null;
 					Texture2D texture = req.LoadObject(textureNameList[i] + ".png", typeof(Texture2D)) as Texture2D;

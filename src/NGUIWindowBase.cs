@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
+namespace NGUIBase {
 [AddComponentMenu("Scripts/System/NGUI/NGUIWindowBase")]
 public class NGUIWindowBase : MonoBehaviour
 {
@@ -220,4 +221,5 @@ public class NGUIWindowBase : MonoBehaviour
 	{
 		SendEvent( EVENT_BACK );
 	}
+}
 }

@@ -138,7 +138,7 @@ public class appCommonGainSetItemView : appViewBase
         // The view is popped before the shop is pushed, so the shop takes the place of this list.
         viewController.Pop();
 
-        string ticketId = appUserParam.current.GetTicketId((int)appUserParam.UserData.UserGacha.GaremiumGrade.NORMAL);
+        string ticketId = appUserParam.current.GetTicketId(0); // index 0: the normal grade
         
         if(string.IsNullOrEmpty(ticketId)) {
             // If the player has no normal-grade ticket id, the shop opens on "ticket_000".

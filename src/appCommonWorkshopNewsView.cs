@@ -53,8 +53,8 @@ public class appCommonWorkshopNewsView : sysViewBase
 		base.Initialize( controller );
 
 		touchEvent.Initialize( (int)TouchEvent.MAX );
-		touchEvent.SetProcess( (int)sysEventController.EventType.TOUCH, (int)TouchEvent.RETURN, OnTouchReturn );
-		touchEvent.SetProcess( (int)sysEventController.EventType.TOUCH, (int)TouchEvent.USOPP, OnTouchUsopp );
+		touchEvent.SetProcess( (int)sysEventController.EventType.TOUCH, TouchEvent.RETURN, OnTouchReturn );
+		touchEvent.SetProcess( (int)sysEventController.EventType.TOUCH, TouchEvent.USOPP, OnTouchUsopp );
 	}
 
 	public override void Release()

@@ -11,6 +11,7 @@ public static class appEquipmentDB
 	/// </summary>
 	public enum EffectType
 	{
+		None = -1,
 		NormalScoreMagAdd = 0,
 		JumpPowerAdd,
 		ScopeTimeAdd,
@@ -19,6 +20,7 @@ public static class appEquipmentDB
 		HoveringTimeAdd,
 		TransTimeAdd,
 		CoolTimeSub,
+		AttackFRModeCT = CoolTimeSub,
 		MapSpeedUp,
 		TransAttackScoreMagAdd,
 		WalkFirstDashAdd,
@@ -44,12 +46,14 @@ public static class appEquipmentDB
 	public enum EquipEffectTarget
 	{
 		Normal = 0,
+		KAKASI = Normal,
 		Heavy,
 		Walk,
 		Guard,
 		Horn,
 		Kungfu,
 		Monster,
+		MAX,
 	}
 	
 	/// <summary>

@@ -456,7 +456,7 @@ public class appFBReceiveStaminaView : appViewBase
 			}
 
 			item.SetActive(true);
-			GameObject objButton = FindObject( item, "Button" );
+			GameObject objButton = this.FindObject( item, "Button" );
 			if( objButton != null )
 			{
 				UIButtonViewMessage viewMessage = objButton.transform.GetComponent<UIButtonViewMessage>();
@@ -471,9 +471,9 @@ public class appFBReceiveStaminaView : appViewBase
 			}
 
 			string butLabelMsg = GetButtonLabelMessage(data.Type);
-			FindAndSetMessageToLabel( item, "Button/Sprite/Label", butLabelMsg );
+			this.FindAndSetMessageToLabel( item, "Button/Sprite/Label", butLabelMsg );
 
-			GameObject objTitle = FindObject( item, "Labe" );
+			GameObject objTitle = this.FindObject( item, "Labe" );
 			if( objTitle != null )
 			{
 				UILabel uiLabel = objTitle.GetComponent<UILabel>();

@@ -171,8 +171,8 @@ public class appFBSendAppRequestView : appViewBase
 
 	protected void StateHadSendNotice_Begin(sysStateMachine state){
 		appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(
-			GetUIMessageFromMessageParam ("Common", "Popup", "info07"), 
-			GetUIMessageFromLocalParam("System", "base", "ok"),
+			this.GetUIMessageFromMessageParam ("Common", "Popup", "info07"), 
+			this.GetUIMessageFromLocalParam("System", "base", "ok"),
 			() => {
 				viewController.Pop ();
 				state.RequestState ("idle");
@@ -222,8 +222,8 @@ public class appFBSendAppRequestView : appViewBase
                 // notice is shown.
                 if (!FaceBookData.instance.IsEnabled) {
                     appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(
-                        GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info04"),
-                        GetUIMessageFromLocalParam("System", "base", "ok"),
+                        this.GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info04"),
+                        this.GetUIMessageFromLocalParam("System", "base", "ok"),
                         () => {
                             AudioController.Play (GameDefines.SE_OK);
                             
@@ -243,15 +243,15 @@ public class appFBSendAppRequestView : appViewBase
                     appFBConnectView.InitParam param = new appFBConnectView.InitParam(
                         () => {
                             appCommonPopupView.InitParam subParam = new appCommonPopupView.InitParam(
-                                GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info00"),
-                                GetUIMessageFromLocalParam("System", "base", "yes"),
+                                this.GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info00"),
+                                this.GetUIMessageFromLocalParam("System", "base", "yes"),
                                 () => {
                                     AudioController.Play (GameDefines.SE_OK);
                                     
                                     //ログインを促す
                                     m_State.RequestState("fbLogin");
                                 },
-                                GetUIMessageFromLocalParam("System", "base", "no"),
+                                this.GetUIMessageFromLocalParam("System", "base", "no"),
                                 () => {
                                     viewController.Pop();
                                     state.RequestState("idle");
@@ -308,8 +308,8 @@ public class appFBSendAppRequestView : appViewBase
 	private void StateFbRequestSendNotice_Begin(sysStateMachine state)
 	{
 		appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(
-			GetUIMessageFromMessageParam ("Common", "Popup", "info08"), 
-			GetUIMessageFromLocalParam("System", "base", "ok"),
+			this.GetUIMessageFromMessageParam ("Common", "Popup", "info08"), 
+			this.GetUIMessageFromLocalParam("System", "base", "ok"),
 			() => {
 				viewController.Pop();
 				state.RequestState("idle");
@@ -343,8 +343,8 @@ public class appFBSendAppRequestView : appViewBase
 	private void StateFbLoginNotice_Begin(sysStateMachine state)
 	{
 		appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(
-			GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info01"),
-			GetUIMessageFromLocalParam("System", "base", "ok"),
+			this.GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info01"),
+			this.GetUIMessageFromLocalParam("System", "base", "ok"),
 			() => {
 				// After a successful login, the flow goes straight to "load" without re-running
 				// the server link check.
@@ -377,8 +377,8 @@ public class appFBSendAppRequestView : appViewBase
 	private void StateFbAutoLogout_End(sysStateMachine state)
 	{
 		appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(
-			GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info03"),
-			GetUIMessageFromLocalParam("System", "base", "ok"),
+			this.GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info03"),
+			this.GetUIMessageFromLocalParam("System", "base", "ok"),
 			() => {
 				AudioController.Play (GameDefines.SE_OK);
 				

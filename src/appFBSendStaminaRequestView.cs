@@ -166,8 +166,8 @@ public class appFBSendStaminaRequestView : appViewBase
 			// linking is on but the SDK is not logged in.
 			if(!FaceBookData.instance.IsEnabled) {
 				appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(
-					GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info04"),
-					GetUIMessageFromLocalParam("System", "base", "ok"),
+					this.GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info04"),
+					this.GetUIMessageFromLocalParam("System", "base", "ok"),
 					() => {
 						AudioController.Play (GameDefines.SE_OK);
 						
@@ -187,15 +187,15 @@ public class appFBSendStaminaRequestView : appViewBase
 				appFBConnectView.InitParam param = new appFBConnectView.InitParam(
 					() => {
 						appCommonPopupView.InitParam subParam = new appCommonPopupView.InitParam(
-							GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info00"),
-							GetUIMessageFromLocalParam("System", "base", "yes"),
+							this.GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info00"),
+							this.GetUIMessageFromLocalParam("System", "base", "yes"),
 							() => {
 								AudioController.Play (GameDefines.SE_OK);
 
 								//ログインを促す
 								m_State.RequestState("fbLogin");
 							},
-							GetUIMessageFromLocalParam("System", "base", "no"),
+							this.GetUIMessageFromLocalParam("System", "base", "no"),
 							() => {
 								viewController.Pop();
 								state.RequestState("idle");
@@ -232,8 +232,8 @@ public class appFBSendStaminaRequestView : appViewBase
 	private void StateFbAutoLogout_End(sysStateMachine state)
 	{
 		appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(
-			GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info03"),
-			GetUIMessageFromLocalParam("System", "base", "ok"),
+			this.GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info03"),
+			this.GetUIMessageFromLocalParam("System", "base", "ok"),
 			() => {
 				AudioController.Play (GameDefines.SE_OK);
 				
@@ -269,8 +269,8 @@ public class appFBSendStaminaRequestView : appViewBase
 	private void StateFbLoginNotice_Begin(sysStateMachine state)
 	{
 		appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(
-			GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info01"),
-			GetUIMessageFromLocalParam("System", "base", "ok"),
+			this.GetUIMessageFromLocalParam("Panel_DataTransit", "facebook", "info01"),
+			this.GetUIMessageFromLocalParam("System", "base", "ok"),
 			() => {
 				//Facebookフレンドリスト取得
 				state.RequestState("fbFriendGet");
@@ -338,8 +338,8 @@ public class appFBSendStaminaRequestView : appViewBase
 	private void StateFbSendStaminaReqNotice_Begin(sysStateMachine state)
 	{
 		appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(
-			GetUIMessageFromMessageParam("Common", "Popup", "info04"),
-			GetUIMessageFromLocalParam("System", "base", "ok"), 
+			this.GetUIMessageFromMessageParam("Common", "Popup", "info04"),
+			this.GetUIMessageFromLocalParam("System", "base", "ok"), 
 			() => {
 				AudioController.Play (GameDefines.SE_OK);
 				

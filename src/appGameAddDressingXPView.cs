@@ -134,13 +134,13 @@ public class appGameAddDressingXPView : appViewBase
 		InitializeDressingBonusLabel();
 
 		// 装備 
-		GameObject itemgridObj = FindObject(m_ObjPanel, "Anchor_TopCenter/Window/Grid");
+		GameObject itemgridObj = this.FindObject(m_ObjPanel, "Anchor_TopCenter/Window/Grid");
 		if (itemgridObj != null)
 		{
 			m_Grid = itemgridObj.GetComponent<UIGrid>();
 
 			// Dummy
-			m_ItemDummy = FindObject(itemgridObj, "dress01");
+			m_ItemDummy = this.FindObject(itemgridObj, "dress01");
 			if (m_ItemDummy != null)
 			{
 				m_ItemDummy.SetActive(false);
@@ -197,7 +197,7 @@ public class appGameAddDressingXPView : appViewBase
 		}
 
 		// デフォルトボタン
-		GameObject okbtnObj = FindObject(m_ObjPanel, "Anchor_TopCenter/Window/Button/Ok");
+		GameObject okbtnObj = this.FindObject(m_ObjPanel, "Anchor_TopCenter/Window/Button/Ok");
 		if (okbtnObj != null)
 		{
 			m_ButtonOk = okbtnObj.GetComponent<UIButton>();
@@ -716,7 +716,7 @@ public class appGameAddDressingXPView : appViewBase
 					string addText = string.Empty;
 					if(appEquipmentDB.EffectTypeTable[dressingEffectList[i].Effect] == appEquipmentDB.EffectType.CoolTimeSub)
 					{
-						addText = GetUIMessageFromMessageParam("Panel_Transform", "Label", "info04");
+						addText = this.GetUIMessageFromMessageParam("Panel_Transform", "Label", "info04");
 						addText = "[ffffff]" + addText.Replace("{0}", effectValue.ToString("#0.##")) + "[-]";
 						
 						// The line turns red once cooldown reduction reaches its maximum.
@@ -732,7 +732,7 @@ public class appGameAddDressingXPView : appViewBase
 						// dressingBonusId counts only non-cooldown effects, so message keys run
 						// effect00, effect01 and so on in list order. Cooldown entries don't use
 						// up an id.
-						addText = GetUIMessageFromMessageParam("Panel_Closet", "DressingBonus", "effect" + dressingBonusId.ToString("00"));
+						addText = this.GetUIMessageFromMessageParam("Panel_Closet", "DressingBonus", "effect" + dressingBonusId.ToString("00"));
 						addText = "[ffffff]" + addText.Replace("{0}", effectValue.ToString("#0.##")) + "[-]";
 						
 						dressingBonusId ++;
@@ -744,7 +744,7 @@ public class appGameAddDressingXPView : appViewBase
 		}
 		
 		string labelId = "Anchor_TopCenter/Window/CoolTime/Label";
-		FindAndSetMessageToLabel(m_ObjPanel, labelId, str);
+		this.FindAndSetMessageToLabel(m_ObjPanel, labelId, str);
 	}
 	
 	void UpdateDressingBonusLabel()
@@ -767,7 +767,7 @@ public class appGameAddDressingXPView : appViewBase
 					string addText = string.Empty;
 					if(appEquipmentDB.EffectTypeTable[dressingEffectList[i].Effect] == appEquipmentDB.EffectType.CoolTimeSub)
 					{
-						addText = GetUIMessageFromMessageParam("Panel_Transform", "Label", "info04");
+						addText = this.GetUIMessageFromMessageParam("Panel_Transform", "Label", "info04");
 						addText = "[ffffff]" + addText.Replace("{0}", effectValue.ToString("#0.##")) + "[-]";
 						
 						if(effectValue >= appEquipmentDB.CoolTimeSubMax)
@@ -779,7 +779,7 @@ public class appGameAddDressingXPView : appViewBase
 					}
 					else if(appEquipmentDB.EffectTypeTable[dressingEffectList[i].Effect] != appEquipmentDB.EffectType.None)
 					{
-						addText = GetUIMessageFromMessageParam("Panel_Closet", "DressingBonus", "effect" + dressingBonusId.ToString("00"));
+						addText = this.GetUIMessageFromMessageParam("Panel_Closet", "DressingBonus", "effect" + dressingBonusId.ToString("00"));
 						addText = "[ffffff]" + addText.Replace("{0}", effectValue.ToString("#0.##")) + "[-]";
 						
 						dressingBonusId ++;
@@ -791,7 +791,7 @@ public class appGameAddDressingXPView : appViewBase
 		}
 		
 		string labelId = "Anchor_TopCenter/Window/CoolTime/Label";
-		FindAndSetMessageToLabel(m_ObjPanel, labelId, str);
+		this.FindAndSetMessageToLabel(m_ObjPanel, labelId, str);
 	}
 	
 	// リストアラートデバイスジャッジ

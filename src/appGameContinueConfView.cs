@@ -116,11 +116,11 @@ public class appGameContinueConfView : sysViewBase {
 	private void Panel_Initialize()
 	{
 		// ボタンコールバック設定
-		SetViewButtonMessage(m_ObjPanel, "YES", "Anchor_Center/window/Button/btn_YES");
-		SetViewButtonMessage(m_ObjPanel, "NO", "Anchor_Center/window/Button/btn_NO");
+		this.SetViewButtonMessage(m_ObjPanel, "YES", "Anchor_Center/window/Button/btn_YES");
+		this.SetViewButtonMessage(m_ObjPanel, "NO", "Anchor_Center/window/Button/btn_NO");
 		
 		// アイテム
-		GameObject itemgridObj = FindObject(m_ObjPanel, "Anchor_Center/window/Grid");
+		GameObject itemgridObj = this.FindObject(m_ObjPanel, "Anchor_Center/window/Grid");
 		if (itemgridObj != null)
 		{
 
@@ -278,12 +278,12 @@ public class appGameContinueConfView : sysViewBase {
 		int candy = GameItem.Instance.GetCandy();
 		string apStr = "×" + candy;
 		string AppleCandyNumLabelId = "Anchor_Center/window/AppleCandy/Count";
-		FindAndSetMessageToLabel(m_ObjPanel, AppleCandyNumLabelId, apStr);
+		this.FindAndSetMessageToLabel(m_ObjPanel, AppleCandyNumLabelId, apStr);
 		
 		// With no items to list, the candy row is moved to y = 0 to take the empty space.
 		if(m_GainItemDataList.Count == 0)
 		{
-			GameObject appleObj = FindObject(m_ObjPanel, "Anchor_Center/window/AppleCandy");
+			GameObject appleObj = this.FindObject(m_ObjPanel, "Anchor_Center/window/AppleCandy");
 			if(appleObj != null)
 			{
 				Vector3 pos = appleObj.transform.localPosition;
@@ -363,7 +363,7 @@ public class appGameContinueConfView : sysViewBase {
 		addObj.transform.localScale = Vector3.one;
 		addObj.name = "Item" + CreateId.ToString("000");
 		
-		GameObject iconFrame = FindObject(addObj, "Item_frame");
+		GameObject iconFrame = this.FindObject(addObj, "Item_frame");
 		if(iconFrame != null)
 		{
 			UISprite sp = iconFrame.GetComponent<UISprite>();
@@ -389,7 +389,7 @@ public class appGameContinueConfView : sysViewBase {
 		
 		int count = (int)itemdata.Count;
 		string cstr = "×" + count;
-		FindAndSetMessageToLabel(addObj, "Count", cstr);
+		this.FindAndSetMessageToLabel(addObj, "Count", cstr);
 		
 	}
 }

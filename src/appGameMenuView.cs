@@ -201,7 +201,7 @@ public class appGameMenuView : sysViewBase
 					// it.
 					appGameMenuWindow.instance.Disable();
 	
-					var staminaWindow = FindObject(obj, "Menu/StaminaWindow/StaminaWindow");
+					var staminaWindow = this.FindObject(obj, "Menu/StaminaWindow/StaminaWindow");
 					if(staminaWindow != (UnityEngine.Object)null)
 					{
 						m_StaminaUI = staminaWindow.GetComponent<appStaminaUI>();
@@ -215,7 +215,7 @@ public class appGameMenuView : sysViewBase
 					// restart cannot be chosen from this menu.
 					if(GameManager.Instance != null && GameManager.Instance.isGameOver)
 					{
-						var retryObj = FindObject(obj, "Menu/Button_Group/05");
+						var retryObj = this.FindObject(obj, "Menu/Button_Group/05");
 						if(retryObj != null && retryObj.activeSelf)
 						{
 							retryObj.SetActive(false);

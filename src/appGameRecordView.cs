@@ -126,7 +126,7 @@ public class appGameRecordView : sysViewBase
 		if(m_ObjPanel != (GameObject)null)
 		{
 			// ボタンイベント.
-			SetViewButtonMessage(m_ObjPanel, "NEXT", "Anchor_TopCenter/Window/BG/Button/Ok");
+			this.SetViewButtonMessage(m_ObjPanel, "NEXT", "Anchor_TopCenter/Window/BG/Button/Ok");
 
 			var listDigit = new List<Transform>();
 			// The digit objects digit1 to digit10 are collected in order, so listDigit[i] is the
@@ -210,7 +210,7 @@ public class appGameRecordView : sysViewBase
 				}
 			}
 
-			var objLabel = FindObject(m_ObjPanel, "Anchor_TopCenter/Window/BG/Text/Label0");
+			var objLabel = this.FindObject(m_ObjPanel, "Anchor_TopCenter/Window/BG/Text/Label0");
 			if(objLabel != null)
 			{
 				var lbl = objLabel.GetComponent<UILabel>();

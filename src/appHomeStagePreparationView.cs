@@ -755,11 +755,11 @@ public class appHomeStagePreparationView : sysViewBase
 			{
 				AudioController.Play(GameDefines.SE_STAGE_CHANGE);
 				//...メッセージ
-				string message = GetUIMessageFromMessageParam("Panel_StageReady", "Label", "info11");
+				string message = this.GetUIMessageFromMessageParam("Panel_StageReady", "Label", "info11");
 				message = string.Format(message, setNum+1);
 				
 				//...ボタンOK
-				string ok = GetUIMessageFromMessageParam("Common", "Button", "ok");
+				string ok = this.GetUIMessageFromMessageParam("Common", "Button", "ok");
 				
 				appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(message, ok);
 				viewController.Push("slotPopup", new appCommonPopupView("slotPopup", param));
@@ -812,10 +812,10 @@ public class appHomeStagePreparationView : sysViewBase
 			AudioController.Play(GameDefines.SE_STAGE_CHANGE);
 
 			//...メッセージ
-			string message = GetUIMessageFromMessageParam("Panel_StageReady", "Label", "info07");
+			string message = this.GetUIMessageFromMessageParam("Panel_StageReady", "Label", "info07");
 			
 			//...ボタンOK
-			string ok = GetUIMessageFromMessageParam("Common", "Button", "ok");
+			string ok = this.GetUIMessageFromMessageParam("Common", "Button", "ok");
 			
 			appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(message, ok);
 			viewController.Push("slotPopup", new appCommonPopupView("slotPopup", param));
@@ -880,24 +880,24 @@ public class appHomeStagePreparationView : sysViewBase
 	/// パネル初期化
 	private void InitializePanel()
 	{
-		SetViewButtonMessage(m_ObjPanel, "START", "Anchor_Center/StageReady_window/ButtonRoot/ButtonIslamd/ButtonSTART");
-		SetViewButtonMessage(m_ObjPanel, "STATUS", "Anchor_Center/StageReady_window/ButtonRoot/EqipDetail");
+		this.SetViewButtonMessage(m_ObjPanel, "START", "Anchor_Center/StageReady_window/ButtonRoot/ButtonIslamd/ButtonSTART");
+		this.SetViewButtonMessage(m_ObjPanel, "STATUS", "Anchor_Center/StageReady_window/ButtonRoot/EqipDetail");
 		
-		GameObject obj = FindObject(m_ObjPanel, "Anchor_Center/StageReady_window/ButtonRoot");
+		GameObject obj = this.FindObject(m_ObjPanel, "Anchor_Center/StageReady_window/ButtonRoot");
 		if(obj != null)
 		{
 			//...フリーラン非表示
-			GameObject buttonFree = FindObject(obj, "ButtonFreeRun");
+			GameObject buttonFree = this.FindObject(obj, "ButtonFreeRun");
 			if(buttonFree != null)
 			{
 				buttonFree.SetActive(false);
 			}
 
 			//...スタートボタン
-			GameObject buttonStart = FindObject(obj, "ButtonIslamd/ButtonSTART");
+			GameObject buttonStart = this.FindObject(obj, "ButtonIslamd/ButtonSTART");
 			
 			//...スタートボタン ロック
-			GameObject unlockObj = FindObject(obj, "Unlock");
+			GameObject unlockObj = this.FindObject(obj, "Unlock");
 			
 			if(buttonStart != null && unlockObj != null)
 			{
@@ -934,7 +934,7 @@ public class appHomeStagePreparationView : sysViewBase
 							buttonStart.SetActive(false);
 							unlockObj.SetActive(true);
 							
-							string format = GetUIMessageFromMessageParam("Panel_StageReady", "Button", "locked");
+							string format = this.GetUIMessageFromMessageParam("Panel_StageReady", "Button", "locked");
 							// "<name>" is replaced first, and the level then fills the format
 							// placeholder.
 							m_LabelStartLock.text = format.Replace("<name>", transformData.GetName());
@@ -954,7 +954,7 @@ public class appHomeStagePreparationView : sysViewBase
 		// hides the info label.
 		if (transformDataNum > 2)
 		{
-			GameObject transformSelectObjNone = FindObject(m_ObjPanel, strTransformSelectPathNone);
+			GameObject transformSelectObjNone = this.FindObject(m_ObjPanel, strTransformSelectPathNone);
 			if(transformSelectObjNone != null)
 			{
 				transformSelectObjNone.SetActive(false);
@@ -962,7 +962,7 @@ public class appHomeStagePreparationView : sysViewBase
 		}
 
 		//...エンチャント情報用ウィンドウ
-		GameObject enchantWnd = FindObject(m_ObjPanel,
+		GameObject enchantWnd = this.FindObject(m_ObjPanel,
 			"Anchor_Center/StageReady_window/TransSelect/InfoWindow");
 		if(enchantWnd != null)
 		{
@@ -970,7 +970,7 @@ public class appHomeStagePreparationView : sysViewBase
 		}
 
 		//...アイテム解放用ウィンドウ
-		GameObject releaseWnd = FindObject(m_ObjPanel,
+		GameObject releaseWnd = this.FindObject(m_ObjPanel,
 			"Anchor_Center/StageReady_window/TransSelect/ReleaseWindow");
 		if(releaseWnd != null)
 		{
@@ -978,7 +978,7 @@ public class appHomeStagePreparationView : sysViewBase
 		}
 
 		//...ブーストエリアは非表示
-		GameObject boostObj = FindObject(m_ObjPanel,
+		GameObject boostObj = this.FindObject(m_ObjPanel,
 			"Anchor_Center/StageReady_window/BoostItem");
 		if(boostObj != null)
 		{
@@ -997,7 +997,7 @@ public class appHomeStagePreparationView : sysViewBase
 			areaName = m_AreaId;
 		}
 		
-		FindAndSetMessageToLabel(m_ObjPanel, pathArea, areaName);
+		this.FindAndSetMessageToLabel(m_ObjPanel, pathArea, areaName);
 		
 		string pathStage = "Anchor_Center/StageReady_window/BG/LabelStageName";
 		string stageName = string.Empty;
@@ -1011,26 +1011,26 @@ public class appHomeStagePreparationView : sysViewBase
 			stageName = m_StageId;
 		}
 		
-		FindAndSetMessageToLabel(m_ObjPanel, pathStage, stageName);
+		this.FindAndSetMessageToLabel(m_ObjPanel, pathStage, stageName);
 
 		string goalKey = string.Empty;
-		string goalCondition = GetUIMessageFromMessageParam("Common", "GoalCondition", "condition");
-		FindAndSetMessageToLabel(m_ObjPanel, "Anchor_Center/StageReady_window/TitleRecode/Label", goalCondition);
+		string goalCondition = this.GetUIMessageFromMessageParam("Common", "GoalCondition", "condition");
+		this.FindAndSetMessageToLabel(m_ObjPanel, "Anchor_Center/StageReady_window/TitleRecode/Label", goalCondition);
 		//目標
 		if(m_StageData.goalCondition.IsDistance)
 		{
-			goalKey = GetUIMessageFromMessageParam("Common", "GoalCondition", "distance");
+			goalKey = this.GetUIMessageFromMessageParam("Common", "GoalCondition", "distance");
 			goalKey = string.Format(goalKey, m_StageData.goalCondition.Value);
 		}
 		else if(m_StageData.goalCondition.IsEnemyKill)
 		{
-			goalKey = GetUIMessageFromMessageParam("Common", "GoalCondition", "enemy");
+			goalKey = this.GetUIMessageFromMessageParam("Common", "GoalCondition", "enemy");
 			goalKey = string.Format(goalKey, m_StageData.goalCondition.Value);
 		}
 		else if(m_StageData.goalCondition.IsItemCollection)
 		{
 			appItemParam.ItemData itemData = appItemParam.GetItemData(m_StageData.goalCondition.ValueStr);
-			goalKey = GetUIMessageFromMessageParam("Common", "GoalCondition", "item");
+			goalKey = this.GetUIMessageFromMessageParam("Common", "GoalCondition", "item");
 			
 			if(itemData != null)
 			{
@@ -1038,14 +1038,14 @@ public class appHomeStagePreparationView : sysViewBase
 			}
 			else
 			{
-				string itemName = GetUIMessageFromMessageParam("Common", "Label", "item");
+				string itemName = this.GetUIMessageFromMessageParam("Common", "Label", "item");
 				goalKey = goalKey.Replace("<name>", itemName);
 			}
 			
 			// The item goal fills "<name>" and then the amount.
 			goalKey = string.Format(goalKey, m_StageData.goalCondition.Value);
 		}
-		FindAndSetMessageToLabel(m_ObjPanel, "Anchor_Center/StageReady_window/LabelRecode/LabelRecode", goalKey);
+		this.FindAndSetMessageToLabel(m_ObjPanel, "Anchor_Center/StageReady_window/LabelRecode/LabelRecode", goalKey);
 
 		// The buttons are set up before the slots are read from the save data.
 		TransformSelectButtonInitialize();
@@ -1079,7 +1079,7 @@ public class appHomeStagePreparationView : sysViewBase
 		UpdateTransformButton();
 		
 		m_SetAnimationObj =
-			FindObject(m_ObjPanel, "Anchor_Center/StageReady_window/SelectedIcon/LabelSetAnim");
+			this.FindObject(m_ObjPanel, "Anchor_Center/StageReady_window/SelectedIcon/LabelSetAnim");
 		
 		if(m_SetAnimationObj != null)
 		{
@@ -1087,7 +1087,7 @@ public class appHomeStagePreparationView : sysViewBase
 		}
 		
 		//...ボーナス用非表示
-		GameObject bonusObj = FindObject(m_ObjPanel, "Anchor_Center/StageReady_window/SelectedIcon/LabelBonus");
+		GameObject bonusObj = this.FindObject(m_ObjPanel, "Anchor_Center/StageReady_window/SelectedIcon/LabelBonus");
 		if(bonusObj != null)
 		{
 			bonusObj.SetActive(false);
@@ -1214,14 +1214,14 @@ public class appHomeStagePreparationView : sysViewBase
 	/// トランスフォーム 選択ボタン初期化
 	private void TransformSelectButtonInitialize()
 	{
-		GameObject obj = FindObject(m_ObjPanel, "Anchor_Center/StageReady_window/TransSelect");
+		GameObject obj = this.FindObject(m_ObjPanel, "Anchor_Center/StageReady_window/TransSelect");
 		if(obj != null)
 		{
 			for(int i=0; i<m_TransformButton.Length; i++)
 			{
 				m_TransformButton[i] = new TransformButton();
 				
-				GameObject rootObj = FindObject(obj, "Frame" + (i+1).ToString("00"));
+				GameObject rootObj = this.FindObject(obj, "Frame" + (i+1).ToString("00"));
 				
 				if(rootObj != null)
 				{
@@ -1873,7 +1873,7 @@ public class appHomeStagePreparationView : sysViewBase
 			}
 		}
 		
-		string releaseStageMessage = GetUIMessageFromMessageParam("Panel_StageReady", "Label", "info10");
+		string releaseStageMessage = this.GetUIMessageFromMessageParam("Panel_StageReady", "Label", "info10");
 		releaseStageMessage = releaseStageMessage.Replace("<area>", areaName);
 		releaseStageMessage = releaseStageMessage.Replace("<stage>", stageName);
 		
@@ -1898,7 +1898,7 @@ public class appHomeStagePreparationView : sysViewBase
 		if(transformDataNum <= 2)
 		{
 			//...トランスフォーム未開放時は非表示
-			GameObject transformSelectObj = FindObject(m_ObjPanel, pathTransformSelect);
+			GameObject transformSelectObj = this.FindObject(m_ObjPanel, pathTransformSelect);
 			if(transformSelectObj != null)
 			{
 				transformSelectObj.SetActive(false);
@@ -1906,8 +1906,8 @@ public class appHomeStagePreparationView : sysViewBase
 			}
 		}
 		
-		string text = GetUIMessageFromMessageParam("Panel_StageReady", "Label", key);
-		FindAndSetMessageToLabel(m_ObjPanel, pathTransformSelect, text);
+		string text = this.GetUIMessageFromMessageParam("Panel_StageReady", "Label", key);
+		this.FindAndSetMessageToLabel(m_ObjPanel, pathTransformSelect, text);
 	}
 	
 	/// <summary>
@@ -1965,12 +1965,12 @@ public class appHomeStagePreparationView : sysViewBase
 		appUserParam.HaveItem haveItem = appUserParam.current.GetItem(appUserParam.UserData.ItemCategory.SP, rumbleKeyData.GetId());
 		
 		int num = haveItem.Num;
-		string message = GetUIMessageFromMessageParam("Panel_StageReady", "Label", "info05");
+		string message = this.GetUIMessageFromMessageParam("Panel_StageReady", "Label", "info05");
 		message = message.Replace("<name>", rumbleKeyData.GetName());
 		message = string.Format(message, num);
 		
-		string ok		= GetUIMessageFromMessageParam("Common", "Button", "yes");
-		string cancel	= GetUIMessageFromMessageParam("Common", "Button", "no");
+		string ok		= this.GetUIMessageFromMessageParam("Common", "Button", "yes");
+		string cancel	= this.GetUIMessageFromMessageParam("Common", "Button", "no");
 		
 		appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(
 			message, ok, delegate(){
@@ -2005,14 +2005,14 @@ public class appHomeStagePreparationView : sysViewBase
 			}
 		}
 		
-		string message = GetUIMessageFromMessageParam("Panel_Home", "Label", "info02");
+		string message = this.GetUIMessageFromMessageParam("Panel_Home", "Label", "info02");
 		if (rumbleKeyData != null)
 		{
 			message = message.Replace("<name>", rumbleKeyData.GetName());
 		}
 		
-		string ok		= GetUIMessageFromMessageParam("Common", "Button", "yes");
-		string cancel	= GetUIMessageFromMessageParam("Common", "Button", "no");
+		string ok		= this.GetUIMessageFromMessageParam("Common", "Button", "yes");
+		string cancel	= this.GetUIMessageFromMessageParam("Common", "Button", "no");
 		
 		appCommonPopupView.InitParam param = new appCommonPopupView.InitParam(
 			message, ok, delegate(){

@@ -1791,9 +1791,9 @@ public class appHomeStageSelectView : appViewBase
 			appItemParam.ItemDropListArea itemdata = appItemParam.GetItemDropListArea(retareaid);
 			
 			//アイテム情報格納
-			stageitem.Normal.Id = appItemParam.GetItemData(itemdata.GetItem("st01",(int)appItemParam.ItemDropListArea.Rarelity.Normal)).GetIconName();
-			stageitem.Rare.Id = appItemParam.GetItemData(itemdata.GetItem("st01",(int)appItemParam.ItemDropListArea.Rarelity.Rare)).GetIconName();
-			stageitem.SRare.Id = appItemParam.GetItemData(itemdata.GetItem("st01",(int)appItemParam.ItemDropListArea.Rarelity.SRare)).GetIconName();
+			stageitem.Normal.Id = appItemParam.GetItemData(itemdata.GetItem("st01",(int)appItemParam.ItemData.Rarity.NORMAL)).GetIconName();
+			stageitem.Rare.Id = appItemParam.GetItemData(itemdata.GetItem("st01",(int)appItemParam.ItemData.Rarity.RARE)).GetIconName();
+			stageitem.SRare.Id = appItemParam.GetItemData(itemdata.GetItem("st01",(int)appItemParam.ItemData.Rarity.SUPERRARE)).GetIconName();
 			m_StageItemList.Add(stageitem);
 		}
 		

@@ -3,6 +3,14 @@ using System;
 
 public static class appLevelTable
 {
+	// Forms, in the order of m_LevelTableKeys.
+	public enum Table
+	{
+		DEFAULT = 0,	// chopperDefault
+		BADCHOPPER = 6,	// chopperMonster
+		MAX,
+	}
+
 	/// <summary>
 	/// Slot order matches formLevelTable entries; the index doubles as the Player.TransformType
 	/// value and as the fallback id when an entry is missing.

@@ -355,7 +355,7 @@ public class appMissionMainView : sysViewBase
                         }
                     }
                 }
-                else if (data.Category == appMissionParam.Category.DAILY)
+                else if (data.Category == appMissionParam.Category.EASY)
                 {
                     // Outside the tutorial, each category maps to a fixed tab, so a later mission
                     // of the same category overwrites the earlier one's texts.

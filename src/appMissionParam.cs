@@ -18,6 +18,7 @@ public static class appMissionParam
 
 	public enum Type
 	{
+		NONE = -1,
 		RUN,
 		ITEM,
 		ENEMY,

@@ -1995,7 +1995,7 @@ public class appMyRoomDressUpView : sysViewBase {
 		}
 
 		//チュートリアルを終了
-		appNetElm_TutorialSet api = new appNetElm_TutorialSet((int)appNetElm_TutorialSet.Mode.TUTORIAL_MODE_EQUIP);
+		appNetElm_TutorialSet api = new appNetElm_TutorialSet((int)appUserParam.TutotialStep.PLAYABLE_EQUIP);
 		
 		api.OnError = (appNetworkElement elm) =>
 		{

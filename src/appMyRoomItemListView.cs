@@ -280,7 +280,7 @@ public class appMyRoomItemListView : sysViewBase
         List<string> names = new List<string>();
         List<string> items = new List<string>();
 
-        for (int i = 0; i < (int)appUserParam.UserData.ItemCategory.MAX; ++i)
+        for (int i = 0; i < (int)appUserParam.UserData.ItemCategory.NUM; ++i)
         {
             int itemNum = appUserParam.current.GetItemNum((appUserParam.UserData.ItemCategory)i);
 

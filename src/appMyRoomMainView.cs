@@ -54,22 +54,22 @@ public class appMyRoomMainView : sysViewBase
 			touchEvent.Initialize((int)TouchEvent.MAX);
 
 			// 戻る.
-			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, (int)TouchEvent.RETURN, OnTouchReturn);
+			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, TouchEvent.RETURN, OnTouchReturn);
 
 			// 着替え.
-			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, (int)TouchEvent.DRESSUP, OnTouchDressUp);
+			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, TouchEvent.DRESSUP, OnTouchDressUp);
 
 			// 合成.
-			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, (int)TouchEvent.BLENDING, OnTouchBlending);
+			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, TouchEvent.BLENDING, OnTouchBlending);
 
 			// アイテムリスト.
-			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, (int)TouchEvent.ITEMLIST, OnTouchItemList);
+			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, TouchEvent.ITEMLIST, OnTouchItemList);
 
 			// フォーム.
-			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, (int)TouchEvent.FORMLIST, OnTouchFormList);
+			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, TouchEvent.FORMLIST, OnTouchFormList);
 
 			// プレイヤー.
-			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, (int)TouchEvent.PLAYER, OnTouchPlayer);
+			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, TouchEvent.PLAYER, OnTouchPlayer);
 		}
 	}
 

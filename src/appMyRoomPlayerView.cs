@@ -101,7 +101,7 @@ public class appMyRoomPlayerView : appViewBase
 			touchEvent.Initialize((int)TouchEvent.MAX);
 
 			// 戻る.
-			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, (int)TouchEvent.RETURN, OnTouchReturn);
+			touchEvent.SetProcess((int)SettingTouchEvent.TOUCH_TYPE_CLICK, TouchEvent.RETURN, OnTouchReturn);
 		}
 	}
 

@@ -9,6 +9,11 @@ public class appNetElm_PlayerFacebookCheck : appNetworkElement {
 	}
 
 	protected override string ApiName { get { return "/api/player/facebookcheck"; } }
+
+	// Values of FacebookStatus.
+	public static class owner_status {
+		public const int USER_DOUBLE = (int)Define.FacebookLinkType.FACEBOOK_LINKED;	// this Facebook id is already linked to a user
+	}
 	
 	/// <summary>
 	/// Returns -1 when there is no parsed response, the same value as the field default.

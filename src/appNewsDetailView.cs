@@ -95,7 +95,7 @@ public class appNewsDetailView : sysViewBase {
 
         // タッチイベント設定.
         touchEvent.Initialize((uint)TouchEvent.MAX);
-        touchEvent.SetProcess((uint)TouchEvent.RETURN, OnTouchReturn);
+        touchEvent.SetProcess(TouchEvent.RETURN, OnTouchReturn);
     }
 
     /// <summary>

@@ -131,7 +131,7 @@ public class appRankingView : appViewBase
 				// being busy before drawing.
 				m_State.RequestState("fbLogin");
 			},
-			this.GetUIMessageFromLocalParam ("System", "base", "no"));
+			this.GetUIMessageFromLocalParam ("System", "base", "no"), null);
 		this.viewController.Push("popup", new appCommonPopupView("popup", param2));
 			
 		return false;

@@ -424,7 +424,7 @@ public class appShopPurchaseView : sysViewBase
 		this.m_PurchaseFinish = false;
 		bool receip = false;
 		// UNKNOWN products are treated like recipes, so recipe-list handling comes first for them.
-		if (this.m_ProductData.CheckType(appShopMainView.ProductData.Type.RHYTHM_RECIPE) || this.m_ProductData.CheckType(appShopMainView.ProductData.Type.UNKNOWN))
+		if (this.m_ProductData.CheckType(1) || this.m_ProductData.CheckType(4))
 		{
 			receip = true;
 		}

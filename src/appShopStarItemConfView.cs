@@ -51,8 +51,8 @@ public class appShopStarItemConfView : sysViewBase {
 
     // タッチイベント設定.
     touchEvent.Initialize((uint)TouchEvent.MAX);
-    touchEvent.SetProcess((uint)TouchEvent.RETURN, OnTouchReturn);
-    touchEvent.SetProcess((uint)TouchEvent.NEXT, OnTouchNext);
+    touchEvent.SetProcess(TouchEvent.RETURN, OnTouchReturn);
+    touchEvent.SetProcess(TouchEvent.NEXT, OnTouchNext);
   }
 
   /// <summary>

@@ -169,40 +169,40 @@ public class appSystemHelpView : sysViewBase
         // Starts fully transparent. StateOpen_Main fades it in.
         m_ObjPanel.GetComponent<UIPanel>().alpha = 0.0f;
 
-        SetViewButtonMessage(m_ObjPanel, "RETURN", "Anchor_Topleft/Button_back");
-        SetViewButtonMessage(m_ObjPanel, "PREV", "Anchor_Center/Howto_window/Button_arrow/Page_Previous");
-        SetViewButtonMessage(m_ObjPanel, "NEXT", "Anchor_Center/Howto_window/Button_arrow/Page_Next");
+        this.SetViewButtonMessage(m_ObjPanel, "RETURN", "Anchor_Topleft/Button_back");
+        this.SetViewButtonMessage(m_ObjPanel, "PREV", "Anchor_Center/Howto_window/Button_arrow/Page_Previous");
+        this.SetViewButtonMessage(m_ObjPanel, "NEXT", "Anchor_Center/Howto_window/Button_arrow/Page_Next");
 
         // These lines repeat the registrations above. The arrows start hidden and
         // UpdateOnGridForArrow shows them each frame.
-        SetViewButtonMessage(m_ObjPanel, "PREV", "Anchor_Center/Howto_window/Button_arrow/Page_Previous");
-        m_ArrowPrev = FindObject(m_ObjPanel, "Anchor_Center/Howto_window/Button_arrow/Page_Previous");
+        this.SetViewButtonMessage(m_ObjPanel, "PREV", "Anchor_Center/Howto_window/Button_arrow/Page_Previous");
+        m_ArrowPrev = this.FindObject(m_ObjPanel, "Anchor_Center/Howto_window/Button_arrow/Page_Previous");
         if (m_ArrowPrev != null)
         {
             m_ArrowPrev.gameObject.SetActive(false);
         }
 
-        SetViewButtonMessage(m_ObjPanel, "NEXT", "Anchor_Center/Howto_window/Button_arrow/Page_Next");
-        m_ArrowNext = FindObject(m_ObjPanel, "Anchor_Center/Howto_window/Button_arrow/Page_Next");
+        this.SetViewButtonMessage(m_ObjPanel, "NEXT", "Anchor_Center/Howto_window/Button_arrow/Page_Next");
+        m_ArrowNext = this.FindObject(m_ObjPanel, "Anchor_Center/Howto_window/Button_arrow/Page_Next");
         if (m_ArrowNext != null)
         {
             m_ArrowNext.gameObject.SetActive(false);
         }
 
         //ラベル
-        GameObject obj  = FindObject(m_ObjPanel, "Anchor_Center/Howto_window/PageNoLabel/Label_00");
+        GameObject obj  = this.FindObject(m_ObjPanel, "Anchor_Center/Howto_window/PageNoLabel/Label_00");
         if (obj != null)
         {
             m_PageLabel = obj.GetComponent<UILabel>();
         }
 
-        GameObject gridobj = FindObject(m_ObjPanel, "Anchor_Center/Howto_window/Howto_Page/Grid");
+        GameObject gridobj = this.FindObject(m_ObjPanel, "Anchor_Center/Howto_window/Howto_Page/Grid");
         if (gridobj != null)
         {
             m_ItemGrid = gridobj.GetComponent<UIGrid>();
         }
 
-        GameObject movementobj = FindObject(m_ObjPanel, "Anchor_Center/Howto_window/Howto_Page");
+        GameObject movementobj = this.FindObject(m_ObjPanel, "Anchor_Center/Howto_window/Howto_Page");
         if (movementobj != null)
         {
             m_ScrollView  = movementobj.GetComponent<UIScrollView>();
@@ -210,7 +210,7 @@ public class appSystemHelpView : sysViewBase
 
 
         //--------------------------
-        m_Grid = FindObject(m_ObjPanel, "Anchor_Center/Howto_window/Howto_Page/Grid");
+        m_Grid = this.FindObject(m_ObjPanel, "Anchor_Center/Howto_window/Howto_Page/Grid");
         if (m_Grid != null)
         {
             // The prefab's first grid child is kept as the page template and moved out of the
@@ -364,11 +364,11 @@ public class appSystemHelpView : sysViewBase
         button.name = num.ToString("000"); 
         
         //各メッセージ処理
-        string msg00 = GetUIMessageFromMessageParam("Panel_HowtoPlay", "Page"+Id.ToString("00"), "info00");
-        FindAndSetMessageToLabel(button, "Howto_label/Label_01", msg00);
+        string msg00 = this.GetUIMessageFromMessageParam("Panel_HowtoPlay", "Page"+Id.ToString("00"), "info00");
+        this.FindAndSetMessageToLabel(button, "Howto_label/Label_01", msg00);
 
-        string msg01 = GetUIMessageFromMessageParam("Panel_HowtoPlay", "Page"+Id.ToString("00"), "info01");
-        FindAndSetMessageToLabel(button, "Howto_label/Label_00", msg01);
+        string msg01 = this.GetUIMessageFromMessageParam("Panel_HowtoPlay", "Page"+Id.ToString("00"), "info01");
+        this.FindAndSetMessageToLabel(button, "Howto_label/Label_00", msg01);
 
         //アクティブにする
         button.SetActive(true); 

@@ -77,7 +77,7 @@ public class appSystemLawMenuView : sysViewBase
     {
         AudioController.Play(GameDefines.SE_OK);
 
-        string message = GetTextMessageFromMessageParam("Copyright", "Label", "title");
+        string message = this.GetTextMessageFromMessageParam("Copyright", "Label", "title");
 
         viewController.Push("systemCopyright", new appCommonLawWindowView("systemCopyright", message, appNetElm_ResourceText.Types.Copyright));
 
@@ -109,7 +109,7 @@ public class appSystemLawMenuView : sysViewBase
                     // Keeps the prefab's own scale across AddMainAnchor, so reparenting does not
                     // change its size.
                     Vector3 scale = m_ObjPanel.transform.localScale;
-                    AddMainAnchor(m_ObjPanel);
+                    this.AddMainAnchor(m_ObjPanel);
                     m_ObjPanel.transform.localScale = scale;
                 }
 
@@ -123,7 +123,7 @@ public class appSystemLawMenuView : sysViewBase
 
             //利用規約
             sendpath ="Anchor_TopCenter/Grid/Button_Agreement";
-            obj = FindObject(m_ObjPanel,sendpath);
+            obj = this.FindObject(m_ObjPanel,sendpath);
             if (obj != null)
             {
                 this.SetViewButtonMessage(m_ObjPanel, "TOS", sendpath);
@@ -131,7 +131,7 @@ public class appSystemLawMenuView : sysViewBase
 
              //プライバシーポリシー
             sendpath ="Anchor_TopCenter/Grid/Button_Privacy";
-            obj = FindObject(m_ObjPanel,sendpath);
+            obj = this.FindObject(m_ObjPanel,sendpath);
             if (obj != null)
             {
                 this.SetViewButtonMessage(m_ObjPanel, "PRIVACY", sendpath);
@@ -139,7 +139,7 @@ public class appSystemLawMenuView : sysViewBase
   
             //著作権
             sendpath ="Anchor_TopCenter/Grid/Button_Copyrioght";
-            obj = FindObject(m_ObjPanel,sendpath);
+            obj = this.FindObject(m_ObjPanel,sendpath);
             if (obj != null)
             {
                 this.SetViewButtonMessage(m_ObjPanel, "COPYRIGHT", sendpath);

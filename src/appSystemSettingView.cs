@@ -206,22 +206,22 @@ public class appSystemSettingView : sysViewBase
     {
         m_ObjPanel.GetComponent<UIPanel>().alpha = 0.0f;
 
-        SetViewButtonMessage(m_ObjPanel, "RETURN",      "Anchor_Center/Button_back");
-        SetViewButtonMessage(m_ObjPanel, "HELP",        "Anchor_Center/Option_window/Grid/button00");
-        SetViewButtonMessage(m_ObjPanel, "FAQ",         "Anchor_Center/Option_window/Grid/button01");
-        SetViewButtonMessage(m_ObjPanel, "NEWS",        "Anchor_Center/Option_window/Grid/button02");
-        SetViewButtonMessage(m_ObjPanel, "TOS",         "Anchor_Center/Option_window/Grid/button03");
-        SetViewButtonMessage(m_ObjPanel, "BUYING_HISTORY", "Anchor_Center/Option_window/Grid/button04");
-        SetViewButtonMessage(m_ObjPanel, "RENAME",      "Anchor_Center/Option_window/Grid/button05");
-        SetViewButtonMessage(m_ObjPanel, "LANGUAGE",    "Anchor_Center/Option_window/Grid/button06");
-        SetViewButtonMessage(m_ObjPanel, "BGM",        "Anchor_Center/Option_window/sound/BGM/Slider");
-        SetViewButtonMessage(m_ObjPanel, "SE",        "Anchor_Center/Option_window/sound/SE/Slider");
+        this.SetViewButtonMessage(m_ObjPanel, "RETURN",      "Anchor_Center/Button_back");
+        this.SetViewButtonMessage(m_ObjPanel, "HELP",        "Anchor_Center/Option_window/Grid/button00");
+        this.SetViewButtonMessage(m_ObjPanel, "FAQ",         "Anchor_Center/Option_window/Grid/button01");
+        this.SetViewButtonMessage(m_ObjPanel, "NEWS",        "Anchor_Center/Option_window/Grid/button02");
+        this.SetViewButtonMessage(m_ObjPanel, "TOS",         "Anchor_Center/Option_window/Grid/button03");
+        this.SetViewButtonMessage(m_ObjPanel, "BUYING_HISTORY", "Anchor_Center/Option_window/Grid/button04");
+        this.SetViewButtonMessage(m_ObjPanel, "RENAME",      "Anchor_Center/Option_window/Grid/button05");
+        this.SetViewButtonMessage(m_ObjPanel, "LANGUAGE",    "Anchor_Center/Option_window/Grid/button06");
+        this.SetViewButtonMessage(m_ObjPanel, "BGM",        "Anchor_Center/Option_window/sound/BGM/Slider");
+        this.SetViewButtonMessage(m_ObjPanel, "SE",        "Anchor_Center/Option_window/sound/SE/Slider");
 
 
         // Fixed row height for the link grid. Reposition lays the rows out again using it.
         float ch = 80.0f;
 
-         GameObject grideobj = FindObject(m_ObjPanel, "Anchor_Center/Option_window/Grid");
+         GameObject grideobj = this.FindObject(m_ObjPanel, "Anchor_Center/Option_window/Grid");
         if (grideobj != null)
         {
             UIGrid uigrid = grideobj.GetComponent<UIGrid>();

@@ -2841,12 +2841,12 @@ public static class appUserParam
 				HaveItem item = null;
 				int boostNum = GetItemNum( id );
 				if( boostNum > 0 ){
-					appItemParam.ItemData boost = appItemParam.GetItemBoostData( id );
-					if( boost != null ){
+					appItemParam.ItemData boostData = appItemParam.GetItemBoostData( id );
+					if( boostData != null ){
 						item = new HaveItem();
 						item.Id = id;
 						item.Num.Value = boostNum;
-						item.Rank.Value = boost.GetRank();
+						item.Rank.Value = boostData.GetRank();
 					}
 				}
 				return item;

@@ -218,7 +218,7 @@ public class appWeeklyRankingView : appViewBase
             SetHighScore();
             UpdateRanking();
 
-            GameObject rewardButten = FindObject(m_ObjPanel, "Anchor_TopCenter/Window/BG_Right/Reward_button");
+            GameObject rewardButten = this.FindObject(m_ObjPanel, "Anchor_TopCenter/Window/BG_Right/Reward_button");
             if (rewardButten != null)
             {
                 UIButton rewardButtonUI = rewardButten.GetComponent<UIButton>();
@@ -251,7 +251,7 @@ public class appWeeklyRankingView : appViewBase
             SetHighScore();
             UpdateRanking();
 
-            GameObject rewardButten = FindObject(m_ObjPanel, "Anchor_TopCenter/Window/BG_Right/Reward_button");
+            GameObject rewardButten = this.FindObject(m_ObjPanel, "Anchor_TopCenter/Window/BG_Right/Reward_button");
             if (rewardButten != null)
             {
                 UIButton rewardButtonUI = rewardButten.GetComponent<UIButton>();
@@ -374,13 +374,13 @@ public class appWeeklyRankingView : appViewBase
     }
     private void Panel_Initialize()
     {
-        SetViewButtonMessage(m_ObjPanel, "NEAR_RANKER",     "Anchor_TopCenter/Window/BG_Left/Button/ButtonME");
-        SetViewButtonMessage(m_ObjPanel, "TOP_RANKER",     "Anchor_TopCenter/Window/BG_Left/Button/ButtonTOP");
-        SetViewButtonMessage(m_ObjPanel, "REWARD",     "Anchor_TopCenter/Window/BG_Right/Reward_button");
-        SetViewButtonMessage(m_ObjPanel, "SCORE",     "Anchor_TopCenter/Window/BG_Right/ButtonTab/Button001");
-        SetViewButtonMessage(m_ObjPanel, "MILEAGE",     "Anchor_TopCenter/Window/BG_Right/ButtonTab/Button002");
+        this.SetViewButtonMessage(m_ObjPanel, "NEAR_RANKER",     "Anchor_TopCenter/Window/BG_Left/Button/ButtonME");
+        this.SetViewButtonMessage(m_ObjPanel, "TOP_RANKER",     "Anchor_TopCenter/Window/BG_Left/Button/ButtonTOP");
+        this.SetViewButtonMessage(m_ObjPanel, "REWARD",     "Anchor_TopCenter/Window/BG_Right/Reward_button");
+        this.SetViewButtonMessage(m_ObjPanel, "SCORE",     "Anchor_TopCenter/Window/BG_Right/ButtonTab/Button001");
+        this.SetViewButtonMessage(m_ObjPanel, "MILEAGE",     "Anchor_TopCenter/Window/BG_Right/ButtonTab/Button002");
 
-        GameObject objTween = FindObject(m_ObjPanel, "Anchor_TopCenter/Window");
+        GameObject objTween = this.FindObject(m_ObjPanel, "Anchor_TopCenter/Window");
         m_TweenPosition = objTween.GetComponents<TweenPosition>();
         foreach (TweenPosition tweenpos in m_TweenPosition)
         {
@@ -388,11 +388,11 @@ public class appWeeklyRankingView : appViewBase
         }
 
         // UIGridオブジェクトとボタンオブジェクトを取得
-        GameObject objSV = FindObject(m_ObjPanel, "Anchor_TopCenter/Window/BG_Right/Root/Scroll View");
+        GameObject objSV = this.FindObject(m_ObjPanel, "Anchor_TopCenter/Window/BG_Right/Root/Scroll View");
         if (objSV != null)
         {
             m_ScrollView = objSV.GetComponent<UIScrollView>();
-            GameObject objGrid = FindObject(objSV, "Grid");
+            GameObject objGrid = this.FindObject(objSV, "Grid");
             if (objGrid != null)
             {
                 m_Grid = objGrid.GetComponent<UIGrid>();
@@ -402,7 +402,7 @@ public class appWeeklyRankingView : appViewBase
                 int count = m_Grid.transform.childCount;
                 for (int i = 0; i < count; i++)
                 {
-                    GameObject button = FindObject(m_Grid.gameObject, "Ranking" + (i + 1).ToString("000"));
+                    GameObject button = this.FindObject(m_Grid.gameObject, "Ranking" + (i + 1).ToString("000"));
                     if (button == null)
                     {
                         continue;
@@ -452,7 +452,7 @@ public class appWeeklyRankingView : appViewBase
         // check it again each time the tab changes.
         if (m_RankData == null || m_RankData.ranking_weekly_high_score == null || m_RankData.ranking_weekly_high_score.reward == null)
         {
-            GameObject rewardButten = FindObject(m_ObjPanel, "Anchor_TopCenter/Window/BG_Right/Reward_button");
+            GameObject rewardButten = this.FindObject(m_ObjPanel, "Anchor_TopCenter/Window/BG_Right/Reward_button");
             if (rewardButten != null)
             {
                 UIButton rewardButtonUI = rewardButten.GetComponent<UIButton>();
@@ -609,24 +609,24 @@ public class appWeeklyRankingView : appViewBase
 
         if (m_NowRankType == RankingType.SCORE)
         {
-            GameObject score = FindObject(tabObj, "Button001/Active");
+            GameObject score = this.FindObject(tabObj, "Button001/Active");
             if (score != null) score.SetActive(true);
-            score = FindObject(tabObj, "Button001/NonActive");
+            score = this.FindObject(tabObj, "Button001/NonActive");
             if (score != null) score.SetActive(false);
-            GameObject mileage = FindObject(tabObj, "Button002/Active");
+            GameObject mileage = this.FindObject(tabObj, "Button002/Active");
             if (mileage != null) mileage.SetActive(false);
-            mileage = FindObject(tabObj, "Button002/NonActive");
+            mileage = this.FindObject(tabObj, "Button002/NonActive");
             if (mileage != null) mileage.SetActive(true);
         }
         else if ( m_NowRankType == RankingType.MILEAGE )
         {
-            GameObject score = FindObject(tabObj, "Button001/Active");
+            GameObject score = this.FindObject(tabObj, "Button001/Active");
             if (score != null) score.SetActive(false);
-            score = FindObject(tabObj, "Button001/NonActive");
+            score = this.FindObject(tabObj, "Button001/NonActive");
             if (score != null) score.SetActive(true);
-            GameObject mileage = FindObject(tabObj, "Button002/Active");
+            GameObject mileage = this.FindObject(tabObj, "Button002/Active");
             if (mileage != null) mileage.SetActive(true);
-            mileage = FindObject(tabObj, "Button002/NonActive");
+            mileage = this.FindObject(tabObj, "Button002/NonActive");
             if (mileage != null) mileage.SetActive(false);
         }
     }
@@ -851,8 +851,8 @@ public class appWeeklyRankingView : appViewBase
         obj.transform.localPosition = new Vector3(0f, -84 * (Id), 0f);
         obj.name = "List" + Id.ToString("000");
 
-        GameObject bg = FindObject(obj, "bg/bg");
-        GameObject bgMe = FindObject(obj, "bg/myrank_bg");
+        GameObject bg = this.FindObject(obj, "bg/bg");
+        GameObject bgMe = this.FindObject(obj, "bg/myrank_bg");
         if (isMe)
         {
             if(bg != null){
@@ -876,7 +876,7 @@ public class appWeeklyRankingView : appViewBase
         }
 
         Int32 value = ranker.rank;
-        GameObject objNo = FindObject(obj, "bg/RankNo");
+        GameObject objNo = this.FindObject(obj, "bg/RankNo");
         if (objNo == null)
         {
             Debug.Log("RankNoがありません");
@@ -899,7 +899,7 @@ public class appWeeklyRankingView : appViewBase
         else
         {
             labelNo = "Label";
-            GameObject obNo = FindObject(objNo, labelNo);
+            GameObject obNo = this.FindObject(objNo, labelNo);
             if (obNo != null)
             {
                 UILabel labelRank = obNo.GetComponent<UILabel>();
@@ -910,7 +910,7 @@ public class appWeeklyRankingView : appViewBase
             }
         }
 
-        GameObject obj2 = FindObject(objNo, labelNo);
+        GameObject obj2 = this.FindObject(objNo, labelNo);
         if (obj2 == null)
         {
             Debug.Log("ランキングの数字がありません");
@@ -1166,7 +1166,7 @@ public class appWeeklyRankingView : appViewBase
 
     private void SetAboveMessage()
     {
-        GameObject obj = FindObject(m_ObjPanel,
+        GameObject obj = this.FindObject(m_ObjPanel,
             "Anchor_TopCenter/Window/BG_Left/RankingInfo/Label");
         if (obj != null)
         {

@@ -923,7 +923,7 @@ public class appWorkshopMainView : sysViewBase
 		}
 
 		// タブ
-		setViewButtonMessage(m_ObjPanel,"TAB","Compounding/Anchor_Center/WindowRight/ButtonTab");
+		this.SetViewButtonMessage(m_ObjPanel,"TAB","Compounding/Anchor_Center/WindowRight/ButtonTab");
 		GameObject tabRootObj = this.FindObject(m_ObjPanel, "Compounding/Anchor_Center/WindowRight/ButtonTab");
 		// Tab buttons are bound by child order: child i becomes Tab i, so the hierarchy must list
 		// clothes, hand, face in that order.
@@ -1354,7 +1354,7 @@ public class appWorkshopMainView : sysViewBase
 					UITexture tex = iconObj.GetComponent<UITexture>();
 					if(tex != null && gainItem != null && m_RequestPackEquip != null && !m_RequestPackEquip.isBusy)
 					{
-						sysResources.PackObject po = m_RequestPackEquip.LoadPackObject(gainItem.GetId() + ".png");
+						sysResources.PackObject po = m_RequestPackEquip.LoadPackObject(gainItem.GetId() + ".png", typeof(Texture2D));
 						if(po != null)
 						{
 							tex.mainTexture = po.texture;
@@ -1509,7 +1509,7 @@ public class appWorkshopMainView : sysViewBase
 							// アイコン
 							if(materialIconObj != null && m_RequestPackItem != null && !m_RequestPackItem.isBusy)
 							{
-								sysResources.PackObject po = m_RequestPackItem.LoadPackObject(materialParam.GetIconName() + ".png");
+								sysResources.PackObject po = m_RequestPackItem.LoadPackObject(materialParam.GetIconName() + ".png", typeof(Texture2D));
 								if(po != null)
 								{
 									materialIconObj.alpha = 1;

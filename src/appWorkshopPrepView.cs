@@ -645,16 +645,16 @@ public class appWorkshopPrepView : sysViewBase
 			
 			// アップボタン.
 			this.SetViewButtonMessage(m_ObjPanel, TouchEvent.SPITEM_UP.ToString(), "Probability/Anchor_Center/window/Item/ButtonUP");
-			GameObject objButtonUp = this.FindObject(m_ObjPanel, "Probability/Anchor_Center/window/Item/ButtonUP");
-			if(objButtonUp != null) {
-				m_ButtonSpItemUp = objButtonUp.GetComponent<UIButton>();
+			GameObject objSpItemUp = this.FindObject(m_ObjPanel, "Probability/Anchor_Center/window/Item/ButtonUP");
+			if(objSpItemUp != null) {
+				m_ButtonSpItemUp = objSpItemUp.GetComponent<UIButton>();
 			}
 			
 			// ダウンボタン.
 			this.SetViewButtonMessage(m_ObjPanel, TouchEvent.SPITEM_DOWN.ToString(), "Probability/Anchor_Center/window/Item/ButtonDOWN");
-			GameObject objButtonDown = this.FindObject(m_ObjPanel, "Probability/Anchor_Center/window/Item/ButtonDOWN");
-			if(objButtonDown != null) {
-				m_ButtonSpItemDown = objButtonDown.GetComponent<UIButton>();
+			GameObject objSpItemDown = this.FindObject(m_ObjPanel, "Probability/Anchor_Center/window/Item/ButtonDOWN");
+			if(objSpItemDown != null) {
+				m_ButtonSpItemDown = objSpItemDown.GetComponent<UIButton>();
 			}
 
 			// 購入ボタン.

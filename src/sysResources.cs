@@ -307,14 +307,14 @@ public class sysResources : sysMonoSingleton<sysResources>
         /// <summary>
         /// 要求リロード.
         /// </summary>
-        public UnityEngine.Object LoadObject( string objectName, System.Type type, bool cache )
+        public UnityEngine.Object LoadObject( string objectName, System.Type type, bool cache = false )
         {
             return sysResources.instance.LoadObject( this, objectName, type, cache );
         }
         /// <summary>
         /// パック要求リロード.
         /// </summary>
-        public PackObject LoadPackObject( string objectName, System.Type type, bool cache )
+        public PackObject LoadPackObject( string objectName, System.Type type, bool cache = false )
         {
             return sysResources.instance.LoadPackObject( this, objectName, type, cache );
         }
@@ -2369,11 +2369,11 @@ public class sysResources : sysMonoSingleton<sysResources>
     {
         return LoadPack( language, true, filePath, loadList, callback, dontDestroyOnLoad );
     }
-    public RequestInfo LoadCommonPack( string filePath, string[] loadList, PackLoadCallback callback, bool dontDestroyOnLoad )
+    public RequestInfo LoadCommonPack( string filePath, string[] loadList, PackLoadCallback callback = null, bool dontDestroyOnLoad = false )
     {
         return LoadPack( sysLanguage.NONE, true, filePath, loadList, callback, dontDestroyOnLoad );
     }
-    public RequestInfo LoadPack( string filePath, string[] loadList, PackLoadCallback callback, bool dontDestroyOnLoad )
+    public RequestInfo LoadPack( string filePath, string[] loadList, PackLoadCallback callback = null, bool dontDestroyOnLoad = false )
     {
         return LoadPack( sysLanguage.NONE, false, filePath, loadList, callback, dontDestroyOnLoad );
     }

@@ -1,0 +1,4 @@
+// Named by a using directive (GameSetting.cs); no type of the game is declared in it.
+namespace BodlyEnum
+{
+}

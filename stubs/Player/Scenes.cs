@@ -1,0 +1,53 @@
+// Stand-in for the Unity player: the scenes. Scenes are not written as files; this builds each
+// scene's root objects, the ones the game's code finds by name, tag or type.
+using UnityEngine;
+
+namespace UnityPlayer
+{
+	public static class Scenes
+	{
+		/// <summary>Called by the engine stand-in when the game loads a scene.</summary>
+		public static void Build(string name)
+		{
+			// Kept across scenes by the game itself (DontDestroyOnLoad): made once.
+			if (DebugOption.Instance == null)
+			{
+				new GameObject("DebugOption").AddComponent<DebugOption>();
+			}
+			if (Common.Instance == null)
+			{
+				GameObject common = new GameObject("Common");
+				common.AddComponent<OP13PlayerPrefs>();
+				common.AddComponent<AudioController>();
+				common.AddComponent<Common>();
+			}
+
+			GameObject root = new GameObject("UI Root");
+			root.AddComponent<UIRoot>();
+			root.AddComponent<UIPanel>();
+			GameObject camera = new GameObject("Camera");
+			camera.transform.parent = root.transform;
+			camera.AddComponent<Camera>();
+			camera.AddComponent<UICamera>();
+			GameObject anchor = new GameObject("Anchor");
+			anchor.tag = "MainAnchor";
+			anchor.transform.parent = camera.transform;
+
+			switch (name)
+			{
+				case "Title":
+					new GameObject("TitleManager").AddComponent<TitleManager>();
+					break;
+				case "Home":
+					new GameObject("HomeManager").AddComponent<HomeManager>();
+					break;
+				case "Game":
+					new GameObject("GameManager").AddComponent<GameManager>();
+					break;
+				default:
+					Debug.LogError("Player: no scene named " + name);
+					break;
+			}
+		}
+	}
+}
