@@ -9,14 +9,15 @@ namespace UnityPlayer
 	{
 		public static int Main(string[] args)
 		{
-			string serverUrl = null, script = null;
+			string serverUrl = null, script = null, save = null;
 			for (int i = 0; i + 1 < args.Length; i++)
 			{
 				if (args[i] == "--server") serverUrl = args[++i];
 				else if (args[i] == "--script") script = args[++i];
+				else if (args[i] == "--save") save = args[++i];
 			}
 
-			using (Session session = new Session(Session.FindRoot(), serverUrl))
+			using (Session session = new Session(Session.FindRoot(), serverUrl, save))
 			{
 				session.Start();
 				TextReader input = script != null ? new StreamReader(script) : Console.In;
