@@ -110,8 +110,8 @@ public class FaceBookData : sysMonoSingleton<FaceBookData>
         m_State.AddState("LogIn", StateLogIn_Begin, null, StateLogIn_End);
         m_State.AddState("GetFBData", StateGetFBData_Begin, null, StateGetFBData_End);
         m_State.AddState("GetUserIcon", StateGetUserIcon_Begin, null, StateGetUserIcon_End);
-        m_State.AddState("SendLogIn", StateSendLogIn_Begin, StateSendLogIn_Main, StateSendLogIn_Main);
-        m_State.AddState("SendLogOut", StateSendLogOut_Begin, StateSendLogOut_Main, StateSendLogOut_Main);
+        m_State.AddState("SendLogIn", StateSendLogIn_Begin, StateSendLogIn_Main, StateSendLogIn_End);
+        m_State.AddState("SendLogOut", StateSendLogOut_Begin, StateSendLogOut_Main, StateSendLogOut_End);
         m_State.AddState("LogOut", StateLogOut_Begin, null, StateLogIn_End);
         m_State.AddState("Friends", StateFriends_Begin, null, null);
         m_State.AddState("FriendIcons", StateFriendIcons_Begin, null, null);

@@ -655,7 +655,7 @@ public class GameManager : ManagerBase
 			m_TutorialIconTexture = new Texture2D[ItemTexName.Length];
 			for (int i = 0; i < ItemTexName.Length; i++)
 			{
-				req = appResources.instance.LoadBuiltin("Prefabs/Tutorial/" + ItemTexName[i], typeof(GameObject), null, false);
+				req = appResources.instance.LoadBuiltin("Prefabs/Tutorial/" + ItemTexName[i], typeof(Texture2D), null, false);
 				while (req.isBusy)
 				{
 					yield return null;
@@ -1493,7 +1493,8 @@ public class GameManager : ManagerBase
 	}
 
 	/// <summary>
-	/// Menu choice 0 resumes play and 2 restarts. Any other value only closes the menu.
+	/// Menu choice 0 resumes play (after a game over it opens the game-over menu again) and 2
+	/// restarts. Any other value only closes the menu.
 	/// </summary>
 	private void OnPauseMenuClosed(int selected)
 	{
@@ -1501,7 +1502,7 @@ public class GameManager : ManagerBase
 		sysPauseProc.PauseAll(false);
 		if (selected == 0)
 		{
-			m_State.RequestState("play");
+			m_State.RequestState(isGameOver ? "gameoverResultMenu" : "play");
 		}
 		else if (selected == 2)
 		{
@@ -1765,11 +1766,6 @@ public class GameManager : ManagerBase
 	private void StateGameClear_Begin(sysStateMachine state)
 	{
 		m_GameResult = GameResult.GAME_CLEAR;
-		appStageParam.GoalCondition goal = Stage.Instance.GetGoalCondition();
-		if (goal.IsDistance)
-		{
-			SumDistance = (int)goal.GetGoalDistance();
-		}
 		DistanceLabel.Instance.Refresh();
 		DistanceLabel.Instance.InvisualizeBonus();
 		MapManager.Instance.NotifyStopScroll();
@@ -2215,7 +2211,7 @@ public class GameManager : ManagerBase
 			appUserParam.current.AddUseTransform(transformData.TransformType);
 		}
 
-		switch (transformData.TransformType)
+		switch (transformData != null ? transformData.TransformType : Player.TransformType.NULL)
 		{
 			case Player.TransformType.HEAVY:
 				Instance.DoDialogTutorial(8, Instance.NextResultState, true);
@@ -2231,6 +2227,9 @@ public class GameManager : ManagerBase
 				break;
 			case Player.TransformType.GUARD:
 				Instance.DoDialogTutorial(14, Instance.NextResultState, true);
+				break;
+			default:
+				Instance.NextResultState();
 				break;
 		}
 		Common.Instance.valueList.RemoveField("ReleaseType");

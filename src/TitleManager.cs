@@ -92,10 +92,11 @@ public class TitleManager : ManagerBase
     /// <summary>
     /// back button ignored view names
     /// </summary>
-    private string[] NotBackView = { "dummy", "language", "rule", "facebook" };
+    private string[] NotBackView = { "dummy", "language", "freemium", "rule", "facebook" };
 
     private string byte2str (byte[] bytes)
     {
+        bytes = (byte[])bytes.Clone();
         for (var i = 0; i < bytes.Length; i++) {
             bytes [i] = (byte)~bytes [i];
         }
@@ -133,8 +134,8 @@ public class TitleManager : ManagerBase
         }
         
         CreateLoadingUI();
-        // byte2str inverts every byte of the array it is given, in place, before decoding it as
-        // UTF-8. The array passed in is changed by the call.
+        // byte2str inverts every byte of a copy of the array before decoding it as UTF-8, so
+        // Consts.PAYMENT_BYTES stays as it is for the next Title load.
         string _paymentKey = byte2str(Consts.PAYMENT_BYTES);
         NativePlugin.initPayment(_paymentKey);
         appNetwork.instance.Initialize();

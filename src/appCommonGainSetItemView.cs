@@ -357,10 +357,9 @@ public class appCommonGainSetItemView : appViewBase
                             itemInformation = recipeData.GetDesc();
 
                             if(this.m_RequestPackEquip != null) {
-                                // The recipe icon is looked up by GetId, while loading requested
-                                // GainItem names from Equip.pack. It is only found when the two
-                                // names agree.
-                                sysResources.PackObject packObject = this.m_RequestPackEquip.LoadPackObject(recipeData.GetId() + ".png", typeof(Texture2D), false);
+                                // The recipe icon is the gained equipment's, by the GainItem name
+                                // requested from Equip.pack during loading.
+                                sysResources.PackObject packObject = this.m_RequestPackEquip.LoadPackObject(recipeData.GainItem + ".png", typeof(Texture2D), false);
 
                                 if(packObject != null) {
                                     itemTexture = packObject.texture;

@@ -16,7 +16,8 @@ public class appDummy : MonoBehaviour
 		GIMMICK,	// a copy of prefab, named as the prefab
 	}
 
-	public Type type = Type.ENEMY;
+	// What the dummy places (a prefab sets it; "type" there names the component class).
+	public Type kind = Type.ENEMY;
 	public string id = string.Empty;
 	public EnemyModel.EnemyType enemyType;
 	public GameObject prefab;
@@ -26,7 +27,7 @@ public class appDummy : MonoBehaviour
 
 	public bool IsGimmick
 	{
-		get { return type == Type.GIMMICK; }
+		get { return kind == Type.GIMMICK; }
 	}
 
 	public GameObject CreatedObject
@@ -45,7 +46,7 @@ public class appDummy : MonoBehaviour
 		{
 			return;
 		}
-		switch (type)
+		switch (kind)
 		{
 			case Type.ENEMY:
 				m_Object = CreateEnemy();
@@ -71,7 +72,7 @@ public class appDummy : MonoBehaviour
 		}
 		if (m_Object.transform.parent == transform)
 		{
-			switch (type)
+			switch (kind)
 			{
 				case Type.ENEMY:
 					PoolManager.Instance.Enqueue(m_Object);

@@ -119,7 +119,8 @@ public class appFacebookLogInView : sysViewBase
 		api.OnError	= (appNetworkElement elm) =>
 			{
 				//スタンバイへ
-				state.RequestState("Suspend");
+				state.RequestState("idle");
+				viewController.Pop();
 			};
 
 		api.OnSuccess = (appNetworkElement elm) =>
@@ -241,7 +242,7 @@ public class appFacebookLogInView : sysViewBase
 				
 				this.EndFlg = true;
 			}
-			state.RequestState("idle");
+			state.RequestState((FB.IsLoggedIn && m_Coop) ? "playerCheck" : "idle");
 		}
 
 	}
@@ -252,11 +253,10 @@ public class appFacebookLogInView : sysViewBase
 		{
 
 			// A coop request from an unlinked account logs in first, then runs the duplicate check
-			// before linking.
-			if(m_Coop)
+			// before linking: Main requests "playerCheck" itself, as a request made here would be
+			// overridden by "open" once the view is idle.
+			if(!m_Coop)
 			{
-				this.state.RequestState("playerCheck");
-			}else{
 				viewController.Pop();
 			}
 			

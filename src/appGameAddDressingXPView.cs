@@ -376,7 +376,7 @@ public class appGameAddDressingXPView : appViewBase
 			}
 		}
 
-		ItemIconReq = appResources.instance.LoadPack("Common2/GUI/Equip.pack", m_ItemloadFile);
+		ItemIconReq = appResources.instance.LoadCommonPack("Common2/GUI/Equip.pack", m_ItemloadFile);
 	}
 	
 	private void StateIconLoad_Main(sysStateMachine state)

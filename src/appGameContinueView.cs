@@ -195,7 +195,8 @@ public class appGameContinueView : sysViewBase
 
     /// <summary>
     /// On a free run, play data is rolled back and the game goes straight to its result state. On a
-    /// normal stage, the Home scene is loaded instead.
+    /// normal stage, a confirmation showing what is lost opens first; its yes pops it and this view
+    /// and loads the Home scene (GoToResult).
     /// </summary>
     bool OnTouchNext(sysEventController.Message msg)
     {
@@ -204,7 +205,7 @@ public class appGameContinueView : sysViewBase
         string area_id = Common.Instance.valueList.GetFieldString("area");
         if (!area_id.Contains("free"))
         {
-            GoToResult();
+            viewController.Push("continueConf", new appGameContinueConfView("continueConf", GoToResult, null));
         }
         else
         {
@@ -829,9 +830,6 @@ public class appGameContinueView : sysViewBase
 
     void StateAPIStart_Begin(sysStateMachine state)
     {
-        /// ブーストアイテムの値のリストを削除する
-        GameManager.Instance.DeleteBoostItemValueList();
-
         string area_id = Common.Instance.valueList.GetFieldString("area");
         if (!area_id.Contains("free"))
         {

@@ -321,15 +321,8 @@ public class appGameMenuView : sysViewBase
 		this.OnInputDisable();
 	}
 
-	/// <summary>
-	/// Boost item data is cleared before branching, so both the island start and the free run start
-	/// go out without it.
-	/// </summary>
 	void StateAPIStart_Begin(sysStateMachine state)
 	{
-		//チップ情報削除.
-		GameManager.Instance.DeleteBoostItemValueList();
-
 		var area = Common.Instance.valueList.GetFieldString("area");
 
 		if(!area.Contains("free"))

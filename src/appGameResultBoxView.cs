@@ -582,7 +582,7 @@ public class appGameResultBoxView : sysViewBase
 		}
 		
 		// Every icon for the gained items is requested from one pack, in list order.
-		ItemIconReq = appResources.instance.LoadPack("Common2/GUI/Item.pack", m_ItemloadFile, null, false);
+		ItemIconReq = appResources.instance.LoadCommonPack("Common2/GUI/Item.pack", m_ItemloadFile, null, false);
 	}
 	
 	private void StateIconLoad_Main(sysStateMachine state)

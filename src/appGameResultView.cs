@@ -341,9 +341,10 @@ public class appGameResultView : appViewBase {
 				}
 				appUserParam.current.UpdateRecipeList(response.recipes_list);
 				appUserParam.current.UpdateGainRecipeList(response.recipes_list);
-				// Reads rank_bonus without a null check; the bonus shown on the panel comes from
-				// this value.
-				GameManager.Instance.OvertakingBonus = response.rank_bonus.num;
+				// The bonus shown on the panel comes from this value; no rank_bonus means none.
+				if (response.rank_bonus != null) {
+					GameManager.Instance.OvertakingBonus = response.rank_bonus.num;
+				}
 			}
 			state.RequestState("load");
 		};

@@ -627,8 +627,6 @@ public class appHomeStagePreparationView : sysViewBase
 
 		AudioController.Play(GameDefines.SE_STAGE_CHANGE);
 
-		HomeManager.Instance.StaminaFlow();
-
 		//スタート
 		state.RequestState("apiIslandStart");
 		
@@ -1047,9 +1045,6 @@ public class appHomeStagePreparationView : sysViewBase
 		}
 		this.FindAndSetMessageToLabel(m_ObjPanel, "Anchor_Center/StageReady_window/LabelRecode/LabelRecode", goalKey);
 
-		// The buttons are set up before the slots are read from the save data.
-		TransformSelectButtonInitialize();
-
 		//...装備スロット 表示
 		m_TrsSlots =
 			m_ObjPanel.transform.Find("Anchor_Center/StageReady_window/SelectedIcon");
@@ -1073,8 +1068,9 @@ public class appHomeStagePreparationView : sysViewBase
 		}
 		
 		// Order matters here. The initial values are decided, the saved slots are loaded, the
-		// icons are drawn and the buttons are updated last.
+		// buttons are set up from them, the icons are drawn and the buttons are updated last.
 		SlotInfoInitialize();
+		TransformSelectButtonInitialize();
 		UpdateTransformSlot();
 		UpdateTransformButton();
 		
@@ -1255,7 +1251,7 @@ public class appHomeStagePreparationView : sysViewBase
 						//...編成されているか
 						for(int j = 0; j < m_SlotItems.Length; j++)
 						{
-							if((int)PLAYER_TRANSFORMS[i] == m_SlotItems[j])
+							if(i == m_SlotItems[j])
 							{
 								m_TransformButton[i].OnSet();
 							}
@@ -1484,6 +1480,7 @@ public class appHomeStagePreparationView : sysViewBase
 			appNetElm_IslandStart.Response res = req.GetResponse<appNetElm_IslandStart.Response>();
 			if (res != null)
 			{
+				HomeManager.Instance.StaminaFlow();
 				// スタミナ情報更新
 				appUserParam.current.UpdateStaminaInfo(res.stamina_info);
 

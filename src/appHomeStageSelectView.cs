@@ -246,9 +246,8 @@ public class appHomeStageSelectView : appViewBase
 		m_LastAreaData = appStageParam.GetAreaData(m_LastAreaId);
 		if( m_LastAreaData == null )
 		{
-			// This reads m_AreaId, the selected area, rather than m_LastAreaId; the player's own
-			// position is clamped by the same rule as the selection.
-			int areaId = this.AreaIdToInt(m_AreaId);
+			// The player's own position is clamped by the same rule as the selection.
+			int areaId = this.AreaIdToInt(m_LastAreaId);
 			// 一番大きいエリアIDか調べる
 			appStageParam.AreaData lastArea = appStageParam.GetAreaData(appStageParam.GetAreaDataNum()-1);
 			string lastAreaId = lastArea.GetId();

@@ -72,7 +72,7 @@ public static class appItemParam {
         m_ItemCmnDictionary = new Dictionary<string, ItemData>();
         {
             LitJsonWrapper list = json.GetField("cmn");
-            if(list != null) {
+            if(!list.isNull) {
                 foreach(string key in list.Data.Keys) {
                     ItemData data = new ItemData(key);
                     data.Decode(list.GetField(key));
@@ -83,7 +83,7 @@ public static class appItemParam {
         m_ItemMatDictionary = new Dictionary<string, ItemData>();
         {
             LitJsonWrapper list = json.GetField("mat");
-            if(list != null) {
+            if(!list.isNull) {
                 foreach(string key in list.Data.Keys) {
                     ItemData data = new ItemData(key);
                     data.Decode(list.GetField(key));
@@ -94,7 +94,7 @@ public static class appItemParam {
         m_ItemBoostDictionary = new Dictionary<string, ItemData>();
         {
             LitJsonWrapper list = json.GetField("boost");
-            if(list != null) {
+            if(!list.isNull) {
                 foreach(string key in list.Data.Keys) {
                     ItemData data = new ItemData(key);
                     data.Decode(list[key]);
@@ -105,7 +105,7 @@ public static class appItemParam {
         m_ItemSpDictionary = new Dictionary<string, ItemData>();
         {
             LitJsonWrapper list = json.GetField("sp");
-            if(list != null) {
+            if(!list.isNull) {
                 foreach(string key in list.Data.Keys) {
                     ItemData data = new ItemData(key);
                     data.Decode(list[key]);

@@ -315,7 +315,7 @@ public static class appLevelTable
 
 		// レベルテーブル.
 		LitJsonWrapper formLevelTable = json.GetField( "formLevelTable" );
-		if(formLevelTable != null)
+		if(!formLevelTable.isNull)
 		{
 			// Replaces the whole table; a missing "formLevelTable" keeps the old one but still
 			// clears the reload flag.

@@ -611,7 +611,7 @@ public class appMyRoomDressUpView : sysViewBase {
 
 	private void Panel_Initialize()
 	{
-		this.SetViewButtonMessage(m_ObjPanel, "RETURN", "WindowRight/Button_back");	
+		this.SetViewButtonMessage(m_ObjPanel, "RETURN", "Anchor_Center/WindowRight/Button_back");	
 		this.SetViewButtonMessage(m_ObjPanel, "EQUIP_BODY", "Anchor_Center/WindowRight/ButtonTab/Button001");
 		this.SetViewButtonMessage(m_ObjPanel, "EQUIP_HAND", "Anchor_Center/WindowRight/ButtonTab/Button002");
 		this.SetViewButtonMessage(m_ObjPanel, "EQUIP_FACE", "Anchor_Center/WindowRight/ButtonTab/Button003");
@@ -896,11 +896,11 @@ public class appMyRoomDressUpView : sysViewBase {
 
 		appNetElm_EquipSet api = new appNetElm_EquipSet(faceId,bodyId,handId);
 		
-		// On failure the view returns to main and stays open, so unsaved changes are kept and the
-		// player can close again.
+		// On failure the close still ends (the view was popped); the equipment stays as saved.
 		api.OnError= (appNetworkElement elm) => {
 			
-			state.RequestState("main");
+			m_CloseEnd = true;
+			state.RequestState("idle");
 			
 			return;
 		};

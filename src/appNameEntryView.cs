@@ -410,6 +410,7 @@ public class appNameEntryView : sysViewBase
 			// UIIDで上書きは必ず行う
 			string uuid = Utilitys.GetUUID();
 			OP13PlayerPrefs.Instance.SetUUID( uuid );
+			OP13PlayerPrefs.Instance.Save();
 			appUserParam.current.SetUniqId( uuid );
 			appUserParam.current.SaveUserData();
 			

@@ -423,7 +423,7 @@ public class appShopPurchaseView : sysViewBase
 		base.OnInputEnable();
 		this.m_PurchaseFinish = false;
 		bool receip = false;
-		// UNKNOWN products are treated like recipes, so recipe-list handling comes first for them.
+		// Recipe products (1 in the store, 4 in the star shop) update the recipe list.
 		if (this.m_ProductData.CheckType(1) || this.m_ProductData.CheckType(4))
 		{
 			receip = true;

@@ -76,7 +76,7 @@ public static class appStageParam
 			}
 
 			var jsonStageArray = json.GetField( "stage" );
-			if( jsonStageArray != null ) {
+			if( !jsonStageArray.isNull ) {
 				// A JSON null at position i leaves slot i null, so each stage index matches its
 				// JSON position.
 				m_Stages = new StageData[ jsonStageArray.Count ];
@@ -239,7 +239,7 @@ public static class appStageParam
 			m_GoalCondition.Decode( json.GetField( "goalCondition" ) );
 
 			var jsonChunkGroupsArray = json.GetField( "chunkGroup" );
-			if( jsonChunkGroupsArray != null ) {
+			if( !jsonChunkGroupsArray.isNull ) {
 				var chunkGroups = new List<ChunkGroupData>();
 				
 				// Null JSON elements are skipped rather than stored, so here, unlike the other
@@ -449,7 +449,7 @@ public static class appStageParam
 			m_Speed = json.GetFieldFloat( "speed" );
 
 			var jsonChunkArray = json.GetField( "chunk" );
-			if( jsonChunkArray != null ) {
+			if( !jsonChunkArray.isNull ) {
 				m_Chunks = new ChunkData[ jsonChunkArray.Count ];
 
 				for( var i = 0; i < jsonChunkArray.Count; i++ ) {
@@ -544,7 +544,7 @@ public static class appStageParam
 			}
 
 			var jsonBlockArray = json.GetField( "block" );
-			if( jsonBlockArray != null ) {
+			if( !jsonBlockArray.isNull ) {
 				m_Blocks = new BlockData[ jsonBlockArray.Count ];
 
 				for( var i = 0; i < jsonBlockArray.Count; i++ ) {
@@ -839,7 +839,7 @@ public static class appStageParam
         }
 
 		var jsonAreaArray = json.GetField( "area" );
-		if( jsonAreaArray != null ) {
+		if( !jsonAreaArray.isNull ) {
 			// Slots for null JSON elements stay null, so the indexes match JSON positions.
 			m_AreaDatas = new AreaData[ jsonAreaArray.Count ];
 
@@ -856,7 +856,7 @@ public static class appStageParam
 		}
 
 		var jsonFreeRunArray = json.GetField( "free" );
-		if( jsonFreeRunArray != null ) {
+		if( !jsonFreeRunArray.isNull ) {
 			m_FreeRunDatas = new AreaData[ jsonFreeRunArray.Count ];
 
 			for( var i = 0; i < jsonFreeRunArray.Count; i++ ) {
@@ -872,7 +872,7 @@ public static class appStageParam
 		}
 		
 		var jsonTutorialArray = json.GetField( "tuto" );
-		if( jsonTutorialArray != null ) {
+		if( !jsonTutorialArray.isNull ) {
 			m_TutorialDatas = new AreaData[ jsonTutorialArray.Count ];
 
 			for( var i = 0; i < jsonTutorialArray.Count; i++ ) {

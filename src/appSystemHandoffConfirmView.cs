@@ -61,7 +61,7 @@ public class appSystemHandoffConfirmView : appViewBase
 			{
 				// Status 2 alone offers the transfer; every other status only explains and logs
 				// out.
-				if (api.FacebookStatus == 2)
+				if (api.FacebookStatus == appNetElm_PlayerFacebookCheck.owner_status.USER_DOUBLE)
 				{
 					appCommonPopupView.InitParam init = new appCommonPopupView.InitParam(
 					this.GetUIMessageFromLocalParam("Panel_DataTransit", "DataTransitConfirmation", "info01"),
@@ -173,6 +173,7 @@ public class appSystemHandoffConfirmView : appViewBase
 
 				// UUID残す用の処理．1回目の決定情報送信が失敗した時に備えて．
 				OP13PlayerPrefs.Instance.SetUUID(OP13PlayerPrefs.Instance.GetUUID());
+				OP13PlayerPrefs.Instance.Save();
 			};
 
 		appNetwork.instance.RequestAdd(api);

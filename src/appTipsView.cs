@@ -181,7 +181,7 @@ public class appTipsView : sysViewBase
 
 		if (string.IsNullOrEmpty(m_TextureName) == false)
 		{
-			m_RequestItem = appResources.instance.LoadBuiltin("Common2/GUI/Textures/" + m_TextureName, typeof(GameObject), null, false);
+			m_RequestItem = appResources.instance.LoadBuiltin("Common2/GUI/Textures/" + m_TextureName, typeof(Texture2D), null, false);
 		}
 	}
 

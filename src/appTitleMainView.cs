@@ -261,10 +261,11 @@ public class appTitleMainView : appViewBase
 	protected override void StateConnect_Begin( sysStateMachine state )
 	{
 		// Without a stored UUID there is no player to fetch, so the download check, message reload
-		// and player fetch are all skipped and the panel is loaded straight away.
+		// and player fetch are all skipped and the panel is loaded straight away (after the user data
+		// of a social session already open, which the data transfer reads).
 		if (!OP13PlayerPrefs.Instance.HasUUID()) {
 			TitleManager.ReleaseLoadingUI();
-			state.RequestState ("load");
+			state.RequestState (FB.IsLoggedIn ? "fbLogin" : "load");
 			return;
 		}
 

@@ -149,7 +149,8 @@ public class appWeeklyRankingRewardListView : appViewBase
 		// is never empty.
 		foreach(var temp in m_Param.DataReward)
 		{
-			// Each band's item list is read here without a null check, unlike in AddButton.
+			// A band without items has no item list, as AddButton also expects.
+			if (temp.item_list == null) { continue; }
 			foreach (var item in temp.item_list)
 			{
 				string itemId = item.item_id;

@@ -136,9 +136,8 @@ public class appWeeklyRewardPopupView : sysViewBase
 		// request below is always made. StateLoad_Main depends on that request existing.
 		packItem_list.Add( "Item_star.png" );
 		packItem_list.Add( "Item_candy.png" );
-		// DataRanking and its item list must be non-null here, because this loop reads them
-		// without a check.
-		foreach(appNetElm_PlayerGet.DataRankingItem _dataRankingItem in m_InitParam.DataRanking.item )
+		// A ranking without item rewards has no item list, as Panel_Initialize also expects.
+		foreach(appNetElm_PlayerGet.DataRankingItem _dataRankingItem in m_InitParam.DataRanking.item ?? new appNetElm_PlayerGet.DataRankingItem[0] )
 		{
 			string _itemId = _dataRankingItem.item_id;
 			

@@ -104,14 +104,18 @@ public class appWorkshopCreatingView : appViewBase
     /// </summary>
     private bool OnTouchNext(sysEventController.Message msg)
     {
+        // The result waits for the server's answer; a tap only skips the minimum display time.
+        if (m_IsConnecting == true)
+        {
+            return (false);
+        }
+
         // SE, OKの再生
         AudioController.Play(GameDefines.SE_OK);
 
         // Pop before Push so this view is replaced by the result view rather than stacked beneath
         // it.
         viewController.Pop();
-        // A tap here skips both the connection check and the minimum display time, so the result
-        // view can open before the server response has set isSuccess.
         viewController.Push("workshopResult", new appWorkshopResultView("workshopResult"));
 
         return (false);
@@ -131,8 +135,8 @@ public class appWorkshopCreatingView : appViewBase
     /// </summary>
     protected override void StateConnect_Begin(sysStateMachine state)
     {
-        // Set before the request is queued; StateMain_Main waits on this flag, and it is cleared
-        // on either error or success so the screen never waits forever.
+        // Set before the request is queued; StateMain_Main waits on this flag. Success clears it;
+        // an error or a missing recipe pops this view back to the workshop with no result.
         m_IsConnecting = true;
         StateAPIEquipCreate_Begin(state);
     }
@@ -149,10 +153,10 @@ public class appWorkshopCreatingView : appViewBase
 
         string recipeId = valueList.GetFieldString("targetRecipe");
         appRecipeParam.RecipeData recipeData = appRecipeParam.GetRecipeData(recipeId);
-        // With no recipe no request is sent and m_IsConnecting stays true, so StateMain_Main never
-        // advances on its own.
         if (recipeData == null || string.IsNullOrEmpty(recipeId))
         {
+            valueList.SetField("isCreating", false);
+            viewController.Pop();
             return;
         }
         request.recipes_id = recipeId;
@@ -211,7 +215,8 @@ public class appWorkshopCreatingView : appViewBase
         appNetElm_EquipCreate api = new appNetElm_EquipCreate(request);
         api.OnError = (elm) =>
         {
-            m_IsConnecting = false;
+            valueList.SetField("isCreating", false);
+            viewController.Pop();
         };
         api.OnSuccess = (elm) =>
         {
@@ -221,6 +226,16 @@ public class appWorkshopCreatingView : appViewBase
                 // The server reports success as the integer 1; any other value is a failure.
                 valueList.SetField("isSuccess", response.success == 1 ? true : false);
                 Common.Instance.valueList.SetField("isReloadIcon", true);
+                // A successful craft gains the recipe's follow-up recipes; the result view's NEXT
+                // shows them (appWorkshopNewRecipeView).
+                if (response.success == 1)
+                {
+                    valueList.SetField("gainRecipeNum", recipeData.GainRecipes.Count);
+                    for (int i = 0; i < recipeData.GainRecipes.Count; i++)
+                    {
+                        valueList.SetField("gainRecipe" + i, recipeData.GainRecipes[i]);
+                    }
+                }
 
                 // Candy, items and equipment are replaced from the server response, so the local
                 // state matches the server after crafting.

@@ -98,6 +98,10 @@ public class appWorkshopResultView : sysViewBase
 		AudioController.Play(GameDefines.SE_OK);
 		valueList.SetField("isCreating", false);
 		viewController.Pop();
+		if (valueList.GetFieldInt("gainRecipeNum") > 0)
+		{
+			viewController.Push("workshopNewRecipe", new appWorkshopNewRecipeView("workshopNewRecipe"));
+		}
 		return false;
 	}
 

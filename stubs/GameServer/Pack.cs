@@ -52,10 +52,8 @@ namespace GameServer
 				WriteInt(infos, offset);
 				WriteInt(infos, length);
 
-				data.Write(BINARY_TAG, 0, BINARY_TAG.Length);
-				WriteInt(data, body.Length);
-				data.Write(new byte[8], 0, 8);
-				data.Write(body, 0, body.Length);
+				byte[] binary = Binary(body);
+				data.Write(binary, 0, binary.Length);
 				offset += length;
 			}
 
@@ -66,6 +64,17 @@ namespace GameServer
 			infos.WriteTo(pack);
 			data.WriteTo(pack);
 			return pack.ToArray();
+		}
+
+		/// <summary>A binary file: "BIN\0", the body's length, 8 zero bytes (plain, no cipher), the body.</summary>
+		public static byte[] Binary(byte[] body)
+		{
+			MemoryStream data = new MemoryStream();
+			data.Write(BINARY_TAG, 0, BINARY_TAG.Length);
+			WriteInt(data, body.Length);
+			data.Write(new byte[8], 0, 8);
+			data.Write(body, 0, body.Length);
+			return data.ToArray();
 		}
 
 		private static void WriteInt(Stream s, int value)

@@ -16,6 +16,8 @@
 // done no tutorial until tutorial/set says so); a Facebook id registered by player/facebook is
 // linked to that X-Uuid (facebookcheck answers 1 for it, player/get facebook_status 1, until
 // player/facebookreset); any other Facebook id gets what the file says.
+// A test may replace the file of one API for this server with SetAnswer (a branch the files don't
+// give, e.g. the shop closed) and read the calls made so far with Asked.
 // Unknown paths answer HTTP 404.
 //
 // Storage (any path under /Resources/): see Storage.cs. The game is pointed here with
@@ -56,6 +58,10 @@ namespace GameServer
 		private readonly Dictionary<string, JsonObject> m_Players = new Dictionary<string, JsonObject>();
 		// Facebook id registered through player/facebook: the X-Uuid that did it.
 		private readonly Dictionary<string, string> m_Facebook = new Dictionary<string, string>();
+		// Set by a test: path -> the fields answered instead of api/<path>.json.
+		private readonly Dictionary<string, string> m_Answers = new Dictionary<string, string>();
+		// Every API call so far: "path body" ("path" alone when nothing was sent).
+		private readonly List<string> m_Asked = new List<string>();
 		private HttpListener m_Listener;
 		private Task m_Loop;
 		private long m_RequestId = 0;
@@ -105,6 +111,24 @@ namespace GameServer
 					_ = Task.Run(() => Handle(ctx));
 				}
 			});
+		}
+
+		/// <summary>Answers API NAME (e.g. "shop/list") with these JSON fields instead of its file.</summary>
+		public void SetAnswer(string name, string json)
+		{
+			lock (m_Lock)
+			{
+				m_Answers[name] = json;
+			}
+		}
+
+		/// <summary>The API calls so far, in order: "shop/list", "shop/starpurchase {...}".</summary>
+		public string[] Asked()
+		{
+			lock (m_Lock)
+			{
+				return m_Asked.ToArray();
+			}
 		}
 
 		public void Stop()
@@ -197,11 +221,20 @@ namespace GameServer
 		private byte[] AnswerApi(string name, HttpListenerRequest request)
 		{
 			string file = Path.GetFullPath(Path.Combine(m_ApiRoot, name + ".json"));
-			if (!file.StartsWith(m_ApiRoot + Path.DirectorySeparatorChar) || !File.Exists(file))
+			string answerText;
+			lock (m_Lock)
 			{
-				return null;
+				m_Answers.TryGetValue(name, out answerText);
 			}
-			JsonObject fields = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+			if (answerText == null)
+			{
+				if (!file.StartsWith(m_ApiRoot + Path.DirectorySeparatorChar) || !File.Exists(file))
+				{
+					return null;
+				}
+				answerText = File.ReadAllText(file);
+			}
+			JsonObject fields = JsonNode.Parse(answerText).AsObject();
 
 			JsonObject sent = null;
 			if (request.HasEntityBody)
@@ -209,6 +242,10 @@ namespace GameServer
 				using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
 				{
 					string text = reader.ReadToEnd();
+					lock (m_Lock)
+					{
+						m_Asked.Add(name + " " + text);
+					}
 					try
 					{
 						sent = JsonNode.Parse(text) as JsonObject;
@@ -216,6 +253,13 @@ namespace GameServer
 					catch (JsonException)
 					{
 					}
+				}
+			}
+			else
+			{
+				lock (m_Lock)
+				{
+					m_Asked.Add(name);
 				}
 			}
 			string uuid = request.Headers["X-Uuid"] ?? string.Empty;

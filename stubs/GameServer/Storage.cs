@@ -7,6 +7,8 @@
 //   (sysFileUtil.PackHeader.GetInfo compares names without extension):
 //   data/storage/Common1_ja/Message.pack/Message.txt is the pack "Common1_ja/Message.pack"
 //   holding the entry "Message.txt".
+// - A plain ".bin" file (an asset bundle, e.g. Platform/android/Prefabs/Stage/Common.bin, in the
+//   engine stand-in's plain bundle form) is served in the binary file layout (see Pack.cs).
 // - The client downloads a file under its cipher name (sysResources.ConvertNameToCipherName: the
 //   file name without its extension turned into hex). The server computes that name forward
 //   from each plain name and serves the file under it too.
@@ -118,6 +120,10 @@ namespace GameServer
 			if (Directory.Exists(full))
 			{
 				return Pack.Build(full);
+			}
+			if (full.EndsWith(".bin"))
+			{
+				return Pack.Binary(File.ReadAllBytes(full));
 			}
 			return File.ReadAllBytes(full);
 		}

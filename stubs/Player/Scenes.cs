@@ -18,8 +18,13 @@ namespace UnityPlayer
 			{
 				GameObject common = new GameObject("Common");
 				common.AddComponent<OP13PlayerPrefs>();
+				common.AddComponent<CriAtom>();
 				common.AddComponent<AudioController>();
 				common.AddComponent<Common>();
+			}
+			if (GameDefines.Instance == null)
+			{
+				GameScene.BuildGameDefines();
 			}
 
 			GameObject root = new GameObject("UI Root");
@@ -39,10 +44,10 @@ namespace UnityPlayer
 					new GameObject("TitleManager").AddComponent<TitleManager>();
 					break;
 				case "Home":
-					new GameObject("HomeManager").AddComponent<HomeManager>();
+					HomeScene.Build();
 					break;
 				case "Game":
-					new GameObject("GameManager").AddComponent<GameManager>();
+					GameScene.Build();
 					break;
 				default:
 					Debug.LogError("Player: no scene named " + name);

@@ -1,8 +1,8 @@
 // Stand-in for the Unity player: one run of the game. It starts the server stand-in (or uses
 // another server), points the game at it through the game's own settings, loads scene "Title"
 // and carries out the typed commands that stand in for the touch screen:
-//   tap PATH, type PATH TEXT, wait SECONDS, key NAME (e.g. key Escape: the Android back key),
-//   show, quit.
+//   tap PATH, type PATH TEXT (a UIInput; on a UISlider TEXT is the value 0 to 1 it is dragged to),
+//   wait SECONDS, key NAME (e.g. key Escape: the Android back key), show, quit.
 // A PATH is matched against the end of an active object's path. Time passes only in frames:
 // `wait` runs them, and each other command runs one after it.
 using System;
@@ -35,10 +35,11 @@ namespace UnityPlayer
 			EngineHost.PersistentDataPath = saveDir ?? Path.Combine(root, "save");
 		}
 
-		/// <summary>The folder holding Game.sln, from the working folder or the program's.</summary>
-		public static string FindRoot()
+		/// <summary>The folder holding Game.sln, from the working folder, the program's or the calling
+		/// source file's (a test built to an artifacts folder outside the repository runs elsewhere).</summary>
+		public static string FindRoot([System.Runtime.CompilerServices.CallerFilePath] string source = "")
 		{
-			foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+			foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory, Path.GetDirectoryName(source) ?? "." })
 			{
 				for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
 				{
@@ -61,6 +62,8 @@ namespace UnityPlayer
 			appNetwork.ChangeServerUrlApi(url);
 			appNetwork.ChangeServerUrlStorage(url + "/Resources/");
 			sysResources.SetDownloadUrl(url + "/Resources/");
+			// The Graph address the game reads through WWW is answered by the sign-in stand-in.
+			WWW.LocalAnswer = FB.AnswerUrl;
 
 			EngineHost.SceneLoader = Scenes.Build;
 			Application.LoadLevel("Title");
@@ -117,6 +120,17 @@ namespace UnityPlayer
 		{
 			GameObject go = Find(path);
 			UIInput input = go != null ? go.GetComponentInChildren<UIInput>() : null;
+			UISlider slider = go != null ? go.GetComponent<UISlider>() : null;
+			float value;
+			if (input == null && slider != null && float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value))
+			{
+				// A slider: pressed, dragged to the value (0 to 1) and let go.
+				UICamera.Press(go, true);
+				slider.value = value;
+				UICamera.Press(go, false);
+				EngineHost.Step();
+				return "";
+			}
 			if (input == null) return "no input at " + path;
 			input.value = text;
 			EngineHost.Step();

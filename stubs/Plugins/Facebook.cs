@@ -1,7 +1,8 @@
 // Stand-in for the Facebook SDK for Unity: FB, FBResult, FBSettings, Facebook.HttpMethod and
 // Facebook.MiniJSON.Json. Plain, with no network: Init completes at once, IsLoggedIn is false until
 // Login, and Login / API / AppRequest answer through their callbacks with an FBResult built locally
-// from what was asked. Json hands its parsing on to System.Text.Json.
+// from what was asked; AnswerUrl answers the Graph web address the game reads through WWW. Json
+// hands its parsing on to System.Text.Json.
 // FB, FBResult and FBSettings are in the global namespace because the game calls them without
 // "using Facebook".
 using System;
@@ -190,6 +191,24 @@ public static class FB
 			answer = new Dictionary<string, object> { { "data", new object[0] } };
 		}
 		callback(new FBResult(JsonSerializer.Serialize(answer), null));
+	}
+
+	// The Graph web address the game also reads through WWW (https://graph.facebook.com/ID?...),
+	// answered here for the host's WWW.LocalAnswer: the signed-in user's profile as API answers
+	// "/me", an error for anyone else. Null for any other address.
+	public static (string text, string error)? AnswerUrl(string url)
+	{
+		const string GRAPH = "https://graph.facebook.com/";
+		if (!url.StartsWith(GRAPH))
+		{
+			return null;
+		}
+		string id = url.Substring(GRAPH.Length).Split('?')[0].TrimEnd('/');
+		if (!IsLoggedIn || id != UserId)
+		{
+			return (string.Empty, "400 Bad Request");
+		}
+		return (JsonSerializer.Serialize(new Dictionary<string, object> { { "id", UserId }, { "name", "Player" } }), null);
 	}
 
 	// Answers as if the request went to everyone in "to" (no one when it is empty).

@@ -118,21 +118,31 @@ public class UIRoot : MonoBehaviour
 	public int maximumHeight = 1536;
 }
 
-// A call to make later, held in the lists NGUI components expose (onClick, onFinished ...).
+// A call to make later, held in the lists NGUI components expose (onClick, onFinished ...): a callback
+// given in code, or (set in a prefab, as the inspector does) a method of a target called by name.
+[System.Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();
 
 	Callback mCallback;
 	public bool oneShot;
+	public MonoBehaviour target;
+	public string methodName;
 
 	public EventDelegate() { }
 	public EventDelegate(Callback call) { mCallback = call; }
+	public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
 
-	public bool isValid { get { return mCallback != null; } }
+	public bool isValid { get { return mCallback != null || (target != null && !string.IsNullOrEmpty(methodName)); } }
 
 	public bool Execute()
 	{
+		if (mCallback == null && target != null && !string.IsNullOrEmpty(methodName))
+		{
+			target.GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null).Invoke(target, null);
+			return true;
+		}
 		if (mCallback == null) return false;
 		mCallback();
 		return true;

@@ -1,6 +1,12 @@
-// Stand-in for PlayMaker (PlayMakerFSM and its Fsm, FsmState, FsmVariables, FsmBool). Plain: no
-// state graph runs; it keeps the active state name and the bool variables, and records the events
-// sent to it in SentEvents. The active state changes only through Fsm.SetState.
+// Stand-in for PlayMaker (PlayMakerFSM and its Fsm, FsmState, FsmVariables, FsmBool). Plain: it
+// keeps the active state name and the bool variables, and records the events sent to it in
+// SentEvents. The state graph is what the FSM asset holds, given here as two plain lists (a prefab
+// or the scene sets them; empty lists leave the state to Fsm.SetState alone):
+//   transitions "EVENT>State" (from any state) or "From/EVENT>State": an event sent moves to State;
+//   messages "State:Method", "State:Object/Method" or "...Method(arg)": entering State sends Method
+//   to this object or to the object of that name, with one argument if given (PlayMaker's Send
+//   Message and Call Method actions); then the state is done, and a "State/FINISHED>Next"
+//   transition moves on (PlayMaker's FINISHED).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,6 +14,8 @@ public class PlayMakerFSM : MonoBehaviour
 {
 	// The state the machine starts in (a prefab may set it).
 	public string startState = string.Empty;
+	public string[] transitions = new string[0];
+	public string[] messages = new string[0];
 
 	Fsm m_Fsm;
 
@@ -58,6 +66,50 @@ public class Fsm
 	public void Event(string eventName)
 	{
 		SentEvents.Add(eventName);
+		string from = ActiveStateName;
+		foreach (string t in Owner.transitions)
+		{
+			int arrow = t.IndexOf('>');
+			string key = t.Substring(0, arrow);
+			if (key != eventName && key != from + "/" + eventName) continue;
+			SetState(t.Substring(arrow + 1));
+			string state = ActiveStateName;
+			foreach (string m in Owner.messages)
+			{
+				if (m.StartsWith(state + ":")) Send(m.Substring(state.Length + 1));
+			}
+			if (ActiveStateName == state && System.Array.Exists(Owner.transitions, x => x.StartsWith(state + "/FINISHED>"))) Event("FINISHED");
+			return;
+		}
+	}
+
+	void Send(string action)
+	{
+		GameObject target = Owner.gameObject;
+		int slash = action.IndexOf('/');
+		if (slash >= 0)
+		{
+			target = GameObject.Find(action.Substring(0, slash));
+			action = action.Substring(slash + 1);
+			if (target == null) return;
+		}
+		int paren = action.IndexOf('(');
+		if (paren < 0)
+		{
+			target.SendMessage(action, SendMessageOptions.DontRequireReceiver);
+			return;
+		}
+		string method = action.Substring(0, paren);
+		string arg = action.Substring(paren + 1, action.Length - paren - 2);
+		foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>())
+		{
+			foreach (System.Reflection.MethodInfo mi in mb.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			{
+				if (mi.Name != method || mi.GetParameters().Length != 1) continue;
+				mi.Invoke(mb, new object[] { System.Convert.ChangeType(arg, mi.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) });
+				break;
+			}
+		}
 	}
 
 	public void SetState(string stateName)

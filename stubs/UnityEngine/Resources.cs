@@ -16,7 +16,8 @@
 // public or private instance field or property of that name: strings, numbers, bools, enums by name,
 // arrays / lists of those, Vector2/3/4 and Color from arrays, and references to a GameObject or Component
 // inside the same prefab written "@relative/path/from/root" ("@" alone = the root; a Component reference
-// takes the first component of the field's type on that object).
+// takes the first component of the field's type on that object), and serialized plain classes as JSON
+// objects of their fields (e.g. a UIButton's "onClick":[{"target":"@","methodName":"OnClickNext"}]).
 //
 // AssetBundle packed form: one UTF-8 JSON object, asset name -> entry:
 //   {"Panel_A": {prefab JSON as above}, "readme": "some text", "icon_01": "texture"}
@@ -219,7 +220,7 @@ namespace UnityEngine
 		const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
 		// A value that cannot be set is logged and skipped.
-		static void SetMember(Component c, string name, JsonElement value, GameObject root)
+		static void SetMember(object c, string name, JsonElement value, GameObject root)
 		{
 			try
 			{
@@ -269,6 +270,14 @@ namespace UnityEngine
 				var list = (IList)Activator.CreateInstance(type);
 				foreach (JsonElement e in v.EnumerateArray()) list.Add(Convert(e, et, root));
 				return list;
+			}
+			if (v.ValueKind == JsonValueKind.Object && type.IsClass)
+			{
+				// a serialized plain class (e.g. NGUI's EventDelegate): its fields from the JSON object; one with no
+				// parameterless constructor is made without a constructor, as Unity's serializer does
+				object o = type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+				foreach (JsonProperty p in v.EnumerateObject()) SetMember(o, p.Name, p.Value, root);
+				return o;
 			}
 			throw new NotSupportedException("Prefab: cannot set a " + type.Name + " from JSON");
 		}

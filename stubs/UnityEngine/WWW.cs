@@ -1,5 +1,6 @@
 // Stand-in for Unity's engine: WWW over real HTTP (System.Net.Http); file:// URLs and plain paths read files.
 // A request with post bytes is a POST, else a GET. isDone turns true when the request has completed.
+// LocalAnswer, set by the host, answers some addresses on this machine instead (no network).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,10 +29,20 @@ namespace UnityEngine
 
 		public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
 
+		/// <summary>Set by the host: the answer (text, error) for an address served on this machine, or null to fetch it.</summary>
+		public static Func<string, (string text, string error)?> LocalAnswer { get; set; }
+
 		async Task Fetch(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			try
 			{
+				(string text, string error)? local = LocalAnswer != null ? LocalAnswer(url) : null;
+				if (local != null)
+				{
+					m_bytes = System.Text.Encoding.UTF8.GetBytes(local.Value.text ?? "");
+					m_error = local.Value.error;
+					return;
+				}
 				if (url.StartsWith("file://") || !url.Contains("://"))
 				{
 					string path = url.StartsWith("file://") ? new Uri(url).LocalPath : url;

@@ -1,0 +1,303 @@
+using System.Text.Json.Nodes;
+using UnityEngine;
+using UnityPlayer;
+using Xunit;
+
+// Job 18: free run (appFreeMainView, /api/freerun/start, the Game scene's chapters and warp zones,
+// /api/freerun/result), the weekly ranking (appWeeklyRankingView, its reward table) and the weekly
+// result rewards shown on entering Home.
+public class FreeRunTests
+{
+	private static readonly string API = Path.Combine(Session.FindRoot(), "stubs", "GameServer", "api");
+
+	/// <summary>The top view is ID and takes input.</summary>
+	private static bool ViewIsOpen(string id)
+	{
+		sysViewLayer layer = ManagerBase.current != null ? ManagerBase.current.viewController.GetCurrentLayer() : null;
+		return layer != null && layer.GetId() == id && layer.isOpened && layer.GetView(id).isMainState;
+	}
+
+	private static void OpenView(Play play, string command, string id, float seconds = 10f)
+	{
+		play.Do(command);
+		Assert.True(play.WaitFor(() => ViewIsOpen(id), seconds), command + " -> " + id + "\n" + play.Show());
+	}
+
+	private static string LabelText(Play play, string path)
+	{
+		GameObject go = play.Session.Find(path);
+		return go != null ? go.GetComponent<UILabel>().text : null;
+	}
+
+	/// <summary>The body of the last call of API (null: not called).</summary>
+	private static JsonObject Sent(Play play, string api)
+	{
+		string call = play.Session.Server.Asked().LastOrDefault(a => a == api || a.StartsWith(api + " "));
+		return call == null ? null : (call.Length > api.Length ? JsonNode.Parse(call.Substring(api.Length + 1)).AsObject() : new JsonObject());
+	}
+
+	private static int Calls(Play play, string api)
+	{
+		return play.Session.Server.Asked().Count(a => a == api || a.StartsWith(api + " "));
+	}
+
+	/// <summary>The server's player/get with CHANGE applied.</summary>
+	private static string PlayerGet(Action<JsonObject> change)
+	{
+		JsonObject get = JsonNode.Parse(File.ReadAllText(Path.Combine(API, "player", "get.json"))).AsObject();
+		change(get);
+		return get.ToJsonString();
+	}
+
+	/// <summary>A returning player (saved UUID) at the title, the server answering as its files say
+	/// except for the answers given.</summary>
+	private static Play ReturningPlayer(params (string api, string json)[] answers)
+	{
+		string save = Directory.CreateTempSubdirectory("game-save").FullName;
+		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"3b9d2f4e-8a1c-4e6b-b5d7-0c2e4f6a8b1d\"}");
+		Play play = new Play(save);
+		foreach ((string api, string json) in answers)
+		{
+			play.Session.Server.SetAnswer(api, json);
+		}
+		Assert.True(play.WaitFor(() => ViewIsOpen("title")), play.Show());
+		play.Do("wait 1");
+		return play;
+	}
+
+	/// <summary>START, the download, the news; then the Home entry chain up to the weekly result.</summary>
+	private static void EnterHome(Play play)
+	{
+		play.Do("tap Anchor_Center/start");
+		Assert.True(play.WaitFor(() => play.Session.Find("downloadconf/ButtonYes") != null), play.Show());
+		OpenView(play, "tap downloadconf/ButtonYes", "systemNotification", 30f);
+		play.Do("tap BG/Button/Ok");
+	}
+
+	/// <summary>Home with the entry chain closed (weekly result rewards, the day's missions).</summary>
+	private static void AtHome(Play play)
+	{
+		EnterHome(play);
+		Assert.True(play.WaitFor(() => ViewIsOpen("scoreReward")), play.Show());
+		OpenView(play, "tap Window/Button/Close", "distanceReward");
+		OpenView(play, "tap Window/Button/Close", "mission");
+		OpenView(play, "tap BG/Button/Close", "homeMain");
+	}
+
+	/// <summary>The stand-in has no physics: a missed platform is the player dropping below the death line.</summary>
+	private static void Fall()
+	{
+		Vector3 pos = Player.Instance.transform.position;
+		Player.Instance.transform.position = new Vector3(pos.x, GameDefines.Instance.DIE_THRESHHOLD_POSITION_Y - 5f, pos.z);
+	}
+
+	private static bool GameState(string name)
+	{
+		if (!(ManagerBase.current is GameManager)) return false;
+		var field = typeof(ManagerBase).GetField("m_State", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		return ((sysStateMachine)field.GetValue(ManagerBase.current)).GetCurrentStateName() == name;
+	}
+
+	/// <summary>FREERUN on Home, an EXP boost and the heavy form picked, START: the first chapter plays.</summary>
+	private static void StartFreeRun(Play play)
+	{
+		OpenView(play, "tap FreeRunMode/Button", "homeFreeRun");
+		play.Do("tap BoostItem/BoostItem01/Active");
+		play.Do("tap TransSelect/Frame01/Nonselect");
+		play.Do("tap ButtonFreeRun/ButtonSTART");
+		Assert.True(play.WaitFor(() => GameState("play")), play.Show());
+	}
+
+	[Fact]
+	public void FreeRunPlaysChapterAfterChapterThroughWarpZonesAndReportsItsResult()
+	{
+		using (Play play = ReturningPlayer())
+		{
+			AtHome(play);
+			OpenView(play, "tap FreeRunMode/Button", "homeFreeRun");
+			// The record from player/get.
+			Assert.Equal("15,200", LabelText(play, "FreeRecord/DailyHighScore"));
+			Assert.Equal("28,400", LabelText(play, "FreeRecord/HighScore"));
+			Assert.Equal("2,350m", LabelText(play, "FreeRecord/Mileage"));
+			Assert.Null(play.Session.Find("ButtonIslamd/ButtonSTART"));
+
+			play.Do("tap BoostItem/BoostItem01/Active");
+			play.Do("tap TransSelect/Frame01/Nonselect");
+			play.Do("tap ButtonFreeRun/ButtonSTART");
+			Assert.True(play.WaitFor(() => GameState("play")), play.Show());
+			// The heavy form (level 1 table id) and one EXP boost go out; the first chapter of the
+			// free area plays with the boost in effect.
+			JsonObject start = Sent(play, "freerun/start");
+			Assert.Equal("[\"chopperHeavy\"]", start["chara_list"].ToJsonString());
+			Assert.Equal(1, (int)start["item_list"]["Item_100"]["num"]);
+			Assert.Equal("free000", Common.Instance.valueList.GetFieldString("area"));
+			Assert.Equal("free_01", Common.Instance.valueList.GetFieldString("stage"));
+			Assert.True(GameSetting.Instance.IsUsedBoostItem("Item_100"));
+			Assert.Equal(Player.TransformType.HEAVY, appUserParam.current.GetUseTransform(0));
+
+			// At the end of the chapter: the warp zone, where a candy boost is picked for the next one.
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameWarpZone"), 200f), play.Show());
+			play.Do("tap Buttons/BoostItem02/Active");
+			Assert.True(play.WaitFor(() => GameState("play"), 20f), play.Show());
+			Assert.Equal(1, (int)Sent(play, "item/consume")["item_list"]["Item_101"]["num"]);
+			Assert.Equal("free_02", Common.Instance.valueList.GetFieldString("stage"));
+			Assert.Equal(1, GameManager.Instance.FreeRunChapter);
+
+			play.Do("wait 10");
+			Fall();
+			OpenView(play, "wait 5", "gameContinue");
+			OpenView(play, "tap Button/Cancel", "gameResult", 20f);
+			JsonObject result = Sent(play, "freerun/result");
+			Assert.True((int)result["mileage"] > 1000, result.ToJsonString());
+			Assert.Equal((int)result["score"], GameManager.Instance.GetScore());
+			// result.json's record replaces the one from player/get.
+			Assert.Equal(15900, appUserParam.current.GetFreeRecord().daily_high_score);
+		}
+	}
+
+	[Fact]
+	public void WeeklyRankingShowsScoreAndMileageTabsAndTheirRewardTables()
+	{
+		using (Play play = ReturningPlayer())
+		{
+			AtHome(play);
+			OpenView(play, "tap FreeRunMode/Button", "homeFreeRun");
+			OpenView(play, "tap ButtonFreeRun/ButtonWeeklyRanking", "weeklyRanking");
+			Assert.Equal(1, Calls(play, "ranking/list"));
+			// Score tab, players near me: Ken (rank 2) and me; the one above me is Ken.
+			Assert.Equal("28,400", LabelText(play, "BestScore/Label01"));
+			Assert.Equal("Ken", LabelText(play, "Grid/List000/bg/Info/AppName"));
+			Assert.Equal("41,000", LabelText(play, "Grid/List000/bg/Info/Score"));
+			Assert.Equal("Ken is next with 41,000", LabelText(play, "RankingInfo/Label"));
+			Assert.Equal("Group 1", LabelText(play, "Ranking/BOX_Label"));
+
+			// Mileage tab, top rankers.
+			play.Do("tap ButtonTab/Button002");
+			play.Do("tap Button/ButtonTOP");
+			Assert.Equal("2,350m", LabelText(play, "BestMileage/Label01"));
+			Assert.Null(play.Session.Find("BestScore/Label01"));
+			Assert.Equal("Mika", LabelText(play, "Grid/List000/bg/Info/AppName"));
+			Assert.Equal("9,800m", LabelText(play, "Grid/List000/bg/Info/Score"));
+			Assert.Equal("Runner", LabelText(play, "Grid/List002/bg/Info/AppName"));
+
+			// The mileage tab's reward table: 1st, 2nd to 10th, 11th and below.
+			OpenView(play, "tap BG_Right/Reward_button", "reward");
+			Assert.Equal("Distance rewards", LabelText(play, "Window/Title"));
+			Assert.Equal("x10", LabelText(play, "List000/Reward01/num_Label"));
+			Assert.Equal("x500", LabelText(play, "List000/Reward02/num_Label"));
+			Assert.Equal("x3", LabelText(play, "List000/Reward03/num_Label"));
+			Assert.Equal("Rank 2-10", LabelText(play, "List001/RankNo/Label"));
+			Assert.Equal("Rank 11+", LabelText(play, "List002/RankNo/Label"));
+			Assert.Null(play.Session.Find("List002/Reward03"));
+
+			OpenView(play, "tap Button/Close", "weeklyRanking");
+			OpenView(play, "tap Panel_HomeUI/ButtonBack", "homeFreeRun");
+		}
+	}
+
+	[Fact]
+	public void HomeEntryShowsLastWeeksScoreThenDistanceRewardsOnce()
+	{
+		using (Play play = ReturningPlayer())
+		{
+			EnterHome(play);
+			Assert.True(play.WaitFor(() => ViewIsOpen("scoreReward")), play.Show());
+			Assert.Equal("Weekly score ranking", LabelText(play, "Window/Title"));
+			Assert.Equal("Last week: rank 3", LabelText(play, "Rank/Label01"));
+			Assert.Equal("x5", LabelText(play, "Item/Reward01/num_Label"));
+			Assert.Equal("x100", LabelText(play, "Item/Reward02/num_Label"));
+			Assert.Equal("x1", LabelText(play, "Item/Reward03/num_Label"));
+			OpenView(play, "tap Window/Button/Close", "distanceReward");
+			Assert.Equal("Weekly distance ranking", LabelText(play, "Window/Title"));
+			Assert.Equal("Last week: rank 5", LabelText(play, "Rank/Label01"));
+			OpenView(play, "tap Window/Button/Close", "mission");
+			Assert.Null(appUserParam.current.GetRankingInfo());
+		}
+	}
+
+	[Fact]
+	public void WeeklyRewardsWithoutItemsStillOpen()
+	{
+		// Last week's distance ranking gave no items, and the score ranking gave nothing (rank 0).
+		string get = PlayerGet(g =>
+		{
+			g["ranking_result_info"]["ranking_weekly_total_mileage"].AsObject().Remove("item");
+			g["ranking_result_info"]["ranking_weekly_high_score"]["rank"] = 0;
+		});
+		// This week's first reward band has no item list.
+		JsonObject list = JsonNode.Parse(File.ReadAllText(Path.Combine(API, "ranking", "list.json"))).AsObject();
+		list["ranking_weekly_high_score"]["reward"][0].AsObject().Remove("item_list");
+		using (Play play = ReturningPlayer(("player/get", get), ("ranking/list", list.ToJsonString())))
+		{
+			EnterHome(play);
+			Assert.True(play.WaitFor(() => ViewIsOpen("distanceReward")), play.Show());
+			Assert.Equal("x2", LabelText(play, "Item/Reward01/num_Label"));
+			Assert.Equal("x50", LabelText(play, "Item/Reward02/num_Label"));
+			Assert.Null(play.Session.Find("Item/Reward03"));
+			OpenView(play, "tap Window/Button/Close", "mission");
+			OpenView(play, "tap BG/Button/Close", "homeMain");
+
+			OpenView(play, "tap FreeRunMode/Button", "homeFreeRun");
+			OpenView(play, "tap ButtonFreeRun/ButtonWeeklyRanking", "weeklyRanking");
+			OpenView(play, "tap BG_Right/Reward_button", "reward");
+			Assert.Equal("Score rewards", LabelText(play, "Window/Title"));
+			Assert.Equal("x10", LabelText(play, "List000/Reward01/num_Label"));
+			Assert.Null(play.Session.Find("List000/Reward03"));
+		}
+	}
+
+	[Fact]
+	public void FreeRunNeedsStaminaAndKeepsTheFormsPicked()
+	{
+		string get = PlayerGet(g => g["stamina_info"]["stamina"] = 0);
+		using (Play play = ReturningPlayer(("player/get", get)))
+		{
+			AtHome(play);
+			OpenView(play, "tap FreeRunMode/Button", "homeFreeRun");
+			play.Do("tap TransSelect/Frame02/Nonselect");
+			play.Do("tap ButtonFreeRun/ButtonSTART");
+			play.Do("wait 2");
+			// No start: the stamina offer opens instead, and the form is kept for the next visit.
+			Assert.Equal(0, Calls(play, "freerun/start"));
+			Assert.NotEqual("homeFreeRun", ManagerBase.current.viewController.GetCurrentLayer().GetId());
+			Assert.Equal(Player.TransformType.WALK, appUserParam.current.GetUseTransform(0));
+		}
+	}
+
+	[Fact]
+	public void FreeRunRetryStartsAgainWithTheSameBoosts()
+	{
+		using (Play play = ReturningPlayer())
+		{
+			AtHome(play);
+			StartFreeRun(play);
+			OpenView(play, "tap Panel_Main/ButtonPause", "gameMenu");
+			play.Do("tap Button_Group/05");
+			Assert.True(play.WaitFor(() => Calls(play, "freerun/start") == 2), play.Show());
+			Assert.Equal(1, (int)Sent(play, "freerun/start")["item_list"]["Item_100"]["num"]);
+			Assert.True(play.WaitFor(() => GameState("play"), 30f), play.Show());
+			Assert.Equal("free_01", Common.Instance.valueList.GetFieldString("stage"));
+		}
+	}
+
+	[Fact]
+	public void FreeRunContinueResumesOrOffersTheShopWhenCandyIsShort()
+	{
+		using (Play play = ReturningPlayer())
+		{
+			AtHome(play);
+			StartFreeRun(play);
+			Fall();
+			OpenView(play, "wait 5", "gameContinue");
+			play.Do("tap Button/Continue");
+			Assert.True(play.WaitFor(() => GameState("play"), 20f), play.Show());
+			Assert.Equal(1, Calls(play, "freerun/continue"));
+			Assert.Equal(1, GameManager.Instance.ContinueCount);
+
+			play.Session.Server.SetAnswer("freerun/continue", "{\"status_code\":463,\"reason_phrase\":\"Short\"}");
+			Fall();
+			OpenView(play, "wait 5", "gameContinue");
+			OpenView(play, "tap Button/Continue", "popup_GoToShop");
+		}
+	}
+}
