@@ -256,6 +256,7 @@ public class ManagerBase : MonoBehaviour
 		appRecipeParam.Decode(LoadParamJson(req, "RecipeParam.txt"));
 		appMissionParam.Decode(LoadParamJson(req, "MissionParam.txt"));
 		appSoundParam.Decode(LoadParamJson(req, "SoundParam.txt"));
+		appSoundParam.ApplyToAudioController();
 		appCheatAppParam.Decode(LoadParamText(req, "CheatAppParam.txt"));
 		req.Unload();
 	}

@@ -621,10 +621,10 @@ public class appFBReceiveStaminaView : appViewBase
 			};
 			api.OnSuccess = (elm) => 
 			{
-				// Status 2 from the server while still logged in locally leads to a forced logout.
+				// USER_DOUBLE from the server while still logged in locally leads to a forced logout.
 				// Any other status goes straight to building the list from the cached inbox,
 				// without refetching it.
-				if (api.FacebookStatus == 2 &&
+				if (api.FacebookStatus == appNetElm_PlayerFacebookCheck.owner_status.USER_DOUBLE &&
 				    sysMonoSingleton<FaceBookData>.instance.IsEnabled && FB.IsLoggedIn == true)
 				{
 					state.RequestState("fbAutoLogout");

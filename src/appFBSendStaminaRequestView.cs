@@ -400,13 +400,9 @@ public class appFBSendStaminaRequestView : appViewBase
 		//リストの並び変え
 		{
 			System.DateTime bTime = System.DateTime.MinValue;
-			// The swap runs whenever slot j is later than slot k, for any k, including k less than
-			// j.
 			for (int j = 0; j < m_FBFriendsList.Count - 1; j++)
 			{
-				// Because k stops at Count - j, the last entries are never compared in later
-				// passes.
-				for (int k = 0; k < m_FBFriendsList.Count - j; k++)
+				for (int k = j + 1; k < m_FBFriendsList.Count; k++)
 				{
 					//日付順
 					aTime = m_FBFriendsList[j].playdate;

@@ -379,7 +379,7 @@ public class appFBSendStaminaView : appViewBase
 
 		for (int i = 0; i < m_FBFriendsList.Count-1; ++i)
 		{
-			for ( int j = 0; j < m_FBFriendsList.Count - i; j++)
+			for ( int j = i + 1; j < m_FBFriendsList.Count; j++)
 			{
 				System.DateTime compareDate = m_FBFriendsList[i].playdate;
 				System.DateTime compareNextDate = m_FBFriendsList[j].playdate;

@@ -95,7 +95,7 @@ public class appRankingView : appViewBase
 				m_FacebookEntry.SetActive(false);
 		
 			//ランキングのリストが出来てない時にログインしている時は更新
-			if(m_RankingList.Count == 0) 
+			if(m_RankingList.Count == 0 && m_ObjPanel != null) 
 				m_State.RequestState("fbLogin");
 		}
 	}
@@ -173,9 +173,9 @@ public class appRankingView : appViewBase
 			};
 			
 			api.OnSuccess = (elm) =>{
-				// Status 2 clears the local account link only if the login is still active when
+				// USER_DOUBLE clears the local account link only if the login is still active when
 				// the reply arrives. Either way, the friend data step runs next.
-				if(api.FacebookStatus == 2 && sysMonoSingleton<FaceBookData>.instance.IsEnabled && FB.IsLoggedIn){
+				if(api.FacebookStatus == appNetElm_PlayerFacebookCheck.owner_status.USER_DOUBLE && sysMonoSingleton<FaceBookData>.instance.IsEnabled && FB.IsLoggedIn){
 					appUserParam.current.ResetFacebookLink ();
 				}
 				state.RequestState("fbDataGet");
@@ -574,7 +574,10 @@ public class appRankingView : appViewBase
 
 		this.FindAndSetMessageToLabel(this.m_ObjPanel,"Anchor_TopCenter/Window/BG_Left/BestScore/Label01", bestscore.ToString("N0"));
 
-
+		foreach(Transform child in m_Grid.transform)
+		{
+			GameObject.Destroy(child.gameObject);
+		}
 
 		for(int i = 0 ; i < m_RankingList.Count; i++)
 		{

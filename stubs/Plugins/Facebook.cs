@@ -3,6 +3,8 @@
 // Login, and Login / API / AppRequest answer through their callbacks with an FBResult built locally
 // from what was asked; AnswerUrl answers the Graph web address the game reads through WWW. Json
 // hands its parsing on to System.Text.Json.
+// The signed-in user has a small fixed circle of friends: three who play the game (they have
+// scores, FRIENDS) and one who does not (INVITABLE).
 // FB, FBResult and FBSettings are in the global namespace because the game calls them without
 // "using Facebook".
 using System;
@@ -109,6 +111,22 @@ public static class FB
 {
 	static string s_UserId;
 	static string s_Scope = string.Empty;
+	// The user's own score on the app's leaderboard until a score is posted.
+	static int s_Score = 28400;
+
+	// Friends who play the game: id, name, score.
+	static readonly (string id, string name, int score)[] FRIENDS =
+	{
+		("100000000000002", "Mika", 52000),
+		("100000000000003", "Ken", 41000),
+		("100000000000004", "Yui", 12000),
+	};
+
+	// Friends who do not play it yet: id, name.
+	static readonly (string id, string name)[] INVITABLE =
+	{
+		("100000000000005", "Sora"),
+	};
 
 	public static bool IsInitialized { get; private set; }
 	public static bool IsLoggedIn { get; private set; }
@@ -150,8 +168,10 @@ public static class FB
 		AccessToken = string.Empty;
 	}
 
-	// Answers the Graph query from what was asked: the user, an empty friends list, the scopes
-	// granted at Login as permissions, an empty data list for any other read, success for a post.
+	// Answers the Graph query from what was asked: the user, the friends who play, the app's
+	// leaderboard (the scores of the user and those friends), the scopes granted at Login as
+	// permissions, an empty data list for any other read; a post succeeds, and a score posted to
+	// "/me/scores" becomes the user's score.
 	public static void API(string query, Facebook.HttpMethod method, Action<FBResult> callback, Dictionary<string, string> formData = null)
 	{
 		if (callback == null)
@@ -167,11 +187,29 @@ public static class FB
 		object answer;
 		if (method != Facebook.HttpMethod.GET)
 		{
+			if (path == "/me/scores" && formData != null && formData.ContainsKey("score"))
+			{
+				s_Score = int.Parse(formData["score"]);
+			}
 			answer = new Dictionary<string, object> { { "success", true } };
 		}
 		else if (path == "/me" && query.Contains("friends"))
 		{
-			answer = new Dictionary<string, object> { { "id", UserId }, { "friends", new Dictionary<string, object> { { "data", new object[0] } } } };
+			var friends = new List<object>();
+			foreach (var friend in FRIENDS)
+			{
+				friends.Add(Profile(friend.id, friend.name));
+			}
+			answer = new Dictionary<string, object> { { "id", UserId }, { "friends", new Dictionary<string, object> { { "data", friends } } } };
+		}
+		else if (path == "/" + FBSettings.AppId + "/scores")
+		{
+			var scores = new List<object> { Score(UserId, "Player", s_Score) };
+			foreach (var friend in FRIENDS)
+			{
+				scores.Add(Score(friend.id, friend.name, friend.score));
+			}
+			answer = new Dictionary<string, object> { { "data", scores } };
 		}
 		else if (path == "/me")
 		{
@@ -195,7 +233,8 @@ public static class FB
 
 	// The Graph web address the game also reads through WWW (https://graph.facebook.com/ID?...),
 	// answered here for the host's WWW.LocalAnswer: the signed-in user's profile as API answers
-	// "/me", an error for anyone else. Null for any other address.
+	// "/me" (with its picture), a blank picture at ID/picture for the user and the friends, an
+	// error for anything else. Null for any other address.
 	public static (string text, string error)? AnswerUrl(string url)
 	{
 		const string GRAPH = "https://graph.facebook.com/";
@@ -204,14 +243,41 @@ public static class FB
 			return null;
 		}
 		string id = url.Substring(GRAPH.Length).Split('?')[0].TrimEnd('/');
-		if (!IsLoggedIn || id != UserId)
+		if (IsLoggedIn && id == UserId)
 		{
-			return (string.Empty, "400 Bad Request");
+			return (JsonSerializer.Serialize(Profile(UserId, "Player")), null);
 		}
-		return (JsonSerializer.Serialize(new Dictionary<string, object> { { "id", UserId }, { "name", "Player" } }), null);
+		if (IsLoggedIn && id.EndsWith("/picture"))
+		{
+			string owner = id.Substring(0, id.Length - "/picture".Length);
+			if (owner == UserId || Array.Exists(FRIENDS, f => f.id == owner))
+			{
+				return (string.Empty, null);
+			}
+		}
+		return (string.Empty, "400 Bad Request");
 	}
 
-	// Answers as if the request went to everyone in "to" (no one when it is empty).
+	// A user as the Graph answers one with fields name and picture.
+	static Dictionary<string, object> Profile(string id, string name)
+	{
+		var picture = new Dictionary<string, object> { { "is_silhouette", false }, { "url", "https://graph.facebook.com/" + id + "/picture" } };
+		return new Dictionary<string, object> { { "id", id }, { "name", name }, { "picture", new Dictionary<string, object> { { "data", picture } } } };
+	}
+
+	// One entry of a scores list.
+	static Dictionary<string, object> Score(string id, string name, int score)
+	{
+		return new Dictionary<string, object> {
+			{ "score", score },
+			{ "user", new Dictionary<string, object> { { "id", id }, { "name", name } } },
+			{ "application", new Dictionary<string, object> { { "id", FBSettings.AppId }, { "name", "Game" } } },
+		};
+	}
+
+	// Answers as if the request went to everyone in "to"; with no "to", as if the user picked every
+	// friend the filter offers ("app_non_users": those who do not play, "app_users": those who do,
+	// none: all of them).
 	public static void AppRequest(string description, string[] to = null, List<object> filters = null, string[] excludeIds = null, int? maxRecipients = null, string data = "", string title = "", Action<FBResult> callback = null)
 	{
 		if (callback == null)
@@ -223,8 +289,21 @@ public static class FB
 			callback(new FBResult(string.Empty, "Not logged in"));
 			return;
 		}
+		if (to == null || to.Length == 0)
+		{
+			var picked = new List<string>();
+			if (filters == null || !filters.Contains("app_non_users"))
+			{
+				picked.AddRange(Array.ConvertAll(FRIENDS, f => f.id));
+			}
+			if (filters == null || !filters.Contains("app_users"))
+			{
+				picked.AddRange(Array.ConvertAll(INVITABLE, f => f.id));
+			}
+			to = picked.ToArray();
+		}
 		callback(new FBResult(JsonSerializer.Serialize(new Dictionary<string, object> {
-			{ "request", Guid.NewGuid().ToString("N") }, { "to", to ?? new string[0] },
+			{ "request", Guid.NewGuid().ToString("N") }, { "to", to },
 		}), null));
 	}
 }

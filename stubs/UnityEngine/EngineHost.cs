@@ -80,7 +80,9 @@ namespace UnityEngine
 		/// <summary>Destroys everything (also DontDestroyOnLoad objects), clears the PlayerPrefs cache, resets time and input.</summary>
 		public static void Reset()
 		{
-			foreach (GameObject go in Roots) DestroyNow(go);
+			// objects made while others are destroyed (OnDisable / OnDestroy code) go too
+			for (int pass = 0; pass < 10 && Roots.Length > 0; pass++)
+				foreach (GameObject go in Roots) DestroyNow(go);
 			s_objects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_destroyQueue.Clear();
 			s_pressed.Clear(); s_pressedThisFrame.Clear();
 			s_pendingLevel = null; s_pendingLevelOp = null; s_fixedAccum = 0;

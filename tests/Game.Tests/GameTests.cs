@@ -1,42 +1,260 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityPlayer;
 using Xunit;
 
+// The Game scene (GameManager): island stage select and preparation (job 19), playing a stage to
+// the goal or a fall, the pause and continue menus and the result chain (job 20), the first
+// playable tutorial and the tips (job 21). What the engine would deliver from physics (a fall)
+// the test does as the engine would: it moves the chopper; the game computes the rest.
 public class GameTests
 {
-	[Fact]
-	public void Scratch()
+	private const string UUID = "7c1e9a20-3b4d-4f6a-8e2c-5d9b0a1f2e3c";
+
+	/// <summary>The top view is ID and takes input.</summary>
+	private static bool ViewIsOpen(string id)
 	{
-		StreamWriter log = new StreamWriter("/tmp/h14scratch/out.txt") { AutoFlush = true };
-		Console.SetOut(log);
-		Console.SetError(log);
+		sysViewLayer layer = ManagerBase.current != null ? ManagerBase.current.viewController.GetCurrentLayer() : null;
+		return layer != null && layer.GetId() == id && layer.isOpened && layer.GetView(id).isMainState;
+	}
+
+	private static void OpenView(Play play, string command, string id, float seconds = 10f)
+	{
+		play.Do(command);
+		Assert.True(play.WaitFor(() => ViewIsOpen(id), seconds), command + " -> " + id + "\n" + play.Show());
+	}
+
+	private static string LabelText(Play play, string path)
+	{
+		GameObject go = play.Session.Find(path);
+		return go != null ? go.GetComponent<UILabel>().text : null;
+	}
+
+	private static bool Playing()
+	{
+		return GameManager.Instance != null && GameManager.Instance.isPlay;
+	}
+
+	/// <summary>The requests of API NAME sent so far, as JSON.</summary>
+	private static JsonElement[] Sent(Play play, string name)
+	{
+		return play.Session.Server.Asked().Where(a => a.StartsWith(name + " ")).Select(a => JsonDocument.Parse(a.Substring(name.Length + 1)).RootElement).ToArray();
+	}
+
+	/// <summary>A returning player (saved UUID) started and brought to the Home menu: START on the
+	/// title, then every notice Home opens on entry closed.</summary>
+	private static Play StartAtHome(string notDoneTutorial = null)
+	{
 		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"0f3c2a9e-5b1d-4c7e-9a42-7d1e8b6c3f10\"}");
-		using (Play play = new Play(save))
+		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"}");
+		Play play = new Play(save);
+		if (notDoneTutorial != null)
 		{
-			play.Do("wait 3");
-			Common.Instance.valueList.SetField("area", "100000");
-			Common.Instance.valueList.SetField("stage", Environment.GetEnvironmentVariable("H14_STAGE") ?? "st01");
-			if (Environment.GetEnvironmentVariable("H14_TUTO") != null) DebugOption.Instance.sholdStart_Tutorial1 = true;
-			if (Environment.GetEnvironmentVariable("H14_FORM") != null) appUserParam.current.SetUseTransform(0, Player.TransformType.HEAVY);
-			while (appUserParam.current.GetPresentListNum() > 0) appUserParam.current.RemovePresentList(0);
-			ManagerBase.current.LoadLevelAsync(Environment.GetEnvironmentVariable("H14_SCENE") ?? "Game");
-			foreach (string c in (Environment.GetEnvironmentVariable("H14_CMDS") ?? "wait 12;show").Split(';'))
-			{
-				log.WriteLine("> " + c);
-				if (c == "fall") { Player.Instance.transform.position = new Vector3(0, -10, 0); play.Do("wait 0.1"); }
-				else if (c == "state") log.WriteLine("state=" + StateName() + " dist=" + GameManager.Instance.GetDistance() + " player=" + PlayerFSM.Instance.ActiveStateName + " events=" + string.Join(",", PlayerFSM.Instance.FsmComponent.SentEvents));
-				else log.WriteLine(play.Session.Execute(c));
-			}
-			var lr = typeof(sysResources).GetField("m_LoadRequests", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-			foreach (sysResources.RequestInfo r in (System.Collections.IList)lr.GetValue(appResources.instance))
-				log.WriteLine("req " + r.keyName + " err=" + (r.error != null ? r.error.codeText + " " + r.error.subText : "-"));
+			// This player has not seen that tutorial step yet.
+			JsonObject get = JsonNode.Parse(File.ReadAllText(Path.Combine(Session.FindRoot(), "stubs", "GameServer", "api", "player", "get.json"))).AsObject();
+			get["tutorial_list"].AsObject().Remove(notDoneTutorial);
+			play.Session.Server.SetAnswer("player/get", get.ToJsonString());
+		}
+		Assert.True(play.WaitFor(() => ViewIsOpen("title")), play.Show());
+		play.Do("wait 1");
+		play.Do("tap Anchor_Center/start");
+		Assert.True(play.WaitFor(() => ManagerBase.current is HomeManager), play.Show());
+		string[] closers = { "downloadconf/ButtonYes", "Window/BG/Button/Ok", "Window/Button/Close", "BG/Button/Close" };
+		for (int i = 0; i < 30 && !ViewIsOpen("homeMain"); i++)
+		{
+			string closer = closers.FirstOrDefault(c => play.Session.Find(c) != null);
+			play.Session.Execute(closer != null ? "tap " + closer : "wait 0.5");
+			play.Do("wait 1");
+		}
+		Assert.True(ViewIsOpen("homeMain"), play.Show());
+		return play;
+	}
+
+	/// <summary>ISLAND, stage STAGE of the first area, START: the Game scene plays it.</summary>
+	private static void StartStage(Play play, int stage)
+	{
+		OpenView(play, "tap IslandMode/Button", "homeStageSelect");
+		OpenView(play, "tap StageIcon/button_item_" + stage.ToString("00") + "/Active", "homeStagePreparation");
+		play.Do("tap ButtonSTART");
+		Assert.True(play.WaitFor(() => Playing(), 30f), play.Show());
+	}
+
+	[Fact]
+	public void IslandStageSelectAndPreparationStartTheChosenStage()
+	{
+		using (Play play = StartAtHome())
+		{
+			int stamina = appUserParam.current.Stamina;
+			OpenView(play, "tap IslandMode/Button", "homeStageSelect");
+			appStageParam.AreaData area = appStageParam.GetAreaData("100000");
+			Assert.Equal(area.GetName(), LabelText(play, "Grid/IslandItem(100000)/StageName"));
+
+			OpenView(play, "tap StageIcon/button_item_02/Active", "homeStagePreparation");
+			Assert.Equal(area.GetStageData("st02").GetName(), LabelText(play, "StageReady_window/BG/LabelStageName"));
+
+			play.Do("tap ButtonSTART");
+			Assert.True(play.WaitFor(() => Application.loadedLevelName == "Game" && Playing(), 30f), play.Show());
+			JsonElement start = Sent(play, "island/start").Single();
+			Assert.Equal("100000", start.GetProperty("area_id").GetString());
+			Assert.Equal("st02", start.GetProperty("stage_id").GetString());
+			Assert.Equal("st02", Common.Instance.valueList.GetFieldString("stage"));
+			Assert.Equal("st02", appUserParam.current.IslandLastSelectStageId);
+			// The stage in play is the chosen one, its goal the stage data's.
+			Assert.Equal(appStageParam.GoalCondition.Type.ITEM_COLLECTION, Stage.Instance.GetGoalCondition().GoalType);
 		}
 	}
 
-	static string StateName()
+	[Fact]
+	public void AStageRunsToItsGoalAndTheResultChainReturnsHome()
 	{
-		var f = typeof(ManagerBase).GetField("m_State", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-		return GameManager.Instance == null ? "-" : ((sysStateMachine)f.GetValue(GameManager.Instance)).GetCurrentStateName();
+		using (Play play = StartAtHome())
+		{
+			StartStage(play, 1);
+			float goal = Stage.Instance.GetGoalCondition().Value;
+			// An enemy the stage placed comes by; the chopper lands on it (the hit the engine's
+			// physics would report).
+			Collider poka = null;
+			Assert.True(play.WaitFor(() => (poka = UnityEngine.Object.FindObjectsOfType<Enemy>().Where(e => e.IsInjected)
+				.SelectMany(e => e.GetComponentsInChildren<Collider>()).FirstOrDefault(c => c.name == "col_poka" && c.enabled)) != null, 30f), play.Show());
+			Player.Instance.SendMessage("OnTriggerEnter", poka);
+			Assert.Equal(1, GameManager.Instance.DefeatEnemyCount);
+			Assert.True(GameManager.EnemyScore > 0);
+			Assert.True(play.WaitFor(() => GameManager.Instance.isGameClear, 200f), play.Show());
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameResult"), 20f), play.Show());
+
+			// What the result screen shows and what the server was told come from the same run.
+			JsonElement result = Sent(play, "island/result").Single();
+			Assert.Equal(1, result.GetProperty("clear_flag").GetInt32());
+			Assert.Equal((int)GameManager.Instance.GetDistance(), result.GetProperty("mileage").GetInt32());
+			Assert.True(result.GetProperty("mileage").GetInt32() >= goal && result.GetProperty("mileage").GetInt32() < goal + 5, "mileage " + result);
+			Assert.Equal(GameManager.DistScore + GameManager.ItemScore + GameManager.EnemyScore, result.GetProperty("score").GetInt32());
+			Assert.True(GameManager.DistScore > 0 && GameManager.ItemScore > 0, "dist " + GameManager.DistScore + " item " + GameManager.ItemScore);
+			Assert.Equal(GameItem.Instance.GetCandy(), result.GetProperty("candy").GetInt32());
+			Assert.Equal(1, result.GetProperty("enemy").GetInt32());
+			// Each form used gets the stage's experience and the distance it ran.
+			JsonElement chopper = result.GetProperty("chara_list").GetProperty("chopperDefault");
+			Assert.Equal(Stage.Instance.stageData.GetGainExp(), chopper.GetProperty("exp").GetInt32());
+			Assert.Equal(result.GetProperty("mileage").GetInt32(), chopper.GetProperty("mileage").GetInt32());
+			Assert.True(GameItem.Instance.GetCandy() > 0);
+			Assert.Equal(GameItem.Instance.GetCandy().ToString(), LabelText(play, "ResultItem/Icon/num"));
+			Assert.Equal(result.GetProperty("mileage").GetInt32().ToString("#,0") + "m", LabelText(play, "ResultDistance/num"));
+
+			// SKIP ends the count-up, the same button then reads NEXT; the chain ends at the stage select.
+			string skip = LabelText(play, "ButtonOK/BG/Label");
+			play.Do("tap ResultWindow/ButtonOK");
+			Assert.NotEqual(skip, LabelText(play, "ButtonOK/BG/Label"));
+			play.Do("tap ResultWindow/ButtonOK");
+			Assert.True(play.WaitFor(() => ManagerBase.current is HomeManager && Session.ViewStack().Contains("homeStageSelect"), 30f), play.Show());
+		}
+	}
+
+	[Fact]
+	public void AFallEndsInTheContinueMenuWhereContinueCostsItemsAndGivingUpGoesToStageSelect()
+	{
+		using (Play play = StartAtHome())
+		{
+			StartStage(play, 1);
+			play.Do("wait 3");
+			// The chopper drops below the stage (the engine's gravity would carry it there).
+			Player.Instance.transform.position = new Vector3(0f, -10f, 0f);
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 10f), play.Show());
+			Assert.True(GameManager.Instance.isGameOver);
+			Assert.Equal(GameManager.Instance.CONTINUE_COST[0].ToString(), LabelText(play, "BG/Ball/Count"));
+
+			play.Do("tap Button/Continue");
+			Assert.True(play.WaitFor(() => Playing(), 10f), play.Show());
+			Assert.Single(play.Session.Server.Asked(), a => a == "island/continue");
+			Assert.True(Player.Instance.IsAlive);
+
+			// The server counted one continue: the next costs the second price.
+			play.Do("wait 5");
+			Player.Instance.transform.position = new Vector3(0f, -10f, 0f);
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 10f), play.Show());
+			Assert.Equal(GameManager.Instance.CONTINUE_COST[1].ToString(), LabelText(play, "BG/Ball/Count"));
+
+			// Giving up asks first, then leaves for the stage select.
+			OpenView(play, "tap Button/Cancel", "continueConf");
+			play.Do("tap btn_YES");
+			Assert.True(play.WaitFor(() => ManagerBase.current is HomeManager && Session.ViewStack().Contains("homeStageSelect"), 30f), play.Show());
+			Assert.Empty(Sent(play, "island/result"));
+		}
+	}
+
+	[Fact]
+	public void ThePauseMenuResumesOrGivesUp()
+	{
+		using (Play play = StartAtHome())
+		{
+			StartStage(play, 1);
+			OpenView(play, "tap ButtonPause", "gameMenu");
+			Assert.True(GameManager.Instance.isPause);
+			float distance = GameManager.Instance.GetDistance();
+			play.Do("wait 2");
+			Assert.Equal(distance, GameManager.Instance.GetDistance());
+
+			play.Do("tap Button_Group/01");
+			Assert.True(play.WaitFor(() => Playing() && GameManager.Instance.GetDistance() > distance, 5f), play.Show());
+
+			OpenView(play, "tap ButtonPause", "gameMenu");
+			play.Do("tap Button_Group/02");
+			Assert.True(play.WaitFor(() => ManagerBase.current is HomeManager, 30f), play.Show());
+		}
+	}
+
+	[Fact]
+	public void TheFirstTutorialShowsItsDialogRunsAndCanBeSkippedToHome()
+	{
+		using (Play play = new Play())
+		{
+			Assert.True(play.WaitFor(() => ViewIsOpen("language")), play.Show());
+			play.Do("wait 1");
+			play.Do("tap Grid/en");
+			OpenView(play, "tap ButtonOK", "freemium");
+			OpenView(play, "tap Window/BG/Button/Ok", "rule");
+			OpenView(play, "tap Button_ok/ok", "title");
+			OpenView(play, "tap Anchor_Center/start", "name");
+			play.Do("type TextBox Kaito");
+			play.Do("tap Button_Start");
+			Assert.True(play.WaitFor(() => play.Session.Find("initial/window/ButtonNext") != null, 30f), play.Show());
+			Assert.True(Common.Instance.IsTutorial());
+			Assert.Equal("tuto000", Stage.Instance.areaData.GetId());
+			string[] texts = appMessageParam.GetMessageArray(appMessageParam.Category.UI, "Panel_Tutorial01") is appMessageParam.MessageArray m
+				? new[] { m.GetString("MainWindow", "info00"), m.GetString("MainWindow", "info01") } : null;
+			Assert.Equal(texts[0], LabelText(play, "initial/window/Label_Title"));
+			Assert.Equal(texts[1], LabelText(play, "initial/window/Label_Desc"));
+
+			// NEXT: the run starts, the chopper may jump; the tutorial pause offers the skip.
+			play.Do("tap initial/window/ButtonNext");
+			Assert.True(play.WaitFor(() => Playing(), 5f), play.Show());
+			Assert.True(TutorialManager.Instance.ChopperCanJump);
+			OpenView(play, "tap ButtonPause", "tutoPause");
+			play.Do("tap pause/window/Skip");
+			Assert.True(play.WaitFor(() => play.Session.Find("confirm/window/Button_Group/01/Button_01") != null, 5f), play.Show());
+			play.Do("tap Button_01");
+			Assert.True(play.WaitFor(() => ManagerBase.current is HomeManager, 30f), play.Show());
+			// Each playable tutorial is set done on the server, in order.
+			Assert.Equal(new[] { 0, 1, 2 }, Sent(play, "tutorial/set").Select(s => s.GetProperty("step").GetInt32()).ToArray());
+			Assert.True(appUserParam.current.IsDoneTutorial(appUserParam.TutotialStep.PLAYABLE_FIRST));
+		}
+	}
+
+	[Fact]
+	public void AStageTipShowsBeforeTheRunAndDontShowAgainSetsItsTutorialStep()
+	{
+		using (Play play = StartAtHome(((int)appUserParam.TutotialStep.DIALOG_ISLAND_MODE).ToString()))
+		{
+			OpenView(play, "tap IslandMode/Button", "homeStageSelect");
+			OpenView(play, "tap StageIcon/button_item_01/Active", "homeStagePreparation");
+			OpenView(play, "tap ButtonSTART", "tips", 30f);
+			Assert.False(Playing());
+			appMessageParam.MessageArray dialogs = appMessageParam.GetMessageArray(appMessageParam.Category.UI, "Panel_TutorialDialog");
+			Assert.Equal(dialogs.GetString("Dialog01", "info00"), LabelText(play, "Window/BG/Title"));
+
+			play.Do("tap Window/BG/Button/Cancel");
+			Assert.True(play.WaitFor(() => Playing(), 10f), play.Show());
+			Assert.Equal(new[] { (int)appUserParam.TutotialStep.DIALOG_ISLAND_MODE }, Sent(play, "tutorial/set").Select(t => t.GetProperty("step").GetInt32()).ToArray());
+			Assert.True(appUserParam.current.IsDoneTutorial(appUserParam.TutotialStep.DIALOG_ISLAND_MODE));
+		}
 	}
 }

@@ -41,9 +41,14 @@ public sealed class Play : IDisposable
 		return Session.Show();
 	}
 
+	/// <summary>Also ends what the game keeps in statics for the whole process: the Facebook
+	/// session and the loaded messages, so the next start begins as a new program would.</summary>
 	public void Dispose()
 	{
 		Session.Dispose();
 		EngineHost.Reset();
+		FB.Logout();
+		appLocalMessageParam.Releace();
+		appMessageParam.Releace();
 	}
 }
