@@ -34,16 +34,21 @@ public class appNetElm_StaminaBegging : appNetworkElement
         }
     }
 
-    /// <summary>
-    /// The reply body is never parsed or stored, so StaminaBeggingStatus always returns 0 after a
-    /// send.
-    /// </summary>
     public override bool OnParseResponse()
     {
         if (!base.OnParseResponse())
         {
             return false;
         }
+
+        Response response = ParseResponse<Response>(ResultSuccess);
+        if (response == null)
+        {
+            ResultError = UNKNOWN_RESPONSE;
+            return false;
+        }
+
+        m_Responses.Add(response);
         return true;
     }
 

@@ -58,6 +58,9 @@ namespace GameServer
 		private readonly Dictionary<string, JsonObject> m_Players = new Dictionary<string, JsonObject>();
 		// Facebook id registered through player/facebook: the X-Uuid that did it.
 		private readonly Dictionary<string, string> m_Facebook = new Dictionary<string, string>();
+		// By X-Uuid of a player not made by player/create: the steps tutorial/set added to the
+		// tutorial_list its player/get answers.
+		private readonly Dictionary<string, JsonObject> m_Tutorials = new Dictionary<string, JsonObject>();
 		// Set by a test: path -> the fields answered instead of api/<path>.json.
 		private readonly Dictionary<string, string> m_Answers = new Dictionary<string, string>();
 		// Every API call so far: "path body" ("path" alone when nothing was sent).
@@ -299,6 +302,7 @@ namespace GameServer
 				// A new player has done no tutorial yet.
 				player.Clear();
 				player["tutorial_list"] = new JsonObject();
+				m_Tutorials.Remove(uuid);
 			}
 
 			string[] echo;
@@ -327,6 +331,15 @@ namespace GameServer
 				{
 					player["tutorial_list"][step] = done.DeepClone();
 				}
+				else
+				{
+					JsonObject steps;
+					if (!m_Tutorials.TryGetValue(uuid, out steps))
+					{
+						m_Tutorials[uuid] = steps = new JsonObject();
+					}
+					steps[step] = done.DeepClone();
+				}
 			}
 
 			// A Facebook id registered by this X-Uuid is linked to this player; any other is what the
@@ -353,6 +366,14 @@ namespace GameServer
 				foreach (KeyValuePair<string, JsonNode> pair in player)
 				{
 					fields[pair.Key] = pair.Value.DeepClone();
+				}
+				JsonObject steps;
+				if (m_Tutorials.TryGetValue(uuid, out steps) && fields["tutorial_list"] is JsonObject answered)
+				{
+					foreach (KeyValuePair<string, JsonNode> pair in steps)
+					{
+						answered[pair.Key] = pair.Value.DeepClone();
+					}
 				}
 			}
 		}

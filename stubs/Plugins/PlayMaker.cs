@@ -3,10 +3,10 @@
 // SentEvents. The state graph is what the FSM asset holds, given here as two plain lists (a prefab
 // or the scene sets them; empty lists leave the state to Fsm.SetState alone):
 //   transitions "EVENT>State" (from any state) or "From/EVENT>State": an event sent moves to State;
-//   messages "State:Method", "State:Object/Method" or "...Method(arg)": entering State sends Method
-//   to this object or to the object of that name, with one argument if given (PlayMaker's Send
-//   Message and Call Method actions); then the state is done, and a "State/FINISHED>Next"
-//   transition moves on (PlayMaker's FINISHED).
+//   messages "State:Method", "State:Object/Method" or "...Method(arg)": entering State calls Method
+//   on the first behaviour that has it, of this object or of the object of that name, with one
+//   argument if given (PlayMaker's Call Method action); then the state is done, and a
+//   "State/FINISHED>Next" transition moves on (PlayMaker's FINISHED).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -83,6 +83,8 @@ public class Fsm
 		}
 	}
 
+	// Calls the method on the first behaviour of the target that has it, as PlayMaker's Call Method
+	// does; an exception is logged and the machine goes on.
 	void Send(string action)
 	{
 		GameObject target = Owner.gameObject;
@@ -94,20 +96,22 @@ public class Fsm
 			if (target == null) return;
 		}
 		int paren = action.IndexOf('(');
-		if (paren < 0)
-		{
-			target.SendMessage(action, SendMessageOptions.DontRequireReceiver);
-			return;
-		}
-		string method = action.Substring(0, paren);
-		string arg = action.Substring(paren + 1, action.Length - paren - 2);
+		string method = paren < 0 ? action : action.Substring(0, paren);
+		string arg = paren < 0 ? null : action.Substring(paren + 1, action.Length - paren - 2);
 		foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>())
 		{
 			foreach (System.Reflection.MethodInfo mi in mb.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
 			{
-				if (mi.Name != method || mi.GetParameters().Length != 1) continue;
-				mi.Invoke(mb, new object[] { System.Convert.ChangeType(arg, mi.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) });
-				break;
+				if (mi.Name != method || mi.GetParameters().Length != (arg == null ? 0 : 1)) continue;
+				try
+				{
+					mi.Invoke(mb, arg == null ? null : new object[] { System.Convert.ChangeType(arg, mi.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) });
+				}
+				catch (System.Reflection.TargetInvocationException e)
+				{
+					Debug.LogException(e.InnerException);
+				}
+				return;
 			}
 		}
 	}

@@ -74,14 +74,25 @@ public class FreeRunTests
 		play.Do("tap BG/Button/Ok");
 	}
 
-	/// <summary>Home with the entry chain closed (weekly result rewards, the day's missions).</summary>
+	/// <summary>Closes what the Home entry chain shows (weekly result rewards, presents, the day's
+	/// missions) until Home's main menu is on top.</summary>
+	private static void CloseEntryChain(Play play)
+	{
+		for (int i = 0; i < 10 && !ViewIsOpen("homeMain"); i++)
+		{
+			Assert.True(play.WaitFor(() => ViewIsOpen("homeMain") || ViewIsOpen("scoreReward") || ViewIsOpen("distanceReward") || ViewIsOpen("present") || ViewIsOpen("mission")), play.Show());
+			if (ViewIsOpen("scoreReward") || ViewIsOpen("distanceReward")) play.Do("tap Window/Button/Close");
+			else if (ViewIsOpen("present")) play.Do("tap Window/BG/Button/Ok");
+			else if (ViewIsOpen("mission")) play.Do("tap BG/Button/Close");
+			play.WaitFor(() => ManagerBase.current.viewController.GetCurrentLayer().isOpened, 5f);
+		}
+		Assert.True(ViewIsOpen("homeMain"), play.Show());
+	}
+
 	private static void AtHome(Play play)
 	{
 		EnterHome(play);
-		Assert.True(play.WaitFor(() => ViewIsOpen("scoreReward")), play.Show());
-		OpenView(play, "tap Window/Button/Close", "distanceReward");
-		OpenView(play, "tap Window/Button/Close", "mission");
-		OpenView(play, "tap BG/Button/Close", "homeMain");
+		CloseEntryChain(play);
 	}
 
 	/// <summary>The stand-in has no physics: a missed platform is the player dropping below the death line.</summary>
@@ -152,6 +163,16 @@ public class FreeRunTests
 			Assert.Equal((int)result["score"], GameManager.Instance.GetScore());
 			// result.json's record replaces the one from player/get.
 			Assert.Equal(15900, appUserParam.current.GetFreeRecord().daily_high_score);
+			// The result chain: the result, the free-run record (a new best), then the game-over menu
+			// whose "give up" goes Home.
+			play.Do("wait 3");
+			play.Do("tap ResultWindow/ButtonOK");
+			OpenView(play, "tap ResultWindow/ButtonOK", "gameRecord");
+			Assert.Equal("Best record\nNew record!", LabelText(play, "Text/Label0"));
+			OpenView(play, "tap BG/Button/Ok", "gameMenu");
+			play.Do("tap Button_Group/02");
+			Assert.True(play.WaitFor(() => ManagerBase.current is HomeManager && ManagerBase.current.viewController.GetCurrentLayer() != null), play.Show());
+			CloseEntryChain(play);
 		}
 	}
 
@@ -210,7 +231,8 @@ public class FreeRunTests
 			OpenView(play, "tap Window/Button/Close", "distanceReward");
 			Assert.Equal("Weekly distance ranking", LabelText(play, "Window/Title"));
 			Assert.Equal("Last week: rank 5", LabelText(play, "Rank/Label01"));
-			OpenView(play, "tap Window/Button/Close", "mission");
+			play.Do("tap Window/Button/Close");
+			CloseEntryChain(play);
 			Assert.Null(appUserParam.current.GetRankingInfo());
 		}
 	}
@@ -234,8 +256,8 @@ public class FreeRunTests
 			Assert.Equal("x2", LabelText(play, "Item/Reward01/num_Label"));
 			Assert.Equal("x50", LabelText(play, "Item/Reward02/num_Label"));
 			Assert.Null(play.Session.Find("Item/Reward03"));
-			OpenView(play, "tap Window/Button/Close", "mission");
-			OpenView(play, "tap BG/Button/Close", "homeMain");
+			play.Do("tap Window/Button/Close");
+			CloseEntryChain(play);
 
 			OpenView(play, "tap FreeRunMode/Button", "homeFreeRun");
 			OpenView(play, "tap ButtonFreeRun/ButtonWeeklyRanking", "weeklyRanking");
@@ -243,6 +265,7 @@ public class FreeRunTests
 			Assert.Equal("Score rewards", LabelText(play, "Window/Title"));
 			Assert.Equal("x10", LabelText(play, "List000/Reward01/num_Label"));
 			Assert.Null(play.Session.Find("List000/Reward03"));
+			OpenView(play, "tap Button/Close", "weeklyRanking");
 		}
 	}
 
@@ -259,7 +282,7 @@ public class FreeRunTests
 			play.Do("wait 2");
 			// No start: the stamina offer opens instead, and the form is kept for the next visit.
 			Assert.Equal(0, Calls(play, "freerun/start"));
-			Assert.NotEqual("homeFreeRun", ManagerBase.current.viewController.GetCurrentLayer().GetId());
+			Assert.Equal("addStamina", ManagerBase.current.viewController.GetCurrentLayer().GetId());
 			Assert.Equal(Player.TransformType.WALK, appUserParam.current.GetUseTransform(0));
 		}
 	}
@@ -287,6 +310,7 @@ public class FreeRunTests
 		{
 			AtHome(play);
 			StartFreeRun(play);
+			play.Do("wait 10");
 			Fall();
 			OpenView(play, "wait 5", "gameContinue");
 			play.Do("tap Button/Continue");
@@ -295,6 +319,7 @@ public class FreeRunTests
 			Assert.Equal(1, GameManager.Instance.ContinueCount);
 
 			play.Session.Server.SetAnswer("freerun/continue", "{\"status_code\":463,\"reason_phrase\":\"Short\"}");
+			play.Do("wait 10");
 			Fall();
 			OpenView(play, "wait 5", "gameContinue");
 			OpenView(play, "tap Button/Continue", "popup_GoToShop");

@@ -106,6 +106,25 @@ public class GameTests
 	}
 
 	[Fact]
+	public void AStartTheServerRefusesTakesNoStamina()
+	{
+		using (Play play = StartAtHome())
+		{
+			int stamina = appUserParam.current.Stamina;
+			play.Session.Server.SetAnswer("island/start", "{\"status_code\":469}");
+			OpenView(play, "tap IslandMode/Button", "homeStageSelect");
+			OpenView(play, "tap StageIcon/button_item_01/Active", "homeStagePreparation");
+			play.Do("tap ButtonSTART");
+			Assert.True(play.WaitFor(() => play.Session.Find("check/ButtonOK") != null, 5f), play.Show());
+			OpenView(play, "tap check/ButtonOK", "homeStagePreparation");
+			// The stage did not start: the stamina it would have cost is still there.
+			Assert.Single(Sent(play, "island/start"));
+			Assert.Equal("Home", Application.loadedLevelName);
+			Assert.Equal(stamina, appUserParam.current.Stamina);
+		}
+	}
+
+	[Fact]
 	public void AStageRunsToItsGoalAndTheResultChainReturnsHome()
 	{
 		using (Play play = StartAtHome())
@@ -178,6 +197,35 @@ public class GameTests
 			play.Do("tap btn_YES");
 			Assert.True(play.WaitFor(() => ManagerBase.current is HomeManager && Session.ViewStack().Contains("homeStageSelect"), 30f), play.Show());
 			Assert.Empty(Sent(play, "island/result"));
+		}
+	}
+
+	[Fact]
+	public void AfterTheLastContinueAFallOpensTheGameOverMenuWhichNeverResumesTheRun()
+	{
+		using (Play play = StartAtHome())
+		{
+			StartStage(play, 1);
+			// The server counts this continue as the last one allowed.
+			play.Session.Server.SetAnswer("island/continue", "{\"continue_count\":" + GameManager.Instance.ContinueLimit + ",\"item_list\":{}}");
+			Player.Instance.transform.position = new Vector3(0f, -10f, 0f);
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 10f), play.Show());
+			play.Do("tap Button/Continue");
+			Assert.True(play.WaitFor(() => Playing(), 10f), play.Show());
+			Assert.Equal(GameManager.Instance.ContinueLimit, GameManager.Instance.ContinueCount);
+
+			play.Do("wait 5");
+			Player.Instance.transform.position = new Vector3(0f, -10f, 0f);
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameMenu"), 10f), play.Show());
+			Assert.Null(play.Session.Find("Button_Group/05"));
+			// RETURN has no run to go back to: the game-over menu opens again.
+			play.Do("tap Button_Group/01");
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameMenu"), 5f), play.Show());
+			Assert.True(GameManager.Instance.isGameOver);
+			Assert.False(Playing());
+			Assert.False(Player.Instance.IsAlive);
+			play.Do("tap Button_Group/02");
+			Assert.True(play.WaitFor(() => ManagerBase.current is HomeManager, 30f), play.Show());
 		}
 	}
 

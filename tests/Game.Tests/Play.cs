@@ -42,7 +42,8 @@ public sealed class Play : IDisposable
 	}
 
 	/// <summary>Also ends what the game keeps in statics for the whole process: the Facebook
-	/// session and the loaded messages, so the next start begins as a new program would.</summary>
+	/// session, the loaded messages and the pause handles, so the next start begins as a new
+	/// program would.</summary>
 	public void Dispose()
 	{
 		Session.Dispose();
@@ -50,5 +51,7 @@ public sealed class Play : IDisposable
 		FB.Logout();
 		appLocalMessageParam.Releace();
 		appMessageParam.Releace();
+		sysPauseProc.PauseAll(false);
+		while (sysPauseProc.Peek() != sysPauseProc.Default) sysPauseProc.Pop(sysPauseProc.Peek());
 	}
 }

@@ -227,7 +227,9 @@ public class ShopTests
 			}))
 			{
 				Ready(play, "shopMain");
-				play.Do("tap Item001(Clone)/BG/Buy");
+				play.Do("tap Item001(Clone)/BG/ButtonDetail");
+				Ready(play, "ItemDetail");
+				play.Do("tap Button/ButtonBuy");
 				Ready(play, "shopFinish");
 				Assert.Equal(ShopText("Label", "finish").Replace("<name>", ""), Label(play, "window/Label/LabelINFO"));
 				Assert.Single(Asked(play, "shop/androidverify"));

@@ -237,6 +237,52 @@ public class WorkshopTests
 		}
 	}
 
+	private static string Tutorial(string field)
+	{
+		return Message("Panel_Tutorial01", "Message", field);
+	}
+
+	[Fact]
+	public void AfterTheFirstRunTheWorkshopAndDressUpTutorialsMakeTheSweaterAndPutItOn()
+	{
+		// The first playable tutorial done, the workshop and dress-up ones not, nothing to wear yet.
+		string get = Answer("player/get", json =>
+		{
+			json["tutorial_list"].AsObject().Remove("1");
+			json["tutorial_list"].AsObject().Remove("2");
+			json["equipment_list"] = new JsonObject();
+		});
+		string save = Directory.CreateTempSubdirectory("game-save").FullName;
+		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"}");
+		using (Play play = new Play(save))
+		{
+			play.Session.Server.SetAnswer("player/get", get);
+			Assert.True(play.WaitFor(() => ViewIsOpen("title")), play.Show());
+			play.Do("tap Anchor_Center/start");
+			Assert.True(play.WaitFor(() => play.Session.Find("downloadconf/ButtonYes") != null), play.Show());
+			play.Do("tap downloadconf/ButtonYes");
+
+			// Home opens the workshop: the tutorial's lines, then only MAKE can be pressed.
+			Assert.True(play.WaitFor(() => LabelText(play, "cutin/tutorial_cutin_text") == Tutorial("info25") && ViewIsOpen("workshopMain"), 30f), play.Show());
+			OpenView(play, "tap ButtonStart", "workshopPrep");
+			Assert.Equal(Tutorial("info26"), LabelText(play, "cutin/tutorial_cutin_text"));
+			OpenView(play, "tap ButtonSTART", "workshopResult");
+			OpenView(play, "tap Common/Anchor_Center/window/ButtonNext", "workshopNewRecipe");
+			play.Do("tap NewRecipe/Anchor_Center/window/ButtonNext");
+
+			// Home again, now the closet: with nothing to wear it makes the sweater first.
+			for (int i = 0; i < 20; i++) { play.Do("wait 0.5"); sysViewLayer l = ManagerBase.current.viewController.GetCurrentLayer(); Console.WriteLine(Application.loadedLevelName + " " + (l == null ? "-" : l.GetId() + ":" + l.views[0].state.GetCurrentStateName()) + " | " + LabelText(play, "cutin/tutorial_cutin_text")); }
+			Assert.True(play.WaitFor(() => LabelText(play, "cutin/tutorial_cutin_text") == Tutorial("info29") && ViewIsOpen("equipView"), 60f), play.Show());
+			play.Do("tap Grid/Equip_002");
+			Assert.True(play.WaitFor(() => Session.ViewStack().Contains("systemNotification"), 60f), play.Show());
+
+			Assert.Equal(2, Sent(play, "equip/create").Count(c => (string)Body(c)["recipes_id"] == "Recipe_00000"));
+			Assert.Equal(new[] { 1, 2 }, Sent(play, "tutorial/set").Select(t => (int)Body(t)["step"]).ToArray());
+			Assert.Equal("Equip_002", (string)Body(Sent(play, "equip/set").Single())["equipment"]["body"]);
+			Assert.True(appUserParam.current.IsDoneTutorial(appUserParam.TutotialStep.PLAYABLE_EQUIP));
+		}
+	}
+
 	// ---- Job 16: my room ----
 
 	[Fact]
