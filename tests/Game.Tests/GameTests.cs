@@ -71,10 +71,18 @@ public class GameTests
 		return play;
 	}
 
+	/// <summary>ISLAND opens the last area reached; the arrow goes back to the first one.</summary>
+	private static void OpenFirstArea(Play play)
+	{
+		OpenView(play, "tap IslandMode/Button", "homeStageSelect");
+		play.Do("tap Button_arrow/Page_Previous");
+		play.Do("wait 1");
+	}
+
 	/// <summary>ISLAND, stage STAGE of the first area, START: the Game scene plays it.</summary>
 	private static void StartStage(Play play, int stage)
 	{
-		OpenView(play, "tap IslandMode/Button", "homeStageSelect");
+		OpenFirstArea(play);
 		OpenView(play, "tap StageIcon/button_item_" + stage.ToString("00") + "/Active", "homeStagePreparation");
 		play.Do("tap ButtonSTART");
 		Assert.True(play.WaitFor(() => Playing(), 30f), play.Show());
@@ -86,7 +94,7 @@ public class GameTests
 		using (Play play = StartAtHome())
 		{
 			int stamina = appUserParam.current.Stamina;
-			OpenView(play, "tap IslandMode/Button", "homeStageSelect");
+			OpenFirstArea(play);
 			appStageParam.AreaData area = appStageParam.GetAreaData("100000");
 			Assert.Equal(area.GetName(), LabelText(play, "Grid/IslandItem(100000)/StageName"));
 
@@ -112,7 +120,7 @@ public class GameTests
 		{
 			int stamina = appUserParam.current.Stamina;
 			play.Session.Server.SetAnswer("island/start", "{\"status_code\":469}");
-			OpenView(play, "tap IslandMode/Button", "homeStageSelect");
+			OpenFirstArea(play);
 			OpenView(play, "tap StageIcon/button_item_01/Active", "homeStagePreparation");
 			play.Do("tap ButtonSTART");
 			Assert.True(play.WaitFor(() => play.Session.Find("check/ButtonOK") != null, 5f), play.Show());
@@ -292,7 +300,7 @@ public class GameTests
 	{
 		using (Play play = StartAtHome(((int)appUserParam.TutotialStep.DIALOG_ISLAND_MODE).ToString()))
 		{
-			OpenView(play, "tap IslandMode/Button", "homeStageSelect");
+			OpenFirstArea(play);
 			OpenView(play, "tap StageIcon/button_item_01/Active", "homeStagePreparation");
 			OpenView(play, "tap ButtonSTART", "tips", 30f);
 			Assert.False(Playing());

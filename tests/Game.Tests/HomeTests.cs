@@ -183,7 +183,7 @@ public class HomeTests
 			Assert.Equal(0, StaminaIcons(play));
 			OpenView(play, "tap StaminaWindow/Button_Add", "addStamina");
 			appItemParam.ItemData drink = appItemParam.GetItemData("Item_161");
-			Assert.Equal(Message("Panel_Home", "Label", "info00").Replace("<name>", drink.GetName()), LabelText(play, "window/Label/LabelINFO"));
+			Assert.Equal(string.Format(Message("Panel_Home", "Label", "info00").Replace("<name>", drink.GetName()), 4), LabelText(play, "window/Label/LabelINFO"));
 
 			OpenView(play, "tap ButtonTriple/btn_YES", "homeMain");
 			Assert.Equal("stamina/recovery {\"item_id\":\"Item_161\"}", Sent(play, "stamina/recovery").Single());

@@ -192,12 +192,23 @@ public class WorkshopTests
 	}
 
 	[Fact]
-	public void FindingAMaterialNamesTheFirstStageThatDropsItAndYesOpensThatStagesPreparation()
+	public void FindingAMaterialOffersTheShopForAShopItemElseTheFirstStageThatDropsItAndItsPreparation()
 	{
-		// The last island played is 100000 (st01 and st02 run, st03 not yet).
-		string get = Answer("player/get", json => json["island_record_list"].AsObject().Remove("200000"));
+		// The last island played is 100000 (st01 and st02 run, st03 not yet); the hat +3's recipe
+		// (Recipe_00003) needs a drop (Item_205, a yellow item: the shop's).
+		string get = Answer("player/get", json =>
+		{
+			json["island_record_list"].AsObject().Remove("200000");
+			json["recipes_list"]["Recipe_00003"] = new JsonObject { ["id"] = "Recipe_00003" };
+		});
 		using (Play play = InWorkshop(("player/get", get)))
 		{
+			OpenView(play, "tap RecipeInfo(Recipe_00003)/Material/Item0003/Button", "workshopFind");
+			Assert.Equal(Message("Panel_Shop", "Star", "find"), LabelText(play, "window/Label/LabelINFO"));
+			OpenView(play, "tap ButtonDouble/btn_YES", "shopMain");
+			play.Do("wait 1");
+			OpenView(play, "tap Panel_HomeUI/ButtonBack", "workshopMain");
+
 			// Recipe_00000's flower (Item_201) drops on 100000 st01 first.
 			OpenView(play, "tap RecipeInfo(Recipe_00000)/Material/Item0002/Button", "workshopFind");
 			appStageParam.AreaData area = appStageParam.GetAreaData("100000");
@@ -251,6 +262,7 @@ public class WorkshopTests
 			json["tutorial_list"].AsObject().Remove("1");
 			json["tutorial_list"].AsObject().Remove("2");
 			json["equipment_list"] = new JsonObject();
+			json["equipment"] = new JsonObject { ["body"] = "", ["holding"] = "", ["face"] = "" };
 		});
 		string save = Directory.CreateTempSubdirectory("game-save").FullName;
 		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"}");
@@ -271,7 +283,6 @@ public class WorkshopTests
 			play.Do("tap NewRecipe/Anchor_Center/window/ButtonNext");
 
 			// Home again, now the closet: with nothing to wear it makes the sweater first.
-			for (int i = 0; i < 20; i++) { play.Do("wait 0.5"); sysViewLayer l = ManagerBase.current.viewController.GetCurrentLayer(); Console.WriteLine(Application.loadedLevelName + " " + (l == null ? "-" : l.GetId() + ":" + l.views[0].state.GetCurrentStateName()) + " | " + LabelText(play, "cutin/tutorial_cutin_text")); }
 			Assert.True(play.WaitFor(() => LabelText(play, "cutin/tutorial_cutin_text") == Tutorial("info29") && ViewIsOpen("equipView"), 60f), play.Show());
 			play.Do("tap Grid/Equip_002");
 			Assert.True(play.WaitFor(() => Session.ViewStack().Contains("systemNotification"), 60f), play.Show());
