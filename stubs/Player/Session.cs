@@ -1,7 +1,8 @@
 // Stand-in for the Unity player: one run of the game. It starts the server stand-in (or uses
 // another server), points the game at it through the game's own settings, loads scene "Title"
 // and carries out the typed commands that stand in for the touch screen:
-//   tap PATH, type PATH TEXT (a UIInput; on a UISlider TEXT is the value 0 to 1 it is dragged to),
+//   tap PATH (`tap` alone touches the screen outside any button for one frame, as the runner's
+//   jump needs), type PATH TEXT (a UIInput; on a UISlider TEXT is the value 0 to 1 it is dragged to),
 //   wait SECONDS, key NAME (e.g. key Escape: the Android back key), show, quit.
 // A PATH is matched against the end of an active object's path. Time passes only in frames:
 // `wait` runs them, and each other command runs one after it.
@@ -78,7 +79,7 @@ namespace UnityPlayer
 			switch (words[0])
 			{
 				case "tap":
-					return words.Length < 2 ? "usage: tap PATH" : Tap(string.Join(" ", words.Skip(1)));
+					return Tap(string.Join(" ", words.Skip(1)));
 				case "type":
 					return words.Length < 3 ? "usage: type PATH TEXT" : Type(words[1], words[2]);
 				case "wait":
@@ -109,6 +110,14 @@ namespace UnityPlayer
 
 		public string Tap(string path)
 		{
+			if (path.Length == 0)
+			{
+				if (!UICamera.Press(null, true)) return "nothing to touch";
+				EngineHost.Step();
+				UICamera.Press(null, false);
+				EngineHost.Step();
+				return "";
+			}
 			GameObject go = Find(path);
 			if (go == null) return "no active object at " + path;
 			UICamera.Tap(go);
