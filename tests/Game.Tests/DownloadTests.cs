@@ -1,9 +1,3 @@
-using System.Text;
-using System.Text.Json;
-using UnityEngine;
-using UnityPlayer;
-using Xunit;
-
 // Job 4, resource download (appResources / sysResources): the download lists, the "downloadconf"
 // confirmation, fetching what is missing or changed (MD5), and the messages and master data read
 // from the downloaded packs.
@@ -19,10 +13,7 @@ public class DownloadTests
 	/// </summary>
 	private static string ReturningSave()
 	{
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"),
-			"{\"UUID\":\"0f3c2a9e-5b1d-4c7e-9a42-7d1e8b6c3f10\",\"LANGUAGE\":0,\"DONE_TUTORIAL_0\":1,\"DONE_TUTORIAL_1\":1,\"DONE_TUTORIAL_2\":1}");
-		return save;
+		return Play.SaveWith("0f3c2a9e-5b1d-4c7e-9a42-7d1e8b6c3f10", ",\"LANGUAGE\":0,\"DONE_TUTORIAL_0\":1,\"DONE_TUTORIAL_1\":1,\"DONE_TUTORIAL_2\":1");
 	}
 
 	/// <summary>Where the game keeps a downloaded file (under its cipher name).</summary>

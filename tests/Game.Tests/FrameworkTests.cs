@@ -1,7 +1,4 @@
 using System.Collections;
-using System.Text;
-using UnityEngine;
-using Xunit;
 
 // The framework rules the jobs rest on: state changes, event routing, tasks, and the data helpers.
 public class FrameworkTests

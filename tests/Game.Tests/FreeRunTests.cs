@@ -1,77 +1,22 @@
-using System.Text.Json.Nodes;
-using UnityEngine;
-using UnityPlayer;
-using Xunit;
-
 // Job 18: free run (appFreeMainView, /api/freerun/start, the Game scene's chapters and warp zones,
 // /api/freerun/result), the weekly ranking (appWeeklyRankingView, its reward table) and the weekly
 // result rewards shown on entering Home.
 public class FreeRunTests
 {
-	private static readonly string API = Path.Combine(Session.FindRoot(), "stubs", "GameServer", "api");
-
-	/// <summary>The top view is ID and takes input.</summary>
-	private static bool ViewIsOpen(string id)
-	{
-		sysViewLayer layer = ManagerBase.current != null ? ManagerBase.current.viewController.GetCurrentLayer() : null;
-		return layer != null && layer.GetId() == id && layer.isOpened && layer.GetView(id).isMainState;
-	}
-
-	private static void OpenView(Play play, string command, string id, float seconds = 10f)
-	{
-		play.Do(command);
-		Assert.True(play.WaitFor(() => ViewIsOpen(id), seconds), command + " -> " + id + "\n" + play.Show());
-	}
-
-	private static string LabelText(Play play, string path)
-	{
-		GameObject go = play.Session.Find(path);
-		return go != null ? go.GetComponent<UILabel>().text : null;
-	}
-
 	/// <summary>The body of the last call of API (null: not called).</summary>
 	private static JsonObject Sent(Play play, string api)
 	{
-		string call = play.Session.Server.Asked().LastOrDefault(a => a == api || a.StartsWith(api + " "));
-		return call == null ? null : (call.Length > api.Length ? JsonNode.Parse(call.Substring(api.Length + 1)).AsObject() : new JsonObject());
-	}
-
-	private static int Calls(Play play, string api)
-	{
-		return play.Session.Server.Asked().Count(a => a == api || a.StartsWith(api + " "));
-	}
-
-	/// <summary>The server's player/get with CHANGE applied.</summary>
-	private static string PlayerGet(Action<JsonObject> change)
-	{
-		JsonObject get = JsonNode.Parse(File.ReadAllText(Path.Combine(API, "player", "get.json"))).AsObject();
-		change(get);
-		return get.ToJsonString();
+		return Bodies(play, api).LastOrDefault();
 	}
 
 	/// <summary>A returning player (saved UUID) at the title, the server answering as its files say
 	/// except for the answers given.</summary>
 	private static Play ReturningPlayer(params (string api, string json)[] answers)
 	{
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"3b9d2f4e-8a1c-4e6b-b5d7-0c2e4f6a8b1d\"}");
-		Play play = new Play(save);
-		foreach ((string api, string json) in answers)
-		{
-			play.Session.Server.SetAnswer(api, json);
-		}
+		Play play = Play.Returning("3b9d2f4e-8a1c-4e6b-b5d7-0c2e4f6a8b1d", "", answers);
 		Assert.True(play.WaitFor(() => ViewIsOpen("title")), play.Show());
 		play.Do("wait 1");
 		return play;
-	}
-
-	/// <summary>START, the download, the news; then the Home entry chain up to the weekly result.</summary>
-	private static void EnterHome(Play play)
-	{
-		play.Do("tap Anchor_Center/start");
-		Assert.True(play.WaitFor(() => play.Session.Find("downloadconf/ButtonYes") != null), play.Show());
-		OpenView(play, "tap downloadconf/ButtonYes", "systemNotification", 30f);
-		play.Do("tap BG/Button/Ok");
 	}
 
 	/// <summary>Closes what the Home entry chain shows (weekly result rewards, presents, the day's
@@ -184,7 +129,7 @@ public class FreeRunTests
 			AtHome(play);
 			OpenView(play, "tap FreeRunMode/Button", "homeFreeRun");
 			OpenView(play, "tap ButtonFreeRun/ButtonWeeklyRanking", "weeklyRanking");
-			Assert.Equal(1, Calls(play, "ranking/list"));
+			Assert.Single(Asked(play, "ranking/list"));
 			// Score tab, players near me: Ken (rank 2) and me; the one above me is Ken.
 			Assert.Equal("28,400", LabelText(play, "BestScore/Label01"));
 			Assert.Equal("Ken", LabelText(play, "Grid/List000/bg/Info/AppName"));
@@ -241,13 +186,13 @@ public class FreeRunTests
 	public void WeeklyRewardsWithoutItemsStillOpen()
 	{
 		// Last week's distance ranking gave no items, and the score ranking gave nothing (rank 0).
-		string get = PlayerGet(g =>
+		string get = Answer("player/get", g =>
 		{
 			g["ranking_result_info"]["ranking_weekly_total_mileage"].AsObject().Remove("item");
 			g["ranking_result_info"]["ranking_weekly_high_score"]["rank"] = 0;
 		});
 		// This week's first reward band has no item list.
-		JsonObject list = JsonNode.Parse(File.ReadAllText(Path.Combine(API, "ranking", "list.json"))).AsObject();
+		JsonObject list = ServerFile("ranking/list");
 		list["ranking_weekly_high_score"]["reward"][0].AsObject().Remove("item_list");
 		using (Play play = ReturningPlayer(("player/get", get), ("ranking/list", list.ToJsonString())))
 		{
@@ -272,7 +217,7 @@ public class FreeRunTests
 	[Fact]
 	public void FreeRunNeedsStaminaAndKeepsTheFormsPicked()
 	{
-		string get = PlayerGet(g => g["stamina_info"]["stamina"] = 0);
+		string get = Answer("player/get", g => g["stamina_info"]["stamina"] = 0);
 		using (Play play = ReturningPlayer(("player/get", get)))
 		{
 			AtHome(play);
@@ -281,7 +226,7 @@ public class FreeRunTests
 			play.Do("tap ButtonFreeRun/ButtonSTART");
 			play.Do("wait 2");
 			// No start: the stamina offer opens instead, and the form is kept for the next visit.
-			Assert.Equal(0, Calls(play, "freerun/start"));
+			Assert.Empty(Asked(play, "freerun/start"));
 			Assert.Equal("addStamina", ManagerBase.current.viewController.GetCurrentLayer().GetId());
 			Assert.Equal(Player.TransformType.WALK, appUserParam.current.GetUseTransform(0));
 		}
@@ -296,7 +241,7 @@ public class FreeRunTests
 			StartFreeRun(play);
 			OpenView(play, "tap Panel_Main/ButtonPause", "gameMenu");
 			play.Do("tap Button_Group/05");
-			Assert.True(play.WaitFor(() => Calls(play, "freerun/start") == 2), play.Show());
+			Assert.True(play.WaitFor(() => Asked(play, "freerun/start").Length == 2), play.Show());
 			Assert.Equal(1, (int)Sent(play, "freerun/start")["item_list"]["Item_100"]["num"]);
 			Assert.True(play.WaitFor(() => GameState("play"), 30f), play.Show());
 			Assert.Equal("free_01", Common.Instance.valueList.GetFieldString("stage"));
@@ -315,7 +260,7 @@ public class FreeRunTests
 			OpenView(play, "wait 5", "gameContinue");
 			play.Do("tap Button/Continue");
 			Assert.True(play.WaitFor(() => GameState("play"), 20f), play.Show());
-			Assert.Equal(1, Calls(play, "freerun/continue"));
+			Assert.Single(Asked(play, "freerun/continue"));
 			Assert.Equal(1, GameManager.Instance.ContinueCount);
 
 			play.Session.Server.SetAnswer("freerun/continue", "{\"status_code\":463,\"reason_phrase\":\"Short\"}");

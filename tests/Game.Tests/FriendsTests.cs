@@ -1,10 +1,3 @@
-using System.Net.Http;
-using System.Text;
-using System.Text.Json.Nodes;
-using UnityEngine;
-using UnityPlayer;
-using Xunit;
-
 // Job 17: the friends' screens, with the Facebook SDK stand-in's friends (Mika, Ken and Yui play,
 // Sora does not): sending stamina from the Home entry chain (appFBSendStaminaView), asking for
 // stamina from the add-stamina menu (appFBSendStaminaRequestView), the inbox (appFBReceiveStaminaView),
@@ -15,7 +8,6 @@ public class FriendsTests : IDisposable
 {
 	private const string UUID = "2a7f4c1e-9b3d-4e8a-b6c2-5d1f0e9a3c47";
 	private const string MIKA = "100000000000002", KEN = "100000000000003", YUI = "100000000000004", SORA = "100000000000005";
-	private static readonly string API = Path.Combine(Session.FindRoot(), "stubs", "GameServer", "api");
 
 	public FriendsTests()
 	{
@@ -27,50 +19,12 @@ public class FriendsTests : IDisposable
 		FB.Logout();
 	}
 
-	private static bool ViewIsOpen(string id)
-	{
-		sysViewLayer layer = ManagerBase.current != null ? ManagerBase.current.viewController.GetCurrentLayer() : null;
-		return layer != null && layer.GetId() == id && layer.isOpened && layer.GetView(id).isMainState;
-	}
-
-	private static void OpenView(Play play, string command, string id, float seconds = 10f)
-	{
-		play.Do(command);
-		Assert.True(play.WaitFor(() => ViewIsOpen(id), seconds), command + " -> " + id + "\n" + play.Show());
-	}
-
 	/// <summary>Waits for the view ID to take input, then taps BUTTON.</summary>
 	private static void TapOn(Play play, string id, string button)
 	{
 		Assert.True(play.WaitFor(() => ViewIsOpen(id)), id + "\n" + play.Show());
 		play.Do("wait 0.2");
 		play.Do("tap " + button);
-	}
-
-	private static string LabelText(Play play, string path)
-	{
-		GameObject go = play.Session.Find(path);
-		return go != null ? go.GetComponent<UILabel>().text : null;
-	}
-
-	/// <summary>The bodies of the calls of API so far.</summary>
-	private static JsonObject[] Sent(Play play, string api)
-	{
-		return play.Session.Server.Asked().Where(a => a == api || a.StartsWith(api + " "))
-			.Select(a => a.Length > api.Length ? JsonNode.Parse(a.Substring(api.Length + 1)).AsObject() : new JsonObject()).ToArray();
-	}
-
-	private static string Message(string array, string set, string field)
-	{
-		return appMessageParam.GetMessageArray(appMessageParam.Category.UI, array).GetString(set, field);
-	}
-
-	/// <summary>The server's ANSWER file with CHANGE applied.</summary>
-	private static string Answer(string api, Action<JsonObject> change)
-	{
-		JsonObject json = JsonNode.Parse(File.ReadAllText(Path.Combine(API, api + ".json"))).AsObject();
-		change(json);
-		return json.ToJsonString();
 	}
 
 	/// <summary>The names on the rows of the friend list (appFBFriendListView), in order.</summary>
@@ -88,13 +42,7 @@ public class FriendsTests : IDisposable
 	/// the server answering as its files say except for the answers given.</summary>
 	private static Play Linked(params (string api, string json)[] answers)
 	{
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"}");
-		Play play = new Play(save);
-		foreach ((string api, string json) in answers)
-		{
-			play.Session.Server.SetAnswer(api, json);
-		}
+		Play play = Play.Returning(UUID, "", answers);
 		TapOn(play, "title", "Facebook/ButtonFaceBook_IN");
 		TapOn(play, "popup", "ButtonDouble/btn_YES");
 		TapOn(play, "popup_check_override", "ButtonDouble/btn_YES");
@@ -102,15 +50,6 @@ public class FriendsTests : IDisposable
 		Assert.True(play.WaitFor(() => ViewIsOpen("title")), play.Show());
 		Assert.True(appUserParam.current.IsFacebookLinked());
 		return play;
-	}
-
-	/// <summary>START, the download, the news: the Home entry chain begins.</summary>
-	private static void EnterHome(Play play)
-	{
-		play.Do("tap Anchor_Center/start");
-		Assert.True(play.WaitFor(() => play.Session.Find("downloadconf/ButtonYes") != null), play.Show());
-		OpenView(play, "tap downloadconf/ButtonYes", "systemNotification", 30f);
-		play.Do("tap BG/Button/Ok");
 	}
 
 	/// <summary>Closes what the Home entry chain shows until Home takes input (or, with
@@ -161,7 +100,7 @@ public class FriendsTests : IDisposable
 			Assert.Null(play.Session.Find("Item001/checkmark"));
 			play.Do("tap Button/send");
 			TapOn(play, "popup", "ButtonOne/btn_YES");
-			Assert.Equal("{\"send_list\":[{\"facebook_id\":\"" + MIKA + "\"},{\"facebook_id\":\"" + YUI + "\"}]}", Sent(play, "stamina/send").Single().ToJsonString());
+			Assert.Equal("{\"send_list\":[{\"facebook_id\":\"" + MIKA + "\"},{\"facebook_id\":\"" + YUI + "\"}]}", Bodies(play, "stamina/send").Single().ToJsonString());
 			Assert.True(appUserParam.current.CheckStaminaSendStatus());
 			// The chain goes on to Home.
 			CloseEntryChain(play);
@@ -178,7 +117,7 @@ public class FriendsTests : IDisposable
 			Assert.Equal(Message("Common", "Button", "begging"), LabelText(play, "btn_ONEDARI/canSend/label"));
 			play.Do("tap ButtonTriple/btn_ONEDARI");
 			Assert.True(play.WaitFor(() => ViewIsOpen("SendFriendList")), play.Show());
-			Assert.Single(Sent(play, "stamina/begginglistinfo"));
+			Assert.Single(Bodies(play, "stamina/begginglistinfo"));
 			Assert.Equal(Message("Panel_Stamina", "Label", "window02"), LabelText(play, "Window/Title"));
 			// Friends never asked first; Ken, asked on 2025-06-02, last.
 			Assert.Equal(new[] { "Mika", "Yui", "Ken" }, FriendRows(play));
@@ -187,7 +126,7 @@ public class FriendsTests : IDisposable
 			play.Do("tap Button/send");
 			Assert.True(play.WaitFor(() => ViewIsOpen("popup_FbSendStaminaReqNotice")), play.Show());
 			Assert.Equal(Message("Common", "Popup", "info04"), LabelText(play, "window/Label/LabelINFO"));
-			Assert.Equal("{\"request_list\":[\"" + YUI + "\",\"" + KEN + "\"]}", Sent(play, "stamina/begging").Single().ToJsonString());
+			Assert.Equal("{\"request_list\":[\"" + YUI + "\",\"" + KEN + "\"]}", Bodies(play, "stamina/begging").Single().ToJsonString());
 			TapOn(play, "popup_FbSendStaminaReqNotice", "ButtonOne/btn_YES");
 			Assert.True(play.WaitFor(() => ViewIsOpen("homeMain")), play.Show());
 		}
@@ -207,19 +146,19 @@ public class FriendsTests : IDisposable
 			play.Do("tap Grid/Item_Dummy01(Clone)/Button");
 			Assert.True(play.WaitFor(() => ViewIsOpen("ReceivePopup")), play.Show());
 			Assert.Equal(Message("Common", "Popup", "info06"), LabelText(play, "window/Label/LabelINFO"));
-			Assert.Equal("{\"send_list\":[{\"facebook_id\":\"" + KEN + "\",\"log_no\":1002}]}", Sent(play, "stamina/send").Single().ToJsonString());
+			Assert.Equal("{\"send_list\":[{\"facebook_id\":\"" + KEN + "\",\"log_no\":1002}]}", Bodies(play, "stamina/send").Single().ToJsonString());
 
 			// Answered, the inbox holds only Mika's stamina.
 			play.Session.Server.SetAnswer("stamina/inbox", Answer("stamina/inbox", inbox => inbox["begging_list"] = new JsonArray()));
 			TapOn(play, "ReceivePopup", "ButtonOne/btn_YES");
-			Assert.True(play.WaitFor(() => ViewIsOpen("receiveStamina") && Sent(play, "stamina/inbox").Length == 2), play.Show());
+			Assert.True(play.WaitFor(() => ViewIsOpen("receiveStamina") && Bodies(play, "stamina/inbox").Length == 2), play.Show());
 			Assert.Equal(Message("Panel_Inbox", "Label", "info01").Replace("<name>", "Mika"), LabelText(play, "Grid/Item_Dummy01(Clone)/Labe"));
 			Assert.Equal(Message("Panel_Inbox", "Button", "info00"), LabelText(play, "Grid/Item_Dummy01(Clone)/Button/Sprite/Label"));
 
 			play.Do("tap Grid/Item_Dummy01(Clone)/Button");
 			Assert.True(play.WaitFor(() => ViewIsOpen("ReceivePopup")), play.Show());
 			Assert.Equal(Message("Common", "Popup", "info05"), LabelText(play, "window/Label/LabelINFO"));
-			Assert.Equal("{\"receive_list\":[{\"facebook_id\":\"" + MIKA + "\",\"log_no\":1001}]}", Sent(play, "stamina/receive").Single().ToJsonString());
+			Assert.Equal("{\"receive_list\":[{\"facebook_id\":\"" + MIKA + "\",\"log_no\":1001}]}", Bodies(play, "stamina/receive").Single().ToJsonString());
 			// stamina/receive: 4 of 5, and the inbox it carries holds Ken's plea again.
 			Assert.Equal(4, appUserParam.current.Stamina);
 			TapOn(play, "ReceivePopup", "ButtonOne/btn_YES");
@@ -243,7 +182,7 @@ public class FriendsTests : IDisposable
 			OpenView(play, "tap BG_Right/Invite_button", "FBappRequest");
 			TapOn(play, "sendNoticepopup", "ButtonOne/btn_YES");
 			// The invite dialog's pick: the friend who does not play.
-			Assert.Equal("{\"invitation_list\":[\"" + SORA + "\"]}", Sent(play, "player/invitation").Single().ToJsonString());
+			Assert.Equal("{\"invitation_list\":[\"" + SORA + "\"]}", Bodies(play, "player/invitation").Single().ToJsonString());
 			Assert.True(play.WaitFor(() => ViewIsOpen("ranking")), play.Show());
 			play.Do("wait 0.5");
 			// Drawn again, not added to.
@@ -276,9 +215,7 @@ public class FriendsTests : IDisposable
 	[Fact]
 	public void ThePlayerSignedOutLogsInFromTheRankingAndSeesItDrawn()
 	{
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"}");
-		using (Play play = new Play(save))
+		using (Play play = Play.Returning(UUID))
 		{
 			Assert.True(play.WaitFor(() => ViewIsOpen("title")), play.Show());
 			EnterHome(play);
@@ -299,9 +236,7 @@ public class FriendsTests : IDisposable
 	[Fact]
 	public void ThePlayerSignedOutConnectsFromTheInboxAndSeesIt()
 	{
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"}");
-		using (Play play = new Play(save))
+		using (Play play = Play.Returning(UUID))
 		{
 			Assert.True(play.WaitFor(() => ViewIsOpen("title")), play.Show());
 			EnterHome(play);
@@ -312,7 +247,7 @@ public class FriendsTests : IDisposable
 			TapOn(play, "popup2", "ButtonOne/btn_YES");
 			Assert.True(play.WaitFor(() => ViewIsOpen("receiveStamina")), play.Show());
 			Assert.True(appUserParam.current.IsFacebookLinked());
-			Assert.Single(Sent(play, "player/facebook"));
+			Assert.Single(Bodies(play, "player/facebook"));
 			Assert.Equal(Message("Panel_Inbox", "Label", "info03").Replace("<name>", "Ken"), LabelText(play, "Grid/Item_Dummy01(Clone)/Labe"));
 		}
 	}

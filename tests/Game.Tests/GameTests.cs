@@ -1,9 +1,3 @@
-using System.Text.Json;
-using System.Text.Json.Nodes;
-using UnityEngine;
-using UnityPlayer;
-using Xunit;
-
 // The Game scene (GameManager): island stage select and preparation (job 19), playing a stage to
 // the goal or a fall, the pause and continue menus and the result chain (job 20), the first
 // playable tutorial and the tips (job 21). What the engine would deliver from physics (a fall)
@@ -11,25 +5,6 @@ using Xunit;
 public class GameTests
 {
 	private const string UUID = "7c1e9a20-3b4d-4f6a-8e2c-5d9b0a1f2e3c";
-
-	/// <summary>The top view is ID and takes input.</summary>
-	private static bool ViewIsOpen(string id)
-	{
-		sysViewLayer layer = ManagerBase.current != null ? ManagerBase.current.viewController.GetCurrentLayer() : null;
-		return layer != null && layer.GetId() == id && layer.isOpened && layer.GetView(id).isMainState;
-	}
-
-	private static void OpenView(Play play, string command, string id, float seconds = 10f)
-	{
-		play.Do(command);
-		Assert.True(play.WaitFor(() => ViewIsOpen(id), seconds), command + " -> " + id + "\n" + play.Show());
-	}
-
-	private static string LabelText(Play play, string path)
-	{
-		GameObject go = play.Session.Find(path);
-		return go != null ? go.GetComponent<UILabel>().text : null;
-	}
 
 	private static bool Playing()
 	{
@@ -46,15 +21,11 @@ public class GameTests
 	/// title, then every notice Home opens on entry closed.</summary>
 	private static Play StartAtHome(string notDoneTutorial = null)
 	{
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"}");
-		Play play = new Play(save);
+		Play play = Play.Returning(UUID);
 		if (notDoneTutorial != null)
 		{
 			// This player has not seen that tutorial step yet.
-			JsonObject get = JsonNode.Parse(File.ReadAllText(Path.Combine(Session.FindRoot(), "stubs", "GameServer", "api", "player", "get.json"))).AsObject();
-			get["tutorial_list"].AsObject().Remove(notDoneTutorial);
-			play.Session.Server.SetAnswer("player/get", get.ToJsonString());
+			play.Session.Server.SetAnswer("player/get", Answer("player/get", get => get["tutorial_list"].AsObject().Remove(notDoneTutorial)));
 		}
 		Assert.True(play.WaitFor(() => ViewIsOpen("title")), play.Show());
 		play.Do("wait 1");

@@ -1,8 +1,4 @@
 using System.Globalization;
-using System.Text.Json.Nodes;
-using UnityEngine;
-using UnityPlayer;
-using Xunit;
 
 // The Home scene (HomeManager, appHomeMainView and the HUD): the player's data, stamina and the menus
 // (job 8), adding stamina (job 9), news and presents (job 12), settings (job 13), the daily missions
@@ -11,26 +7,12 @@ using Xunit;
 public class HomeTests
 {
 	private const string UUID = "9e4b1c7a-6d2f-4a8e-b3c5-1f0a7d9e2b64";
-	private static readonly string API = Path.Combine(Session.FindRoot(), "stubs", "GameServer", "api");
-
-	private static bool ViewIsOpen(string id)
-	{
-		sysViewLayer layer = ManagerBase.current != null ? ManagerBase.current.viewController.GetCurrentLayer() : null;
-		return layer != null && layer.GetId() == id && layer.isOpened && layer.GetView(id).isMainState;
-	}
 
 	private static void OpenView(Play play, string command, string id, float seconds = 10f)
 	{
-		play.Do(command);
-		Assert.True(play.WaitFor(() => ViewIsOpen(id), seconds), command + " -> " + id + "\n" + play.Show());
+		Helpers.OpenView(play, command, id, seconds);
 		// A moment, as a person takes: the HUD's back button comes back once the view takes input.
 		play.Do("wait 0.1");
-	}
-
-	private static string LabelText(Play play, string path)
-	{
-		GameObject go = play.Session.Find(path);
-		return go != null ? go.GetComponent<UILabel>().text : null;
 	}
 
 	private static bool Active(Play play, string path)
@@ -38,35 +20,11 @@ public class HomeTests
 		return play.Session.Find(path) != null;
 	}
 
-	private static string[] Sent(Play play, string api)
-	{
-		return play.Session.Server.Asked().Where(a => a == api || a.StartsWith(api + " ")).ToArray();
-	}
-
-	private static string Message(string array, string sub, string field)
-	{
-		return appMessageParam.GetMessageArray(appMessageParam.Category.UI, array).GetString(sub, field);
-	}
-
-	/// <summary>The server's ANSWER file with CHANGE applied.</summary>
-	private static string Answer(string api, Action<JsonObject> change)
-	{
-		JsonObject json = JsonNode.Parse(File.ReadAllText(Path.Combine(API, api + ".json"))).AsObject();
-		change(json);
-		return json.ToJsonString();
-	}
-
 	/// <summary>A returning player at the title (PREFS: the saved prefs besides the UUID), the server
 	/// answering as its files say except for the answers given.</summary>
 	private static Play Title(string prefs = "", params (string api, string json)[] answers)
 	{
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"" + prefs + "}");
-		Play play = new Play(save);
-		foreach ((string api, string json) in answers)
-		{
-			play.Session.Server.SetAnswer(api, json);
-		}
+		Play play = Play.Returning(UUID, prefs, answers);
 		Assert.True(play.WaitFor(() => ViewIsOpen("title")), play.Show());
 		return play;
 	}
@@ -186,7 +144,7 @@ public class HomeTests
 			Assert.Equal(string.Format(Message("Panel_Home", "Label", "info00").Replace("<name>", drink.GetName()), 4), LabelText(play, "window/Label/LabelINFO"));
 
 			OpenView(play, "tap ButtonTriple/btn_YES", "homeMain");
-			Assert.Equal("stamina/recovery {\"item_id\":\"Item_161\"}", Sent(play, "stamina/recovery").Single());
+			Assert.Equal("stamina/recovery {\"item_id\":\"Item_161\"}", Asked(play, "stamina/recovery").Single());
 			// stamina/recovery: full, one drink left.
 			Assert.Equal(5, StaminaIcons(play));
 			Assert.True(Active(play, "StaminaWindow/Max"));
@@ -205,7 +163,7 @@ public class HomeTests
 			Assert.Equal(Message("Panel_Home", "Label", "info01").Replace("<name>", drink.GetName()), LabelText(play, "window/Label/LabelINFO"));
 			play.Do("tap ButtonTriple/btn_YES");
 			Assert.True(play.WaitFor(() => Session.ViewStack().Last() == "shopMain"), play.Show());
-			Assert.Empty(Sent(play, "stamina/recovery"));
+			Assert.Empty(Asked(play, "stamina/recovery"));
 		}
 
 		using (Play play = AtHome())
@@ -214,7 +172,7 @@ public class HomeTests
 			play.Session.Server.SetAnswer("stamina/info", "{\"stamina_info\":{\"stamina\":1,\"stamina_max\":5,\"next_recovery_time\":300}}");
 			EngineHost.SendApplicationPause(true);
 			EngineHost.SendApplicationPause(false);
-			Assert.True(play.WaitFor(() => Sent(play, "stamina/info").Length == 1 && StaminaIcons(play) == 1), play.Show());
+			Assert.True(play.WaitFor(() => Asked(play, "stamina/info").Length == 1 && StaminaIcons(play) == 1), play.Show());
 			Assert.Equal("05:00", LabelText(play, "StaminaWindow/Label"));
 		}
 	}
@@ -284,7 +242,7 @@ public class HomeTests
 			OpenView(play, "tap Grid/button05", "name");
 			play.Do("type UserName/Windows/TextBox Hero");
 			OpenView(play, "tap UserName/Button_Start", "systemSetting");
-			Assert.Equal("player/setname {\"nickname\":\"Hero\"}", Sent(play, "player/setname").Single());
+			Assert.Equal("player/setname {\"nickname\":\"Hero\"}", Asked(play, "player/setname").Single());
 			Assert.Equal("Hero", LabelText(play, "Panel_HomeUI/IDname"));
 		}
 	}
@@ -331,13 +289,13 @@ public class HomeTests
 		{
 			OpenView(play, "tap System/Button", "systemSetting");
 			OpenView(play, "tap Grid/button04", "systemBuyingHistory");
-			Assert.Single(Sent(play, "shop/history"));
+			Assert.Single(Asked(play, "shop/history"));
 			Assert.Equal(appItemParam.GetItemData("Item_161").GetName(), LabelText(play, "Grid/List000/BG/Info"));
 			Assert.Equal("$0.99", LabelText(play, "Grid/List000/BG/price"));
 			OpenView(play, "tap Panel_HomeUI/ButtonBack", "systemSetting");
 
 			OpenView(play, "tap Grid/button02", "systemNotification");
-			Assert.Equal(2, Sent(play, "master/news").Length);
+			Assert.Equal(2, Asked(play, "master/news").Length);
 			Assert.Equal("Welcome to the islands", LabelText(play, "Grid/News000/text"));
 			OpenView(play, "tap Panel_NewsList(Clone)/Anchor_TopCenter/Window/BG/Button/Ok", "present");
 			while (ViewIsOpen("present"))

@@ -1,9 +1,3 @@
-using System.Text.Json;
-using System.Text.Json.Nodes;
-using UnityEngine;
-using UnityPlayer;
-using Xunit;
-
 // The shop (appShopMainView and the views it opens): trading stars for an item (job 10) and buying
 // with money through the billing stand-in, which answers unpaid (job 11).
 public class ShopTests
@@ -13,12 +7,7 @@ public class ShopTests
 	/// <summary>A returning player (saved UUID) in the shop, opened with Home's SHOP button.</summary>
 	private static Play Shop(string save = null, Action<GameServer.Server> answers = null)
 	{
-		if (save == null)
-		{
-			save = Directory.CreateTempSubdirectory("game-save").FullName;
-			File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"}");
-		}
-		Play play = new Play(save);
+		Play play = new Play(save ?? Play.SaveWith(UUID));
 		if (answers != null)
 		{
 			answers(play.Session.Server);
@@ -44,19 +33,6 @@ public class ShopTests
 		return play;
 	}
 
-	/// <summary>Waits until the view on top is open and takes input.</summary>
-	private static void Ready(Play play, string id)
-	{
-		Assert.True(play.WaitFor(() => Top() == id && ManagerBase.current.viewController.GetCurrentLayer().GetView(id).isMainState), play.Show() + "\nASKED " + string.Join("\n", play.Session.Server.Asked()));
-		play.Do("wait 0.1");
-	}
-
-	private static string Top()
-	{
-		List<string> stack = Session.ViewStack();
-		return stack.Count > 0 ? stack[stack.Count - 1] : null;
-	}
-
 	private static string Label(Play play, string path)
 	{
 		GameObject go = play.Session.Find(path);
@@ -66,24 +42,14 @@ public class ShopTests
 
 	private static string ShopText(string sub, string field)
 	{
-		return appMessageParam.GetMessageArray(appMessageParam.Category.UI, "Panel_Shop").GetString(sub, field);
-	}
-
-	private static JsonObject Answer(string api)
-	{
-		return JsonNode.Parse(File.ReadAllText(Path.Combine(Session.FindRoot(), "stubs", "GameServer", "api", api + ".json"))).AsObject();
-	}
-
-	private static string[] Asked(Play play, string api)
-	{
-		return play.Session.Server.Asked().Where(a => a == api || a.StartsWith(api + " ")).ToArray();
+		return Message("Panel_Shop", sub, field);
 	}
 
 	[Fact]
 	public void TradingStarsGivesTheItemAndTheStarsTheServerAnswers()
 	{
-		JsonObject answer = Answer("shop/starpurchase");
-		string price = Answer("shop/list")["star_shop_list"]["1"]["need_star"].ToString();
+		JsonObject answer = ServerFile("shop/starpurchase");
+		string price = ServerFile("shop/list")["star_shop_list"]["1"]["need_star"].ToString();
 		using (Play play = Shop())
 		{
 			Ready(play, "shopMain");
@@ -115,7 +81,7 @@ public class ShopTests
 	[InlineData("Item_100", "max")]
 	public void StarTradeIsRefusedWhenStarsAreShortOrTheItemIsAtItsMaximum(string field, string message)
 	{
-		JsonObject player = Answer("player/get");
+		JsonObject player = ServerFile("player/get");
 		if (field == "star")
 		{
 			player["star"] = 9;
@@ -168,8 +134,7 @@ public class ShopTests
 	[Fact]
 	public void APaidReceiptLeftUnsettledIsSentAgainAtTheNextTitle()
 	{
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"}");
+		string save = Play.SaveWith(UUID);
 		string sent;
 		NativePlugin.TestAnswersPaid = true;
 		try
@@ -214,7 +179,7 @@ public class ShopTests
 		string verify = "{\"item_list\":{\"Item_161\":{\"num\":6}},\"recipes_list\":{},"
 			+ "\"ticket_list\":{\"ticket_000\":{\"valid_date\":\"" + DateTime.Now.AddDays(30).ToString("yyyy-MM-dd HH:mm:ss") + "\",\"login_dates\":0}}}";
 		// A player who holds no pass yet.
-		JsonObject player = Answer("player/get");
+		JsonObject player = ServerFile("player/get");
 		player["ticket_list"] = new JsonObject();
 		NativePlugin.TestAnswersPaid = true;
 		try

@@ -1,31 +1,7 @@
-using System.Text.Json;
-using UnityEngine;
-using UnityPlayer;
-using Xunit;
-
 // The start (Title scene): the first start (language, notices, rules, name entry, player/create,
 // the first tutorial), the returning start (player/get, Home) and the local save across a restart.
 public class StartTests
 {
-	/// <summary>The top view is ID and takes input.</summary>
-	private static bool ViewIsOpen(string id)
-	{
-		sysViewLayer layer = ManagerBase.current != null ? ManagerBase.current.viewController.GetCurrentLayer() : null;
-		return layer != null && layer.GetId() == id && layer.isOpened && layer.GetView(id).isMainState;
-	}
-
-	private static void OpenView(Play play, string command, string id)
-	{
-		play.Do(command);
-		Assert.True(play.WaitFor(() => ViewIsOpen(id), 10f), command + " -> " + id + "\n" + play.Show());
-	}
-
-	private static string LabelText(Play play, string path)
-	{
-		GameObject go = play.Session.Find(path);
-		return go != null ? go.GetComponent<UILabel>().text : null;
-	}
-
 	/// <summary>Taps START on the name view with NAME typed (null: nothing typed) and checks the refusal popup.</summary>
 	private static void NameIsRefused(Play play, string name, string errorId)
 	{
@@ -76,8 +52,7 @@ public class StartTests
 	[Fact]
 	public void ReturningStartFetchesThePlayerAndStartGoesHome()
 	{
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"5d0c6b1e-2f4a-4b8e-9c37-1a2b3c4d5e6f\"}");
+		string save = Play.SaveWith("5d0c6b1e-2f4a-4b8e-9c37-1a2b3c4d5e6f");
 		string getAnswer = File.ReadAllText(Path.Combine(Session.FindRoot(), "stubs", "GameServer", "api", "player", "get.json"));
 		long publicId = JsonDocument.Parse(getAnswer).RootElement.GetProperty("public_id").GetInt64();
 		using (Play play = new Play(save))

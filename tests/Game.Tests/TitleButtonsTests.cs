@@ -1,10 +1,3 @@
-using System.Net.Http;
-using System.Text;
-using System.Text.Json;
-using UnityEngine;
-using UnityPlayer;
-using Xunit;
-
 // The title screen's buttons (appTitleMainView): copy ID, Facebook link / unlink, data handoff.
 // The Facebook SDK stand-in keeps its session for the whole test run, so each test starts and
 // ends signed out unless it says otherwise.
@@ -25,9 +18,7 @@ public class TitleButtonsTests : IDisposable
 	/// <summary>A returning player (saved UUID) on the title screen.</summary>
 	private static Play Returning()
 	{
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"}");
-		Play play = new Play(save);
+		Play play = Play.Returning(UUID);
 		Ready(play, "title");
 		return play;
 	}
@@ -47,33 +38,14 @@ public class TitleButtonsTests : IDisposable
 		return play;
 	}
 
-	/// <summary>Waits until the view on top is open and takes input.</summary>
-	private static void Ready(Play play, string id)
-	{
-		Assert.True(play.WaitFor(() => Top() == id && ManagerBase.current.viewController.GetCurrentLayer().GetView(id).isMainState), play.Show());
-		play.Do("wait 0.1");
-	}
-
-	private static string Top()
-	{
-		List<string> stack = Session.ViewStack();
-		return stack.Count > 0 ? stack[stack.Count - 1] : null;
-	}
-
 	/// <summary>Waits for the popup layer ID on top, checks its message and taps one of its buttons.</summary>
 	private static void Answer(Play play, string layer, string set, string field, string button)
 	{
 		string text = Message(set, field);
-		Assert.True(play.WaitFor(() => Top() == layer && ManagerBase.current.viewController.GetCurrentLayer().isOpened && Label(play, "Anchor_Center/window/Label/LabelINFO") == text), text + "\n" + play.Show());
+		Assert.True(play.WaitFor(() => Top() == layer && ManagerBase.current.viewController.GetCurrentLayer().isOpened && LabelText(play, "Anchor_Center/window/Label/LabelINFO") == text), text + "\n" + play.Show());
 		// Popups closed just before are gone after their close time.
 		play.Do("wait 0.2");
 		play.Do("tap " + button);
-	}
-
-	private static string Label(Play play, string path)
-	{
-		GameObject go = play.Session.Find(path);
-		return go != null ? go.GetComponent<UILabel>().text : null;
 	}
 
 	private static string Message(string set, string field)
@@ -112,7 +84,7 @@ public class TitleButtonsTests : IDisposable
 		{
 			play.Do("tap Anchor_BottomRight/button_copy");
 			Assert.Equal(appUserParam.current.PublicId, Clipper.Text);
-			Assert.Equal("ID:" + Clipper.Text, Label(play, "Anchor_TopLeft/ID/ID"));
+			Assert.Equal("ID:" + Clipper.Text, LabelText(play, "Anchor_TopLeft/ID/ID"));
 			Assert.NotEqual("0", Clipper.Text);
 		}
 	}

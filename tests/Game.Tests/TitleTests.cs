@@ -1,17 +1,7 @@
-using System.Text.Json;
-using UnityEngine;
-using UnityPlayer;
-using Xunit;
-
 // The Title scene (TitleManager): the boot chain to the first screen.
 public class TitleTests
 {
-	private static string LabelText(Play play, string path)
-	{
-		GameObject go = play.Session.Find(path);
-		return go != null ? go.GetComponent<UILabel>().text : null;
-	}
-
+	// Looser than Helpers.ViewIsOpen: opened is enough, the main state is not awaited.
 	private static bool ViewIsOpen(string id)
 	{
 		sysViewLayer layer = ManagerBase.current != null ? ManagerBase.current.viewController.GetCurrentLayer() : null;
@@ -32,8 +22,7 @@ public class TitleTests
 			Assert.Equal(english, LabelText(play, "SelectWindow/BG/Label"));
 		}
 
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"0f3c2a9e-5b1d-4c7e-9a42-7d1e8b6c3f10\"}");
+		string save = Play.SaveWith("0f3c2a9e-5b1d-4c7e-9a42-7d1e8b6c3f10");
 		using (Play play = new Play(save))
 		{
 			play.Do("wait 3");

@@ -1,8 +1,3 @@
-using System.Text.Json.Nodes;
-using UnityEngine;
-using UnityPlayer;
-using Xunit;
-
 // The workshop (job 15: recipes, materials and rate items, /api/equip/create, the result, new
 // recipes, finding a material) and my room (job 16: dress up and /api/equip/set, the item list,
 // the forms, the play record). Each starts as a returning player: a saved UUID, the title, START,
@@ -10,7 +5,6 @@ using Xunit;
 public class WorkshopTests
 {
 	private const string UUID = "5d1e7c3a-2b9f-4e6a-8c0d-3f7b1a9e4c26";
-	private static readonly string API = Path.Combine(Session.FindRoot(), "stubs", "GameServer", "api");
 
 	// The buttons that close what Home opens on entry (news, weekly results, presents, missions).
 	private static readonly string[] ENTRY_CLOSE = new string[]
@@ -32,30 +26,6 @@ public class WorkshopTests
 		Assert.True(play.WaitFor(() => ViewIsOpen(id), seconds), command + " -> " + id + "\n" + play.Show());
 	}
 
-	private static string LabelText(Play play, string path)
-	{
-		GameObject go = play.Session.Find(path);
-		return go != null ? go.GetComponent<UILabel>().text : null;
-	}
-
-	private static string Message(string array, string sub, string field)
-	{
-		return appMessageParam.GetMessageArray(appMessageParam.Category.UI, array).GetString(sub, field);
-	}
-
-	private static string[] Sent(Play play, string api)
-	{
-		return play.Session.Server.Asked().Where(a => a == api || a.StartsWith(api + " ")).ToArray();
-	}
-
-	/// <summary>The server's ANSWER file with CHANGE applied.</summary>
-	private static string Answer(string api, Action<JsonObject> change)
-	{
-		JsonObject json = JsonNode.Parse(File.ReadAllText(Path.Combine(API, api + ".json"))).AsObject();
-		change(json);
-		return json.ToJsonString();
-	}
-
 	private static JsonObject Body(string sent)
 	{
 		return JsonNode.Parse(sent.Substring(sent.IndexOf(' ') + 1)).AsObject();
@@ -65,13 +35,7 @@ public class WorkshopTests
 	/// files say except for the answers given.</summary>
 	private static Play AtHome(params (string api, string json)[] answers)
 	{
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"}");
-		Play play = new Play(save);
-		foreach ((string api, string json) in answers)
-		{
-			play.Session.Server.SetAnswer(api, json);
-		}
+		Play play = Play.Returning(UUID, "", answers);
 		Assert.True(play.WaitFor(() => ViewIsOpen("title")), play.Show());
 		play.Do("tap Anchor_Center/start");
 		Assert.True(play.WaitFor(() => play.Session.Find("downloadconf/ButtonYes") != null), play.Show());
@@ -116,7 +80,7 @@ public class WorkshopTests
 			int candy = appUserParam.current.MoneyCandy;
 
 			OpenView(play, "tap ButtonSTART", "workshopResult");
-			JsonObject create = Body(Sent(play, "equip/create").Single());
+			JsonObject create = Body(Asked(play, "equip/create").Single());
 			Assert.Equal("Recipe_00000", (string)create["recipes_id"]);
 			Assert.Equal(4, (int)create["item_list"]["Item_200"]["num"]);
 			Assert.Equal(2, (int)create["item_list"]["Item_201"]["num"]);
@@ -185,7 +149,7 @@ public class WorkshopTests
 			play.Do("tap ButtonSTART");
 			Assert.True(play.WaitFor(() => play.Session.Find("check/ButtonOK") != null), play.Show());
 			OpenView(play, "tap check/ButtonOK", "workshopMain");
-			Assert.Single(Sent(play, "equip/create"));
+			Assert.Single(Asked(play, "equip/create"));
 			Assert.Null(play.Session.Find("Panel_UFResult(Clone)/Common"));
 			Assert.True(play.WaitFor(() => Enabled(play, "PanelButtonStart/ButtonStart")), play.Show());
 		}
@@ -264,11 +228,8 @@ public class WorkshopTests
 			json["equipment_list"] = new JsonObject();
 			json["equipment"] = new JsonObject { ["body"] = "", ["holding"] = "", ["face"] = "" };
 		});
-		string save = Directory.CreateTempSubdirectory("game-save").FullName;
-		File.WriteAllText(Path.Combine(save, "playerprefs.json"), "{\"UUID\":\"" + UUID + "\"}");
-		using (Play play = new Play(save))
+		using (Play play = Play.Returning(UUID, "", ("player/get", get)))
 		{
-			play.Session.Server.SetAnswer("player/get", get);
 			Assert.True(play.WaitFor(() => ViewIsOpen("title")), play.Show());
 			play.Do("tap Anchor_Center/start");
 			Assert.True(play.WaitFor(() => play.Session.Find("downloadconf/ButtonYes") != null), play.Show());
@@ -287,9 +248,9 @@ public class WorkshopTests
 			play.Do("tap Grid/Equip_002");
 			Assert.True(play.WaitFor(() => Session.ViewStack().Contains("systemNotification"), 60f), play.Show());
 
-			Assert.Equal(2, Sent(play, "equip/create").Count(c => (string)Body(c)["recipes_id"] == "Recipe_00000"));
-			Assert.Equal(new[] { 1, 2 }, Sent(play, "tutorial/set").Select(t => (int)Body(t)["step"]).ToArray());
-			Assert.Equal("Equip_002", (string)Body(Sent(play, "equip/set").Single())["equipment"]["body"]);
+			Assert.Equal(2, Asked(play, "equip/create").Count(c => (string)Body(c)["recipes_id"] == "Recipe_00000"));
+			Assert.Equal(new[] { 1, 2 }, Asked(play, "tutorial/set").Select(t => (int)Body(t)["step"]).ToArray());
+			Assert.Equal("Equip_002", (string)Body(Asked(play, "equip/set").Single())["equipment"]["body"]);
 			Assert.True(appUserParam.current.IsDoneTutorial(appUserParam.TutotialStep.PLAYABLE_EQUIP));
 		}
 	}
@@ -307,7 +268,7 @@ public class WorkshopTests
 			string coat = appEquipmentDB.GetEquipData("Equip_001").GetName() + "\n";
 			Assert.True(play.WaitFor(() => LabelText(play, "Info_window/Label").StartsWith(coat)), play.Show());
 			OpenView(play, "tap WindowRight/Button_back", "homeMyRoom");
-			JsonObject set = Body(Sent(play, "equip/set").Single());
+			JsonObject set = Body(Asked(play, "equip/set").Single());
 			Assert.Equal("Equip_001", (string)set["equipment"]["body"]);
 			Assert.Equal("Equip_001", appUserParam.current.GetUseEquip_BodyID());
 
@@ -328,7 +289,7 @@ public class WorkshopTests
 			OpenView(play, "tap Anchor_TopLeft/ButtonBack", "homeMyRoom");
 
 			OpenView(play, "tap ButtonRight/Record/Button", "myRoomPlayer");
-			Assert.Single(Sent(play, "playlog/get"));
+			Assert.Single(Asked(play, "playlog/get"));
 			// playlog/get: the third entry is the coat +1 made in the workshop.
 			Assert.Equal(Message("Panel_PlayRecord", "Label", "info02").Replace("<name>", appRecipeParam.GetRecipeData("Recipe_00001").GetName()),
 				LabelText(play, "Grid/List002/BG/Info"));
@@ -343,7 +304,7 @@ public class WorkshopTests
 			OpenView(play, "tap ChopperRoom/Button", "homeMyRoom");
 			OpenView(play, "tap Closet/Button", "myRoomDressUp");
 			OpenView(play, "tap WindowRight/Button_back", "homeMyRoom");
-			Assert.Empty(Sent(play, "equip/set"));
+			Assert.Empty(Asked(play, "equip/set"));
 
 			// Taking off the worn hand part (the hand tab) saves the outfit without it.
 			OpenView(play, "tap Closet/Button", "myRoomDressUp");
@@ -351,7 +312,7 @@ public class WorkshopTests
 			play.Do("tap Button01/Button_Remove");
 			play.Do("wait 1");
 			OpenView(play, "tap WindowRight/Button_back", "homeMyRoom");
-			JsonObject set = Body(Sent(play, "equip/set").Single());
+			JsonObject set = Body(Asked(play, "equip/set").Single());
 			Assert.Null(set["equipment"]["holding"]);
 			Assert.Equal("Equip_000", (string)set["equipment"]["body"]);
 			Assert.Null(appUserParam.current.GetUseEquip_HandID());
@@ -364,7 +325,7 @@ public class WorkshopTests
 			Assert.True(play.WaitFor(() => play.Session.Find("check/ButtonOK") != null), play.Show());
 			OpenView(play, "tap check/ButtonOK", "homeMyRoom");
 			play.Do("wait 1");
-			Assert.Equal(2, Sent(play, "equip/set").Length);
+			Assert.Equal(2, Asked(play, "equip/set").Length);
 			Assert.Equal("Equip_000", appUserParam.current.GetUseEquip_BodyID());
 		}
 	}
