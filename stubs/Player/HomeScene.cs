@@ -7,6 +7,7 @@
 using System;
 using System.Reflection;
 using UnityEngine;
+using static UnityPlayer.Scenes;
 
 namespace UnityPlayer
 {
@@ -45,18 +46,6 @@ namespace UnityPlayer
 			// The scene wakes: every object at once, its fields set.
 			hud.SetActive(true);
 			go.SetActive(true);
-		}
-
-		static GameObject Obj(string name, Transform parent, params Type[] components)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.parent = parent;
-			go.transform.localPosition = Vector3.zero;
-			foreach (Type type in components)
-			{
-				go.AddComponent(type);
-			}
-			return go;
 		}
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity player: the scenes. Scenes are not written as files; this builds each
 // scene's root objects, the ones the game's code finds by name, tag or type.
+using System;
 using UnityEngine;
 
 namespace UnityPlayer
@@ -53,6 +54,19 @@ namespace UnityPlayer
 					Debug.LogError("Player: no scene named " + name);
 					break;
 			}
+		}
+
+		/// <summary>An object of a scene under its parent, with its components.</summary>
+		internal static GameObject Obj(string name, Transform parent, params Type[] components)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.parent = parent;
+			go.transform.localPosition = Vector3.zero;
+			foreach (Type type in components)
+			{
+				go.AddComponent(type);
+			}
+			return go;
 		}
 	}
 }
