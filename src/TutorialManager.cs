@@ -54,12 +54,16 @@ public class TutorialManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// True while the tutorial pause view is open.
+	/// True while the tutorial pause view is open; the tutorial's steps (its FSM) hold meanwhile.
 	/// </summary>
 	public bool IsPause
 	{
 		get { return m_IsPause; }
-		set { m_IsPause = value; }
+		set
+		{
+			m_IsPause = value;
+			GetComponent<PlayMakerFSM>().enabled = !value;
+		}
 	}
 
 	void Awake()
@@ -110,22 +114,45 @@ public class TutorialManager : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Shows line FIELD of the tutorial's main window messages (Panel_Tutorial01) as the cut-in
+	/// text, through the tutorial message view.
+	/// </summary>
+	public void ShowMessage(string field)
+	{
+		appTutorialMessageView.InitParam param = new appTutorialMessageView.InitParam();
+		param.arrayKey = "Panel_Tutorial01";
+		param.setKey = "MainWindow";
+		param.fields = new string[] { field };
+		GameManager.Instance.viewController.Push("tutorialMessage", new appTutorialMessageView("tutorialMessage", param));
+	}
+
+	/// <summary>
 	/// Skips the playable tutorials: each one not yet done is set done on the server
 	/// (/api/tutorial/set) and here, one after the other, then Home is loaded. On an error Home is
 	/// loaded as it is.
 	/// </summary>
 	public void TutorialSkipAll()
 	{
-		SkipFrom(appUserParam.TutotialStep.PLAYABLE_FIRST);
+		SkipFrom(appUserParam.TutotialStep.PLAYABLE_FIRST, appUserParam.TutotialStep.PLAYABLE_EQUIP);
 	}
 
-	private void SkipFrom(appUserParam.TutotialStep step)
+	/// <summary>
+	/// The natural end of the game tutorial: the chopper stops hovering, only the first playable
+	/// tutorial is set done (on the server and here), then Home is loaded.
+	/// </summary>
+	public void TutorialFirstEnd()
 	{
-		while (step <= appUserParam.TutotialStep.PLAYABLE_EQUIP && appUserParam.current.IsDoneTutorial(step))
+		m_PlayableTutorialEnd = true;
+		SkipFrom(appUserParam.TutotialStep.PLAYABLE_FIRST, appUserParam.TutotialStep.PLAYABLE_FIRST);
+	}
+
+	private void SkipFrom(appUserParam.TutotialStep step, appUserParam.TutotialStep last)
+	{
+		while (step <= last && appUserParam.current.IsDoneTutorial(step))
 		{
 			step++;
 		}
-		if (step > appUserParam.TutotialStep.PLAYABLE_EQUIP)
+		if (step > last)
 		{
 			AudioController.StopAll();
 			ManagerBase.current.LoadLevelAsync("Home");
@@ -145,7 +172,7 @@ public class TutorialManager : MonoBehaviour
 				appUserParam.current.UpdateTutorialList(res.tutorial_list);
 			}
 			appUserParam.current.SetTutorialStep(step);
-			SkipFrom(step + 1);
+			SkipFrom(step + 1, last);
 		};
 		appNetwork.instance.RequestAdd(api);
 	}

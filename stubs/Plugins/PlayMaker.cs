@@ -6,7 +6,8 @@
 //   messages "State:Method", "State:Object/Method" or "...Method(arg)": entering State calls Method
 //   on the first behaviour that has it, of this object or of the object of that name, with one
 //   argument if given (PlayMaker's Call Method action); then the state is done, and a
-//   "State/FINISHED>Next" transition moves on (PlayMaker's FINISHED).
+//   "State/FINISHED>Next" transition moves on (PlayMaker's FINISHED); "State:Wait(seconds)" holds
+//   that FINISHED until the seconds have passed in frames (PlayMaker's Wait action).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -45,6 +46,11 @@ public class PlayMakerFSM : MonoBehaviour
 	{
 		Fsm.Event(eventName);
 	}
+
+	void Update()
+	{
+		if (m_Fsm != null && m_Fsm.WaitLeft > 0f && (m_Fsm.WaitLeft -= Time.deltaTime) <= 0f) m_Fsm.Event("FINISHED");
+	}
 }
 
 public class Fsm
@@ -62,6 +68,7 @@ public class Fsm
 	public string ActiveStateName { get { return ActiveState.Name; } }
 	public FsmVariables Variables { get; private set; }
 	public List<string> SentEvents { get; private set; }
+	internal float WaitLeft;
 
 	public void Event(string eventName)
 	{
@@ -73,12 +80,14 @@ public class Fsm
 			string key = t.Substring(0, arrow);
 			if (key != eventName && key != from + "/" + eventName) continue;
 			SetState(t.Substring(arrow + 1));
+			WaitLeft = 0f;
 			string state = ActiveStateName;
 			foreach (string m in Owner.messages)
 			{
-				if (m.StartsWith(state + ":")) Send(m.Substring(state.Length + 1));
+				if (m.StartsWith(state + ":Wait(")) WaitLeft = float.Parse(m.Substring(state.Length + 6).TrimEnd(')'), System.Globalization.CultureInfo.InvariantCulture);
+				else if (m.StartsWith(state + ":")) Send(m.Substring(state.Length + 1));
 			}
-			if (ActiveStateName == state && System.Array.Exists(Owner.transitions, x => x.StartsWith(state + "/FINISHED>"))) Event("FINISHED");
+			if (ActiveStateName == state && WaitLeft <= 0f && System.Array.Exists(Owner.transitions, x => x.StartsWith(state + "/FINISHED>"))) Event("FINISHED");
 			return;
 		}
 	}

@@ -267,6 +267,36 @@ public class GameTests
 	}
 
 	[Fact]
+	public void ANewPlayerPlaysTheFirstTutorialToItsEndAndGoesHome()
+	{
+		using (Play play = new Play())
+		{
+			Assert.True(play.WaitFor(() => ViewIsOpen("language")), play.Show());
+			play.Do("wait 1");
+			play.Do("tap Grid/en");
+			OpenView(play, "tap ButtonOK", "freemium");
+			OpenView(play, "tap Window/BG/Button/Ok", "rule");
+			OpenView(play, "tap Button_ok/ok", "title");
+			OpenView(play, "tap Anchor_Center/start", "name");
+			play.Do("type TextBox Kaito");
+			play.Do("tap Button_Start");
+			Assert.True(play.WaitFor(() => play.Session.Find("initial/window/ButtonNext") != null, 30f), play.Show());
+
+			// NEXT: the run starts with the cut-in "tap to jump"; a tap jumps; the practice ends by itself.
+			play.Do("tap initial/window/ButtonNext");
+			Assert.True(play.WaitFor(() => Playing() && ViewIsOpen("tutorialMessage"), 5f), play.Show());
+			Assert.Equal(appMessageParam.GetString(appMessageParam.Category.UI, "Panel_Tutorial01", "MainWindow", "info01"), LabelText(play, "cutin/tutorial_cutin_text"));
+			play.Do("tap");
+			Assert.Contains("DO_JUMP", PlayerFSM.Instance.FsmComponent.SentEvents);
+			Assert.True(play.WaitFor(() => ManagerBase.current is HomeManager, 30f), play.Show());
+			// Only the first playable tutorial is set done: the workshop's come next.
+			Assert.Equal(new[] { (int)appUserParam.TutotialStep.PLAYABLE_FIRST }, Sent(play, "tutorial/set").Select(s => s.GetProperty("step").GetInt32()).ToArray());
+			Assert.True(appUserParam.current.IsDoneTutorial(appUserParam.TutotialStep.PLAYABLE_FIRST));
+			Assert.False(appUserParam.current.IsDoneTutorial(appUserParam.TutotialStep.PLAYABLE_USOP));
+		}
+	}
+
+	[Fact]
 	public void AStageTipShowsBeforeTheRunAndDontShowAgainSetsItsTutorialStep()
 	{
 		using (Play play = StartAtHome(((int)appUserParam.TutotialStep.DIALOG_ISLAND_MODE).ToString()))
