@@ -41,7 +41,6 @@ public class CriAtomSource : MonoBehaviour
 	}
 
 	public string cueName = string.Empty;
-	public float volume = 1f;
 
 	public Status status { get; private set; }
 

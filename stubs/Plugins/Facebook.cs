@@ -46,11 +46,6 @@ namespace Facebook.MiniJSON
 			}
 		}
 
-		public static string Serialize(object obj)
-		{
-			return JsonSerializer.Serialize(obj);
-		}
-
 		static object ToObject(JsonElement e)
 		{
 			switch (e.ValueKind)

@@ -18,7 +18,6 @@ public class UIWidget : UIRect
 	public Color color = Color.white;
 	public int width = 100;
 	public int height = 100;
-	public int depth = 0;
 
 	public override float alpha
 	{
@@ -43,7 +42,6 @@ public class UILabel : UIWidget
 	[SerializeField] string mText = "";
 	public int fontSize = 16;
 	public Effect effectStyle = Effect.None;
-	public Color effectColor = Color.black;
 
 	public string text
 	{
@@ -134,8 +132,6 @@ public class EventDelegate
 	public EventDelegate(Callback call) { mCallback = call; }
 	public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
 
-	public bool isValid { get { return mCallback != null || (target != null && !string.IsNullOrEmpty(methodName)); } }
-
 	public bool Execute()
 	{
 		if (mCallback == null && target != null && !string.IsNullOrEmpty(methodName))
@@ -160,27 +156,9 @@ public class EventDelegate
 		}
 	}
 
-	public static EventDelegate Add(List<EventDelegate> list, Callback callback)
-	{
-		if (list == null) return null;
-		EventDelegate del = new EventDelegate(callback);
-		list.Add(del);
-		return del;
-	}
 	public static void Add(List<EventDelegate> list, EventDelegate ev)
 	{
 		if (list != null && ev != null && !list.Contains(ev)) list.Add(ev);
-	}
-	public static void Set(List<EventDelegate> list, Callback callback)
-	{
-		if (list == null) return;
-		list.Clear();
-		list.Add(new EventDelegate(callback));
-	}
-	public static bool Remove(List<EventDelegate> list, Callback callback)
-	{
-		if (list == null) return false;
-		return list.RemoveAll(d => d != null && d.mCallback == callback) > 0;
 	}
 }
 
@@ -212,9 +190,5 @@ public static class NGUITools
 			if (comp != null) return comp;
 		}
 		return null;
-	}
-	public static T FindInParents<T>(Transform trans) where T : Component
-	{
-		return trans == null ? null : FindInParents<T>(trans.gameObject);
 	}
 }

@@ -11,8 +11,6 @@ public class UICamera : MonoBehaviour
 
 	public class MouseOrTouch
 	{
-		public Vector2 pos;
-		public Vector2 delta;
 		public GameObject current;
 		public GameObject pressed;
 		public ClickNotification clickNotification = ClickNotification.Always;
@@ -90,12 +88,6 @@ public class UIButtonColor : MonoBehaviour
 	[SerializeField] State mState = State.Normal;
 	bool mDefaultSet;
 	Color mDefaultColor;
-
-	public State state
-	{
-		get { return mState; }
-		set { SetState(value, false); }
-	}
 
 	UIWidget targetWidget
 	{
@@ -221,7 +213,6 @@ public class UIScrollView : MonoBehaviour
 	public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
 
 	public Movement movement = Movement.Horizontal;
-	public UIProgressBar horizontalScrollBar;
 	public UIProgressBar verticalScrollBar;
 	public Vector3 currentMomentum = Vector3.zero;
 
@@ -272,7 +263,6 @@ public class UIScrollView : MonoBehaviour
 
 public class UIDragScrollView : MonoBehaviour
 {
-	public UIScrollView scrollView;
 }
 
 // Lays its children out in cells (hierarchy order), on Start, on Reposition, and when repositionNow is set.
@@ -437,7 +427,6 @@ public class UICenterOnChild : MonoBehaviour
 	public OnCenterCallback onCenter;
 
 	GameObject mCenteredObject;
-	public GameObject centeredObject { get { return mCenteredObject; } }
 
 	public void CenterOn(Transform target)
 	{

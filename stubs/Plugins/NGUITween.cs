@@ -23,13 +23,6 @@ public abstract class UITweener : MonoBehaviour
 	float mFactor;
 	bool mForward = true;
 
-	// 0 at the start, 1 at the end.
-	public float tweenFactor
-	{
-		get { return mFactor; }
-		set { mFactor = Mathf.Clamp01(value); }
-	}
-
 	void Update()
 	{
 		float dt = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
@@ -94,7 +87,6 @@ public abstract class UITweener : MonoBehaviour
 	}
 	public void PlayForward() { Play(true); }
 	public void PlayReverse() { Play(false); }
-	public void Toggle() { Play(!mForward); }
 
 	// Back to the start of the current direction (the delay applies again).
 	public void ResetToBeginning()
@@ -105,9 +97,6 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	public void AddOnFinished(EventDelegate del) { EventDelegate.Add(onFinished, del); }
-	public void AddOnFinished(EventDelegate.Callback del) { EventDelegate.Add(onFinished, del); }
-	public void SetOnFinished(EventDelegate.Callback del) { EventDelegate.Set(onFinished, del); }
-	public void RemoveOnFinished(EventDelegate del) { if (onFinished != null) onFinished.Remove(del); }
 
 	public virtual void SetStartToCurrentValue() { }
 	public virtual void SetEndToCurrentValue() { }
@@ -155,15 +144,6 @@ public class TweenAlpha : UITweener
 
 	protected override void OnUpdate(float factor, bool isFinished) { value = Mathf.Lerp(from, to, factor); }
 
-	public static TweenAlpha Begin(GameObject go, float duration, float alpha)
-	{
-		TweenAlpha comp = UITweener.Begin<TweenAlpha>(go, duration);
-		comp.from = comp.value;
-		comp.to = alpha;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
-		return comp;
-	}
-
 	public override void SetStartToCurrentValue() { from = value; }
 	public override void SetEndToCurrentValue() { to = value; }
 }
@@ -183,15 +163,6 @@ public class TweenPosition : UITweener
 
 	protected override void OnUpdate(float factor, bool isFinished) { value = from * (1f - factor) + to * factor; }
 
-	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)
-	{
-		TweenPosition comp = UITweener.Begin<TweenPosition>(go, duration);
-		comp.from = comp.value;
-		comp.to = pos;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
-		return comp;
-	}
-
 	public override void SetStartToCurrentValue() { from = value; }
 	public override void SetEndToCurrentValue() { to = value; }
 }
@@ -209,73 +180,6 @@ public class TweenScale : UITweener
 	}
 
 	protected override void OnUpdate(float factor, bool isFinished) { value = from * (1f - factor) + to * factor; }
-
-	public static TweenScale Begin(GameObject go, float duration, Vector3 scale)
-	{
-		TweenScale comp = UITweener.Begin<TweenScale>(go, duration);
-		comp.from = comp.value;
-		comp.to = scale;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
-		return comp;
-	}
-
-	public override void SetStartToCurrentValue() { from = value; }
-	public override void SetEndToCurrentValue() { to = value; }
-}
-
-// Local rotation, from and to as Euler angles.
-public class TweenRotation : UITweener
-{
-	public Vector3 from;
-	public Vector3 to;
-
-	public Quaternion value
-	{
-		get { return transform.localRotation; }
-		set { transform.localRotation = value; }
-	}
-
-	protected override void OnUpdate(float factor, bool isFinished)
-	{
-		value = Quaternion.Euler(from * (1f - factor) + to * factor);
-	}
-
-	public static TweenRotation Begin(GameObject go, float duration, Quaternion rot)
-	{
-		TweenRotation comp = UITweener.Begin<TweenRotation>(go, duration);
-		comp.from = comp.value.eulerAngles;
-		comp.to = rot.eulerAngles;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
-		return comp;
-	}
-
-	public override void SetStartToCurrentValue() { from = value.eulerAngles; }
-	public override void SetEndToCurrentValue() { to = value.eulerAngles; }
-}
-
-// Colour of the UIWidget on the object.
-public class TweenColor : UITweener
-{
-	public Color from = Color.white;
-	public Color to = Color.white;
-	Color mValue = Color.white;
-
-	public Color value
-	{
-		get { UIWidget w = GetComponent<UIWidget>(); return w != null ? w.color : mValue; }
-		set { mValue = value; UIWidget w = GetComponent<UIWidget>(); if (w != null) w.color = value; }
-	}
-
-	protected override void OnUpdate(float factor, bool isFinished) { value = Color.Lerp(from, to, factor); }
-
-	public static TweenColor Begin(GameObject go, float duration, Color color)
-	{
-		TweenColor comp = UITweener.Begin<TweenColor>(go, duration);
-		comp.from = comp.value;
-		comp.to = color;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
-		return comp;
-	}
 
 	public override void SetStartToCurrentValue() { from = value; }
 	public override void SetEndToCurrentValue() { to = value; }

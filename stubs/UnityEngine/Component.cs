@@ -12,12 +12,9 @@ namespace UnityEngine
 		public GameObject gameObject => m_gameObject;
 		public Transform transform => m_gameObject?.transform;
 		public override string name { get => m_gameObject?.name; set { if (m_gameObject != null) m_gameObject.name = value; } }
-		public string tag { get => m_gameObject.tag; set => m_gameObject.tag = value; }
 		public Collider collider => GetComponent<Collider>();
-		public Renderer renderer => GetComponent<Renderer>();
 		public Rigidbody rigidbody => GetComponent<Rigidbody>();
 		public Camera camera => GetComponent<Camera>();
-		public Animation animation => GetComponent<Animation>();
 
 		internal virtual void ResetEngineState(GameObject owner) { m_gameObject = owner; }
 
@@ -31,10 +28,7 @@ namespace UnityEngine
 		}
 		public Component GetComponent(Type type) =>
 			m_gameObject.m_components.FirstOrDefault(c => type.IsInstanceOfType(c) && Alive(c));
-		public Component GetComponent(string type) =>
-			m_gameObject.m_components.FirstOrDefault(c => (c.GetType().Name == type || c.GetType().FullName == type) && Alive(c));
 		public T[] GetComponents<T>() => m_gameObject.m_components.Where(Alive).OfType<T>().ToArray();
-		public Component[] GetComponents(Type type) => m_gameObject.m_components.Where(c => type.IsInstanceOfType(c) && Alive(c)).ToArray();
 
 		// Depth first, this object first; inactive objects only when asked.
 		internal IEnumerable<GameObject> Descendants(bool includeInactive)
@@ -59,13 +53,9 @@ namespace UnityEngine
 			}
 			return default;
 		}
-		public Component GetComponentInChildren(Type type) =>
-			Descendants(false).Select(go => go.GetComponent(type)).FirstOrDefault(c => c != null);
 		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) =>
 			Descendants(includeInactive).SelectMany(go => go.GetComponents<T>()).ToArray();
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) =>
-			Descendants(includeInactive).SelectMany(go => go.GetComponents(type)).ToArray();
 		public T GetComponentInParent<T>()
 		{
 			for (Transform t = transform; t != null; t = t.m_parent)
@@ -77,10 +67,7 @@ namespace UnityEngine
 			return default;
 		}
 
-		public void SendMessage(string methodName) => m_gameObject.SendMessage(methodName);
 		public void SendMessage(string methodName, object value) => m_gameObject.SendMessage(methodName, value);
-		public void SendMessage(string methodName, object value, SendMessageOptions options) => m_gameObject.SendMessage(methodName, value, options);
-		public void SendMessage(string methodName, SendMessageOptions options) => m_gameObject.SendMessage(methodName, options);
 	}
 
 	public class Behaviour : Component

@@ -11,7 +11,6 @@ namespace UnityEngine
 	{
 		public GUIStyleState normal { get; set; } = new GUIStyleState();
 		public float lineHeight => 16;
-		public int fontSize { get; set; }
 	}
 
 	public class GUISkin : Object
@@ -47,7 +46,6 @@ namespace UnityEngine
 		public static void EndHorizontal() { }
 		public static bool Button(string text, params GUILayoutOption[] options) => false;
 		public static void Box(Texture image, params GUILayoutOption[] options) { }
-		public static void Box(string text, params GUILayoutOption[] options) { }
 		public static void Label(string text, params GUILayoutOption[] options) { }
 		public static string TextField(string text, params GUILayoutOption[] options) => text;
 		public static string TextArea(string text, params GUILayoutOption[] options) => text;

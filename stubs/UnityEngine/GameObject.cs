@@ -16,10 +16,6 @@ namespace UnityEngine
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, true) { }
-		public GameObject(string name, params Type[] components) : this(name, true)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
 		internal GameObject(string name, bool inScene)
 		{
 			this.name = name;
@@ -43,14 +39,9 @@ namespace UnityEngine
 				return !m_destroyed;
 			}
 		}
-		public bool active { get => activeInHierarchy; set => SetActive(value); }
 		public Collider collider => GetComponent<Collider>();
 		public Renderer renderer => GetComponent<Renderer>();
 		public Rigidbody rigidbody => GetComponent<Rigidbody>();
-		public Camera camera => GetComponent<Camera>();
-		public Animation animation => GetComponent<Animation>();
-
-		public bool CompareTag(string t) => tag == t;
 
 		public void SetActive(bool value)
 		{
@@ -92,19 +83,13 @@ namespace UnityEngine
 			if (m_inScene && activeInHierarchy && c is MonoBehaviour mb) mb.OnBecameActive();
 			return c;
 		}
-		public Component AddComponent(string className) => AddComponent(Resources.FindType(className));
 
 		public T GetComponent<T>() => m_transform.GetComponent<T>();
 		public Component GetComponent(Type type) => m_transform.GetComponent(type);
-		public Component GetComponent(string type) => m_transform.GetComponent(type);
 		public T[] GetComponents<T>() => m_transform.GetComponents<T>();
-		public Component[] GetComponents(Type type) => m_transform.GetComponents(type);
 		public T GetComponentInChildren<T>() => m_transform.GetComponentInChildren<T>();
-		public T GetComponentInChildren<T>(bool includeInactive) => m_transform.GetComponentInChildren<T>(includeInactive);
-		public Component GetComponentInChildren(Type type) => m_transform.GetComponentInChildren(type);
 		public T[] GetComponentsInChildren<T>() => m_transform.GetComponentsInChildren<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => m_transform.GetComponentsInChildren<T>(includeInactive);
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_transform.GetComponentsInChildren(type, includeInactive);
 		public T GetComponentInParent<T>() => m_transform.GetComponentInParent<T>();
 
 		// --- messages ---
@@ -120,14 +105,6 @@ namespace UnityEngine
 					received |= Messages.Call(mb, methodName, value, true);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		public void BroadcastMessage(string methodName, object value) => BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-		{
-			foreach (Transform t in m_transform.GetComponentsInChildren<Transform>(false))
-				t.m_gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
 		}
 
 		// --- finding ---
@@ -153,8 +130,6 @@ namespace UnityEngine
 		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 		public static GameObject FindGameObjectWithTag(string tag) =>
 			EngineHost.AllObjects().FirstOrDefault(go => go.tag == tag && go.activeInHierarchy);
-		public static GameObject[] FindGameObjectsWithTag(string tag) =>
-			EngineHost.AllObjects().Where(go => go.tag == tag && go.activeInHierarchy).ToArray();
 	}
 
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }

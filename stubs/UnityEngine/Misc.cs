@@ -69,7 +69,6 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static bool GetKeyDown(KeyCode key) => EngineHost.KeyPressed(key);
-		public static bool GetKey(KeyCode key) => EngineHost.KeyPressed(key);
 		public static bool GetMouseButtonDown(int button) => false;
 	}
 
@@ -120,7 +119,6 @@ namespace UnityEngine
 	{
 		internal byte[] m_bytes = new byte[0];
 		public string text => System.Text.Encoding.UTF8.GetString(m_bytes);
-		public byte[] bytes => m_bytes;
 	}
 
 	// --- attributes (markers only) ---

@@ -55,16 +55,7 @@ namespace UnityEngine
 		}
 
 		// --- coroutines ---
-		public Coroutine StartCoroutine(IEnumerator routine) => StartCoroutine(routine, null);
-		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			var m = Messages.Find(GetType(), methodName, true);
-			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			var routine = m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }) as IEnumerator;
-			return routine == null ? null : StartCoroutine(routine, methodName);
-		}
-		Coroutine StartCoroutine(IEnumerator routine, string methodName)
+		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (routine == null) return null;
 			if (m_gameObject == null || !m_gameObject.activeInHierarchy || !m_gameObject.m_inScene)
@@ -72,14 +63,11 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
 				return null;
 			}
-			var co = new Coroutine(this, routine, methodName);
+			var co = new Coroutine(this, routine);
 			EngineHost.AddCoroutine(co);
 			co.Resume();
 			return co;
 		}
-		public void StopCoroutine(string methodName) => EngineHost.StopCoroutines(c => c.m_owner == this && c.m_methodName == methodName);
-		public void StopCoroutine(IEnumerator routine) => EngineHost.StopCoroutines(c => c.m_owner == this && c.m_root == routine);
-		public void StopCoroutine(Coroutine routine) => EngineHost.StopCoroutines(c => c == routine);
 		public void StopAllCoroutines() => EngineHost.StopCoroutines(c => c.m_owner == this);
 	}
 
@@ -95,17 +83,15 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour m_owner;
-		internal readonly IEnumerator m_root;
-		internal readonly string m_methodName;
 		readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
 		internal bool m_done;
 		object m_wait;
 		int m_waitFrame;
 		float m_waitUntil;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			m_owner = owner; m_root = routine; m_methodName = methodName;
+			m_owner = owner;
 			m_stack.Push(routine);
 		}
 

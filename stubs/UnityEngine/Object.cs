@@ -33,7 +33,6 @@ namespace UnityEngine
 
 		// --- creation ---
 		public static Object Instantiate(Object original) => Cloner.Clone(original, null, null);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Clone(original, position, rotation);
 
 		// --- destruction ---
 		public static void Destroy(Object obj) => Destroy(obj, 0);
@@ -42,8 +41,6 @@ namespace UnityEngine
 			if (IsNull(obj)) return;
 			EngineHost.QueueDestroy(obj, t);
 		}
-		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) EngineHost.DestroyNow(obj); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;

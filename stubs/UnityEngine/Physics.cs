@@ -37,7 +37,6 @@ namespace UnityEngine
 		public float drag { get; set; }
 		public RigidbodyConstraints constraints { get; set; }
 		public Vector3 position { get => transform.position; set => transform.position = value; }
-		public void Sleep() { velocity = Vector3.zero; }
 		public void WakeUp() { }
 		// mass 1
 		public void AddForce(Vector3 force, ForceMode mode)

@@ -39,7 +39,6 @@ namespace UnityEngine
 		static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
 
 		public static Object Load(string path) => Load(path, typeof(Object));
-		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 		public static Object Load(string path, Type type)
 		{
 			type ??= typeof(Object);

@@ -23,7 +23,6 @@ namespace UnityEngine
 		public Transform GetChild(int index) => m_children[index];
 		public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator();
 
-		public void SetParent(Transform p) => SetParent(p, true);
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p == m_parent) return;
@@ -46,10 +45,6 @@ namespace UnityEngine
 			m_parent?.m_children.Remove(this);
 			m_parent = p;
 			p?.m_children.Add(this);
-		}
-		public void DetachChildren()
-		{
-			foreach (Transform c in m_children.ToArray()) c.SetParent(null, true);
 		}
 
 		// "a/b/c": a path of child names below this transform.
