@@ -229,21 +229,28 @@ public class GameTests
 		}
 	}
 
+	/// <summary>A first start through language, rules and name entry to the first tutorial's dialog.</summary>
+	private static Play NewPlayerAtTheFirstTutorial()
+	{
+		Play play = new Play();
+		Assert.True(play.WaitFor(() => ViewIsOpen("language")), play.Show());
+		play.Do("wait 1");
+		play.Do("tap Grid/en");
+		OpenView(play, "tap ButtonOK", "freemium");
+		OpenView(play, "tap Window/BG/Button/Ok", "rule");
+		OpenView(play, "tap Button_ok/ok", "title");
+		OpenView(play, "tap Anchor_Center/start", "name");
+		play.Do("type TextBox Kaito");
+		play.Do("tap Button_Start");
+		Assert.True(play.WaitFor(() => play.Session.Find("initial/window/ButtonNext") != null, 30f), play.Show());
+		return play;
+	}
+
 	[Fact]
 	public void TheFirstTutorialShowsItsDialogRunsAndCanBeSkippedToHome()
 	{
-		using (Play play = new Play())
+		using (Play play = NewPlayerAtTheFirstTutorial())
 		{
-			Assert.True(play.WaitFor(() => ViewIsOpen("language")), play.Show());
-			play.Do("wait 1");
-			play.Do("tap Grid/en");
-			OpenView(play, "tap ButtonOK", "freemium");
-			OpenView(play, "tap Window/BG/Button/Ok", "rule");
-			OpenView(play, "tap Button_ok/ok", "title");
-			OpenView(play, "tap Anchor_Center/start", "name");
-			play.Do("type TextBox Kaito");
-			play.Do("tap Button_Start");
-			Assert.True(play.WaitFor(() => play.Session.Find("initial/window/ButtonNext") != null, 30f), play.Show());
 			Assert.True(Common.Instance.IsTutorial());
 			Assert.Equal("tuto000", Stage.Instance.areaData.GetId());
 			string[] texts = appMessageParam.GetMessageArray(appMessageParam.Category.UI, "Panel_Tutorial01") is appMessageParam.MessageArray m
@@ -269,18 +276,8 @@ public class GameTests
 	[Fact]
 	public void ANewPlayerPlaysTheFirstTutorialToItsEndAndGoesHome()
 	{
-		using (Play play = new Play())
+		using (Play play = NewPlayerAtTheFirstTutorial())
 		{
-			Assert.True(play.WaitFor(() => ViewIsOpen("language")), play.Show());
-			play.Do("wait 1");
-			play.Do("tap Grid/en");
-			OpenView(play, "tap ButtonOK", "freemium");
-			OpenView(play, "tap Window/BG/Button/Ok", "rule");
-			OpenView(play, "tap Button_ok/ok", "title");
-			OpenView(play, "tap Anchor_Center/start", "name");
-			play.Do("type TextBox Kaito");
-			play.Do("tap Button_Start");
-			Assert.True(play.WaitFor(() => play.Session.Find("initial/window/ButtonNext") != null, 30f), play.Show());
 
 			// NEXT: the run starts with the cut-in "tap to jump"; a tap jumps; the practice ends by itself.
 			play.Do("tap initial/window/ButtonNext");
