@@ -417,9 +417,9 @@ public class appCommonPresentView : sysViewBase {
 					value2 = m_ItemInfo.ItemData.GetName();
 				}
 				text = this.GetUIMessageFromMessageParam("Panel_Present", "Label", "item");
-				// The "item" message is a format string: {0} is the name and {1} is Num. It
+				// The "item" message is the count format ({0} is Num), put after the name. It
 				// replaces any TextTop added above.
-				text = string.Format(text, value2, m_ItemInfo.Num);
+				text = value2 + " " + string.Format(text, m_ItemInfo.Num);
 			}
 			else if (m_ItemInfo.RecipeData != null)
 			{

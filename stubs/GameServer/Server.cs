@@ -10,12 +10,14 @@
 // fields of that API's Response class. The fields come from api/<path>.json (api/player/get.json
 // for /api/player/get), answered as they are; the server adds the envelope (a file may set its
 // own status_code). It keeps no game rules. It only hands back, in memory (never saved), what the
-// client itself sent where the client reads it back: the nickname of player/create and
+// client itself sent or an earlier answer gave, where the client reads it back: the nickname of player/create and
 // player/setname, the equipment of equip/set and the step of tutorial/set are answered at once
 // and laid over later player/get answers for that X-Uuid (a player made by player/create has
-// done no tutorial until tutorial/set says so); a Facebook id registered by player/facebook is
-// linked to that X-Uuid (facebookcheck answers 1 for it, player/get facebook_status 1, until
-// player/facebookreset); any other Facebook id gets what the file says.
+// done no tutorial until tutorial/set says so); so are the stamina_info of any answer and
+// the equipment_list entries of equip/create (added to player/get's list); a Facebook id
+// registered by player/facebook is linked to that X-Uuid (facebookcheck answers 1 for it,
+// player/get facebook_status 1, until player/facebookreset); any other Facebook id gets what
+// the file says.
 // A test may replace the file of one API for this server with SetAnswer (a branch the files don't
 // give, e.g. the shop closed) and read the calls made so far with Asked.
 // Unknown paths answer HTTP 404.
@@ -61,6 +63,8 @@ namespace GameServer
 		// By X-Uuid of a player not made by player/create: the steps tutorial/set added to the
 		// tutorial_list its player/get answers.
 		private readonly Dictionary<string, JsonObject> m_Tutorials = new Dictionary<string, JsonObject>();
+		// By X-Uuid: the equipment equip/create answered, added to the equipment_list of player/get.
+		private readonly Dictionary<string, JsonObject> m_Made = new Dictionary<string, JsonObject>();
 		// Set by a test: path -> the fields answered instead of api/<path>.json.
 		private readonly Dictionary<string, string> m_Answers = new Dictionary<string, string>();
 		// Every API call so far: "path body" ("path" alone when nothing was sent).
@@ -303,6 +307,22 @@ namespace GameServer
 				player.Clear();
 				player["tutorial_list"] = new JsonObject();
 				m_Tutorials.Remove(uuid);
+				m_Made.Remove(uuid);
+			}
+			if (name != "player/get" && fields["stamina_info"] != null)
+			{
+				player["stamina_info"] = fields["stamina_info"].DeepClone();
+			}
+			if (name == "equip/create" && fields["equipment_list"] is JsonObject made)
+			{
+				if (!m_Made.ContainsKey(uuid))
+				{
+					m_Made[uuid] = new JsonObject();
+				}
+				foreach (KeyValuePair<string, JsonNode> pair in made)
+				{
+					m_Made[uuid][pair.Key] = pair.Value.DeepClone();
+				}
 			}
 
 			string[] echo;
@@ -373,6 +393,14 @@ namespace GameServer
 					foreach (KeyValuePair<string, JsonNode> pair in steps)
 					{
 						answered[pair.Key] = pair.Value.DeepClone();
+					}
+				}
+				JsonObject owned;
+				if (m_Made.TryGetValue(uuid, out owned) && fields["equipment_list"] is JsonObject list)
+				{
+					foreach (KeyValuePair<string, JsonNode> pair in owned)
+					{
+						list[pair.Key] = pair.Value.DeepClone();
 					}
 				}
 			}

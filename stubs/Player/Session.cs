@@ -3,8 +3,10 @@
 // and carries out the typed commands that stand in for the touch screen:
 //   tap PATH (`tap` alone touches the screen outside any button for one frame, as the runner's
 //   jump needs), type PATH TEXT (a UIInput; on a UISlider TEXT is the value 0 to 1 it is dragged to),
-//   wait SECONDS, key NAME (e.g. key Escape: the Android back key), show, quit.
-// A PATH is matched against the end of an active object's path. Time passes only in frames:
+//   wait SECONDS, key NAME (e.g. key Escape: the Android back key), pause (the app goes to the
+//   background for a frame and comes back), show, quit.
+// A PATH is matched against the end of an active object's path; PATH#N is the N-th such object in
+// hierarchy order (rows cloned under one name). Time passes only in frames:
 // `wait` runs them, and each other command runs one after it.
 using System;
 using System.Collections.Generic;
@@ -93,13 +95,19 @@ namespace UnityPlayer
 					EngineHost.PressKey(key);
 					EngineHost.Step();
 					return "";
+				case "pause":
+					EngineHost.SendApplicationPause(true);
+					EngineHost.Step();
+					EngineHost.SendApplicationPause(false);
+					EngineHost.Step();
+					return "";
 				case "show":
 					return Show();
 				case "quit":
 					m_Quit = true;
 					return "";
 				default:
-					return "commands: tap PATH, type PATH TEXT, wait SECONDS, key NAME, show, quit";
+					return "commands: tap PATH, type PATH TEXT, wait SECONDS, key NAME, pause, show, quit";
 			}
 		}
 
@@ -146,9 +154,16 @@ namespace UnityPlayer
 			return "";
 		}
 
-		/// <summary>The active object whose path ends with the given one (the shortest such path).</summary>
+		/// <summary>The active object whose path ends with the given one (the shortest such path); with
+		/// "#N" at the end, the N-th such object in hierarchy order.</summary>
 		public GameObject Find(string path)
 		{
+			int hash = path.LastIndexOf('#'), n;
+			if (hash >= 0 && int.TryParse(path.Substring(hash + 1), out n) && n > 0)
+			{
+				string head = path.Substring(0, hash).Trim('/');
+				return Active().Where(go => Ends(PathOf(go), head)).Skip(n - 1).FirstOrDefault();
+			}
 			path = path.Trim('/');
 			return Active().Where(go => Ends(PathOf(go), path)).OrderBy(go => PathOf(go).Length).FirstOrDefault();
 		}
@@ -157,18 +172,26 @@ namespace UnityPlayer
 		public string Show()
 		{
 			StringBuilder sb = new StringBuilder();
+			// A path standing more than once gets "#N", N counted in hierarchy order as Find counts.
+			Dictionary<GameObject, string> number = new Dictionary<GameObject, string>();
+			foreach (IGrouping<string, GameObject> same in Active().GroupBy(PathOf).Where(g => g.Count() > 1))
+			{
+				int n = 0;
+				foreach (GameObject go in same) number[go] = "#" + ++n;
+			}
+			Func<GameObject, string> name = go => PathOf(go) + (number.TryGetValue(go, out string hash) ? hash : "");
 			sb.AppendLine("scene: " + Application.loadedLevelName);
 			sb.AppendLine("views: " + string.Join(" > ", ViewStack()));
 			sb.AppendLine("labels:");
 			foreach (GameObject go in Active())
 			{
 				UILabel label = go.GetComponent<UILabel>();
-				if (label != null && label.enabled && !string.IsNullOrEmpty(label.text)) sb.AppendLine("  " + PathOf(go) + ": " + label.text.Replace("\n", "\\n"));
+				if (label != null && label.enabled && !string.IsNullOrEmpty(label.text)) sb.AppendLine("  " + name(go) + ": " + label.text.Replace("\n", "\\n"));
 			}
 			sb.AppendLine("buttons:");
 			foreach (GameObject go in Active())
 			{
-				if (go.GetComponent<UIButtonViewMessage>() != null || go.GetComponent<UIButton>() != null) sb.AppendLine("  " + PathOf(go));
+				if (go.GetComponent<UIButtonViewMessage>() != null || go.GetComponent<UIButton>() != null) sb.AppendLine("  " + name(go));
 			}
 			return sb.ToString().TrimEnd();
 		}

@@ -1,5 +1,6 @@
 // Stand-in for CRI ADX2 / CRI Atom (CriAtom, CriAtomSource). Plain: cue sheets, category volumes and
-// each source's cue and play status are kept, nothing sounds. A source plays until it is stopped.
+// each source's cue and play status are kept, nothing sounds. A music cue (bgmNN) loops: its source
+// plays until it is stopped; any other cue ends (PlayEnd) after the frame that follows its start.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -44,10 +45,18 @@ public class CriAtomSource : MonoBehaviour
 
 	public Status status { get; private set; }
 
+	int m_EndFrame;
+
 	public void Play(string cueName)
 	{
 		this.cueName = cueName;
 		status = Status.Playing;
+		m_EndFrame = cueName != null && cueName.StartsWith("bgm") ? int.MaxValue : Time.frameCount + 1;
+	}
+
+	void Update()
+	{
+		if (status == Status.Playing && Time.frameCount > m_EndFrame) status = Status.PlayEnd;
 	}
 
 	public void Stop()

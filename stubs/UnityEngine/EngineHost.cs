@@ -51,7 +51,7 @@ namespace UnityEngine
 			for (int i = 0; i < frames && !QuitRequested; i++) Step();
 		}
 
-		/// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, then destroys and a requested level load.</summary>
+		/// <summary>Runs one frame: Start, FixedUpdate and the physics step, Update, coroutines, LateUpdate, then destroys and a requested level load.</summary>
 		public static void Step()
 		{
 			WWW.WaitPending((int)(FrameSeconds * 1000));
@@ -67,6 +67,7 @@ namespace UnityEngine
 				s_fixedAccum -= Time.FixedDelta;
 				s_inFixed = true;
 				CallAll("FixedUpdate");
+				Physics.Simulate(Time.FixedDelta);
 				s_inFixed = false;
 			}
 			RunStarts();

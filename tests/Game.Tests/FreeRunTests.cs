@@ -40,13 +40,6 @@ public class FreeRunTests
 		CloseEntryChain(play);
 	}
 
-	/// <summary>The stand-in has no physics: a missed platform is the player dropping below the death line.</summary>
-	private static void Fall()
-	{
-		Vector3 pos = Player.Instance.transform.position;
-		Player.Instance.transform.position = new Vector3(pos.x, GameDefines.Instance.DIE_THRESHHOLD_POSITION_Y - 5f, pos.z);
-	}
-
 	private static bool GameState(string name)
 	{
 		if (!(ManagerBase.current is GameManager)) return false;
@@ -90,30 +83,33 @@ public class FreeRunTests
 			Assert.Equal("free_01", Common.Instance.valueList.GetFieldString("stage"));
 			Assert.True(GameSetting.Instance.IsUsedBoostItem("Item_100"));
 			Assert.Equal(Player.TransformType.HEAVY, appUserParam.current.GetUseTransform(0));
+			// The score bonus as the form list shows it: level 5's 1.4, the hat's 0.07, the dressing's 0.10.
+			Assert.Equal("57%", LabelText(play, "Bonus/Num"));
 
-			// At the end of the chapter: the warp zone, where a candy boost is picked for the next one.
-			Assert.True(play.WaitFor(() => ViewIsOpen("gameWarpZone"), 200f), play.Show());
+			// At the end of the chapter (each enemy jumped on): the warp zone, where a candy boost is
+			// picked for the next one.
+			Assert.True(StompUntil(play, () => ViewIsOpen("gameWarpZone"), 200f), play.Show());
 			play.Do("tap Buttons/BoostItem02/Active");
 			Assert.True(play.WaitFor(() => GameState("play"), 20f), play.Show());
 			Assert.Equal(1, (int)Sent(play, "item/consume")["item_list"]["Item_101"]["num"]);
 			Assert.Equal("free_02", Common.Instance.valueList.GetFieldString("stage"));
 			Assert.Equal(1, GameManager.Instance.FreeRunChapter);
 
-			play.Do("wait 10");
-			Fall();
-			OpenView(play, "wait 5", "gameContinue");
+			// The chopper runs into an enemy; no continue.
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 30f), play.Show());
 			OpenView(play, "tap Button/Cancel", "gameResult", 20f);
 			JsonObject result = Sent(play, "freerun/result");
 			Assert.True((int)result["mileage"] > 1000, result.ToJsonString());
 			Assert.Equal((int)result["score"], GameManager.Instance.GetScore());
 			// result.json's record replaces the one from player/get.
 			Assert.Equal(15900, appUserParam.current.GetFreeRecord().daily_high_score);
-			// The result chain: the result, the free-run record (a new best), then the game-over menu
-			// whose "give up" goes Home.
+			// The result chain: the result, the free-run record (short of the best, 28,400), then the
+			// game-over menu whose "give up" goes Home.
 			play.Do("wait 3");
 			play.Do("tap ResultWindow/ButtonOK");
 			OpenView(play, "tap ResultWindow/ButtonOK", "gameRecord");
-			Assert.Equal("Best record\nNew record!", LabelText(play, "Text/Label0"));
+			Assert.True((int)result["score"] < 28400, result.ToJsonString());
+			Assert.Equal("Record\nWell done!", LabelText(play, "Text/Label0"));
 			OpenView(play, "tap BG/Button/Ok", "gameMenu");
 			play.Do("tap Button_Group/02");
 			Assert.True(play.WaitFor(() => ManagerBase.current is HomeManager && ManagerBase.current.viewController.GetCurrentLayer() != null), play.Show());
@@ -255,18 +251,14 @@ public class FreeRunTests
 		{
 			AtHome(play);
 			StartFreeRun(play);
-			play.Do("wait 10");
-			Fall();
-			OpenView(play, "wait 5", "gameContinue");
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 30f), play.Show());
 			play.Do("tap Button/Continue");
 			Assert.True(play.WaitFor(() => GameState("play"), 20f), play.Show());
 			Assert.Single(Asked(play, "freerun/continue"));
 			Assert.Equal(1, GameManager.Instance.ContinueCount);
 
 			play.Session.Server.SetAnswer("freerun/continue", "{\"status_code\":463,\"reason_phrase\":\"Short\"}");
-			play.Do("wait 10");
-			Fall();
-			OpenView(play, "wait 5", "gameContinue");
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 30f), play.Show());
 			OpenView(play, "tap Button/Continue", "popup_GoToShop");
 		}
 	}

@@ -148,14 +148,13 @@ public class FriendsTests : IDisposable
 			Assert.Equal(Message("Common", "Popup", "info06"), LabelText(play, "window/Label/LabelINFO"));
 			Assert.Equal("{\"send_list\":[{\"facebook_id\":\"" + KEN + "\",\"log_no\":1002}]}", Bodies(play, "stamina/send").Single().ToJsonString());
 
-			// Answered, the inbox holds only Mika's stamina.
-			play.Session.Server.SetAnswer("stamina/inbox", Answer("stamina/inbox", inbox => inbox["begging_list"] = new JsonArray()));
+			// Answered, the inbox is asked again; its second row is Mika's stamina.
 			TapOn(play, "ReceivePopup", "ButtonOne/btn_YES");
 			Assert.True(play.WaitFor(() => ViewIsOpen("receiveStamina") && Bodies(play, "stamina/inbox").Length == 2), play.Show());
-			Assert.Equal(Message("Panel_Inbox", "Label", "info01").Replace("<name>", "Mika"), LabelText(play, "Grid/Item_Dummy01(Clone)/Labe"));
-			Assert.Equal(Message("Panel_Inbox", "Button", "info00"), LabelText(play, "Grid/Item_Dummy01(Clone)/Button/Sprite/Label"));
+			Assert.Equal(Message("Panel_Inbox", "Label", "info01").Replace("<name>", "Mika"), LabelText(play, "Grid/Item_Dummy01(Clone)/Labe#2"));
+			Assert.Equal(Message("Panel_Inbox", "Button", "info00"), LabelText(play, "Grid/Item_Dummy01(Clone)/Button/Sprite/Label#2"));
 
-			play.Do("tap Grid/Item_Dummy01(Clone)/Button");
+			play.Do("tap Grid/Item_Dummy01(Clone)/Button#2");
 			Assert.True(play.WaitFor(() => ViewIsOpen("ReceivePopup")), play.Show());
 			Assert.Equal(Message("Common", "Popup", "info05"), LabelText(play, "window/Label/LabelINFO"));
 			Assert.Equal("{\"receive_list\":[{\"facebook_id\":\"" + MIKA + "\",\"log_no\":1001}]}", Bodies(play, "stamina/receive").Single().ToJsonString());

@@ -1,7 +1,7 @@
 // The Game scene (GameManager): island stage select and preparation (job 19), playing a stage to
-// the goal or a fall, the pause and continue menus and the result chain (job 20), the first
-// playable tutorial and the tips (job 21). What the engine would deliver from physics (a fall)
-// the test does as the engine would: it moves the chopper; the game computes the rest.
+// the goal or an enemy hit, the pause and continue menus and the result chain (job 20), the first
+// playable tutorial and the tips (job 21). The chopper jumps on a tap and meets the enemies the stage
+// places through the engine stand-in's plain physics; the game computes the rest.
 public class GameTests
 {
 	private const string UUID = "7c1e9a20-3b4d-4f6a-8e2c-5d9b0a1f2e3c";
@@ -50,11 +50,13 @@ public class GameTests
 		play.Do("wait 1");
 	}
 
-	/// <summary>ISLAND, stage STAGE of the first area, START: the Game scene plays it.</summary>
-	private static void StartStage(Play play, int stage)
+	/// <summary>ISLAND, stage STAGE of the first area, the forms of the FRAMES set in slots, START: the
+	/// Game scene plays it.</summary>
+	private static void StartStage(Play play, int stage, params string[] frames)
 	{
 		OpenFirstArea(play);
 		OpenView(play, "tap StageIcon/button_item_" + stage.ToString("00") + "/Active", "homeStagePreparation");
+		foreach (string frame in frames) play.Do("tap TransSelect/" + frame + "/Nonselect");
 		play.Do("tap ButtonSTART");
 		Assert.True(play.WaitFor(() => Playing(), 30f), play.Show());
 	}
@@ -108,17 +110,12 @@ public class GameTests
 	{
 		using (Play play = StartAtHome())
 		{
-			StartStage(play, 1);
+			// The walk form (Frame02) in a slot.
+			StartStage(play, 1, "Frame02");
 			float goal = Stage.Instance.GetGoalCondition().Value;
-			// An enemy the stage placed comes by; the chopper lands on it (the hit the engine's
-			// physics would report).
-			Collider poka = null;
-			Assert.True(play.WaitFor(() => (poka = UnityEngine.Object.FindObjectsOfType<Enemy>().Where(e => e.IsInjected)
-				.SelectMany(e => e.GetComponentsInChildren<Collider>()).FirstOrDefault(c => c.name == "col_poka" && c.enabled)) != null, 30f), play.Show());
-			Player.Instance.SendMessage("OnTriggerEnter", poka);
-			Assert.Equal(1, GameManager.Instance.DefeatEnemyCount);
-			Assert.True(GameManager.EnemyScore > 0);
-			Assert.True(play.WaitFor(() => GameManager.Instance.isGameClear, 200f), play.Show());
+			// The chopper comes down on each enemy the stage places on the way to the goal.
+			Assert.True(StompUntil(play, () => GameManager.Instance.isGameClear, 200f), play.Show());
+			Assert.True(GameManager.Instance.DefeatEnemyCount > 0 && GameManager.EnemyScore > 0);
 			Assert.True(play.WaitFor(() => ViewIsOpen("gameResult"), 20f), play.Show());
 
 			// What the result screen shows and what the server was told come from the same run.
@@ -129,11 +126,12 @@ public class GameTests
 			Assert.Equal(GameManager.DistScore + GameManager.ItemScore + GameManager.EnemyScore, result.GetProperty("score").GetInt32());
 			Assert.True(GameManager.DistScore > 0 && GameManager.ItemScore > 0, "dist " + GameManager.DistScore + " item " + GameManager.ItemScore);
 			Assert.Equal(GameItem.Instance.GetCandy(), result.GetProperty("candy").GetInt32());
-			Assert.Equal(1, result.GetProperty("enemy").GetInt32());
+			Assert.Equal(GameManager.Instance.DefeatEnemyCount, result.GetProperty("enemy").GetInt32());
 			// Each form used gets the stage's experience and the distance it ran.
 			JsonElement chopper = result.GetProperty("chara_list").GetProperty("chopperDefault");
 			Assert.Equal(Stage.Instance.stageData.GetGainExp(), chopper.GetProperty("exp").GetInt32());
 			Assert.Equal(result.GetProperty("mileage").GetInt32(), chopper.GetProperty("mileage").GetInt32());
+			Assert.Equal(Stage.Instance.stageData.GetGainExp(), result.GetProperty("chara_list").GetProperty("chopperWalk").GetProperty("exp").GetInt32());
 			Assert.True(GameItem.Instance.GetCandy() > 0);
 			Assert.Equal(GameItem.Instance.GetCandy().ToString(), LabelText(play, "ResultItem/Icon/num"));
 			Assert.Equal(result.GetProperty("mileage").GetInt32().ToString("#,0") + "m", LabelText(play, "ResultDistance/num"));
@@ -142,21 +140,59 @@ public class GameTests
 			string skip = LabelText(play, "ButtonOK/BG/Label");
 			play.Do("tap ResultWindow/ButtonOK");
 			Assert.NotEqual(skip, LabelText(play, "ButtonOK/BG/Label"));
-			play.Do("tap ResultWindow/ButtonOK");
+			// On the way, the worn clothes' dressing experience from island/result: the hat's 120 -> 250
+			// ends 150 into dressing level 2.
+			OpenView(play, "tap ResultWindow/ButtonOK", "addEquipXP", 20f);
+			Assert.True(play.WaitFor(() => play.Session.Find("Window/Button/Ok") != null, 20f), play.Show());
+			Assert.Equal("150", LabelText(play, "Grid/Item000/Gauge/exp/now"));
+			play.Do("tap Window/Button/Ok");
 			Assert.True(play.WaitFor(() => ManagerBase.current is HomeManager && Session.ViewStack().Contains("homeStageSelect"), 30f), play.Show());
+			// island/result left no stamina: Home shows the add-stamina button.
+			Assert.Equal(0, appUserParam.current.Stamina);
+			Assert.NotNull(play.Session.Find("StaminaWindow/Button_Add"));
 		}
 	}
 
 	[Fact]
-	public void AFallEndsInTheContinueMenuWhereContinueCostsItemsAndGivingUpGoesToStageSelect()
+	public void ATapJumpsTheChopperWhichLandsAndRunsOn()
 	{
 		using (Play play = StartAtHome())
 		{
 			StartStage(play, 1);
-			play.Do("wait 3");
-			// The chopper drops below the stage (the engine's gravity would carry it there).
-			Player.Instance.transform.position = new Vector3(0f, -10f, 0f);
-			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 10f), play.Show());
+			play.Do("wait 1");
+			play.Do("tap");
+			float top = 0f;
+			Assert.True(play.WaitFor(() => (top = Math.Max(top, Player.Instance.transform.position.y)) > 0f && PlayerFSM.Instance.IsRun, 2f), play.Show());
+			Assert.True(top > 0.5f, "top " + top);
+			Assert.Equal(0f, Player.Instance.transform.position.y, 3);
+			float distance = GameManager.Instance.GetDistance();
+			play.Do("wait 1");
+			Assert.True(Playing() && GameManager.Instance.GetDistance() > distance, play.Show());
+		}
+	}
+
+	[Fact]
+	public void JumpingOntoAnEnemyDefeatsItForTheStagesEnemyGoal()
+	{
+		using (Play play = StartAtHome())
+		{
+			StartStage(play, 3);
+			Assert.True(StompUntil(play, () => GameManager.Instance.DefeatEnemyTargetCount == 1, 30f), play.Show());
+			Assert.Equal("1", LabelText(play, "ConditionEnemy/num"));
+			// It bounces off, lands and runs on.
+			Assert.True(play.WaitFor(() => PlayerFSM.Instance.IsRun, 3f), play.Show());
+			Assert.True(Playing());
+		}
+	}
+
+	[Fact]
+	public void AnEnemyHitEndsInTheContinueMenuWhereContinueCostsItemsAndGivingUpGoesToStageSelect()
+	{
+		using (Play play = StartAtHome())
+		{
+			StartStage(play, 1);
+			// No tap: the chopper runs into the first enemy.
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 30f), play.Show());
 			Assert.True(GameManager.Instance.isGameOver);
 			Assert.Equal(GameManager.Instance.CONTINUE_COST[0].ToString(), LabelText(play, "BG/Ball/Count"));
 
@@ -164,11 +200,14 @@ public class GameTests
 			Assert.True(play.WaitFor(() => Playing(), 10f), play.Show());
 			Assert.Single(play.Session.Server.Asked(), a => a == "island/continue");
 			Assert.True(Player.Instance.IsAlive);
+			// After the continue's dash the chopper is back on the ground, taking candy again.
+			int candy = GameItem.Instance.GetCandy();
+			Assert.True(play.WaitFor(() => GameItem.Instance.GetCandy() > candy, 10f), play.Show());
+			Assert.False(Player.Instance.IsFirstDash);
+			Assert.Equal(0f, Player.Instance.transform.position.y, 3);
 
 			// The server counted one continue: the next costs the second price.
-			play.Do("wait 5");
-			Player.Instance.transform.position = new Vector3(0f, -10f, 0f);
-			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 10f), play.Show());
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 30f), play.Show());
 			Assert.Equal(GameManager.Instance.CONTINUE_COST[1].ToString(), LabelText(play, "BG/Ball/Count"));
 
 			// Giving up asks first, then leaves for the stage select.
@@ -187,15 +226,12 @@ public class GameTests
 			StartStage(play, 1);
 			// The server counts this continue as the last one allowed.
 			play.Session.Server.SetAnswer("island/continue", "{\"continue_count\":" + GameManager.Instance.ContinueLimit + ",\"item_list\":{}}");
-			Player.Instance.transform.position = new Vector3(0f, -10f, 0f);
-			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 10f), play.Show());
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 30f), play.Show());
 			play.Do("tap Button/Continue");
 			Assert.True(play.WaitFor(() => Playing(), 10f), play.Show());
 			Assert.Equal(GameManager.Instance.ContinueLimit, GameManager.Instance.ContinueCount);
 
-			play.Do("wait 5");
-			Player.Instance.transform.position = new Vector3(0f, -10f, 0f);
-			Assert.True(play.WaitFor(() => ViewIsOpen("gameMenu"), 10f), play.Show());
+			Assert.True(play.WaitFor(() => ViewIsOpen("gameMenu"), 30f), play.Show());
 			Assert.Null(play.Session.Find("Button_Group/05"));
 			// RETURN has no run to go back to: the game-over menu opens again.
 			play.Do("tap Button_Group/01");
@@ -215,6 +251,7 @@ public class GameTests
 		{
 			StartStage(play, 1);
 			OpenView(play, "tap ButtonPause", "gameMenu");
+			Assert.Equal(new[] { "Resume", "Give up", "Stage select", "Restart" }, new[] { "01", "02", "03", "05" }.Select(b => LabelText(play, "Button_Group/" + b + "/Label")));
 			Assert.True(GameManager.Instance.isPause);
 			float distance = GameManager.Instance.GetDistance();
 			play.Do("wait 2");
@@ -263,6 +300,11 @@ public class GameTests
 			Assert.True(play.WaitFor(() => Playing(), 5f), play.Show());
 			Assert.True(TutorialManager.Instance.ChopperCanJump);
 			OpenView(play, "tap ButtonPause", "tutoPause");
+			// RESTART asks what its Yes does; No goes back to the pause.
+			play.Do("tap pause/window/Restart");
+			Assert.True(play.WaitFor(() => LabelText(play, "confirm/window/Label_01") == "Restart the tutorial from the beginning?", 5f), play.Show());
+			play.Do("tap Button_02");
+			Assert.True(play.WaitFor(() => play.Session.Find("confirm/window") == null && play.Session.Find("pause/window/Skip") != null, 5f), play.Show());
 			play.Do("tap pause/window/Skip");
 			Assert.True(play.WaitFor(() => play.Session.Find("confirm/window/Button_Group/01/Button_01") != null, 5f), play.Show());
 			play.Do("tap Button_01");
@@ -302,8 +344,8 @@ public class GameTests
 			OpenView(play, "tap StageIcon/button_item_01/Active", "homeStagePreparation");
 			OpenView(play, "tap ButtonSTART", "tips", 30f);
 			Assert.False(Playing());
-			appMessageParam.MessageArray dialogs = appMessageParam.GetMessageArray(appMessageParam.Category.UI, "Panel_TutorialDialog");
-			Assert.Equal(dialogs.GetString("Dialog01", "info00"), LabelText(play, "Window/BG/Title"));
+			Assert.Equal("Island mode", LabelText(play, "Window/BG/Title"));
+			Assert.Contains("next island", LabelText(play, "Window/BG/info"));
 
 			play.Do("tap Window/BG/Button/Cancel");
 			Assert.True(play.WaitFor(() => Playing(), 10f), play.Show());

@@ -170,8 +170,7 @@ public class HomeTests
 		{
 			// Back from the background, Home asks the server for the stamina again.
 			play.Session.Server.SetAnswer("stamina/info", "{\"stamina_info\":{\"stamina\":1,\"stamina_max\":5,\"next_recovery_time\":300}}");
-			EngineHost.SendApplicationPause(true);
-			EngineHost.SendApplicationPause(false);
+			play.Do("pause");
 			Assert.True(play.WaitFor(() => Asked(play, "stamina/info").Length == 1 && StaminaIcons(play) == 1), play.Show());
 			Assert.Equal("05:00", LabelText(play, "StaminaWindow/Label"));
 		}
@@ -201,10 +200,10 @@ public class HomeTests
 			OpenView(play, "tap Window/Button/Close", "present");
 			Assert.Equal(Message("Panel_Present", "Label", "info01"), LabelText(play, "Window/BG/Title/LabelTitle"));
 			Assert.Equal("A stamina drink for you.", LabelText(play, "ItemInfo/LabelTitle"));
-			Assert.Contains(appItemParam.GetItemData("Item_161").GetName(), LabelText(play, "ItemInfo/Label"));
+			Assert.Equal("Stamina drink x1", LabelText(play, "ItemInfo/Label"));
 			OpenView(play, "tap Window/BG/Button/Ok", "present");
 			Assert.Equal("Thank you for playing!", LabelText(play, "ItemInfo/LabelTitle"));
-			Assert.Contains(Message("Common", "Label", "candy"), LabelText(play, "ItemInfo/Label"));
+			Assert.Equal("Candy x300", LabelText(play, "ItemInfo/Label"));
 			OpenView(play, "tap Window/BG/Button/Ok", "present");
 			Assert.Equal(appRecipeParam.GetRecipeData("Recipe_00004").GetName(), LabelText(play, "ItemInfo/Label"));
 			// Then the day's missions, once a day.
@@ -354,6 +353,11 @@ public class HomeTests
 			Assert.Equal(4 + appSoundParam.GetBgmDataNum(), CriAtom.CueSheets.Count);
 
 			OpenView(play, "tap System/Button", "systemSetting");
+			// Each OK sound ends a frame after it starts, so AudioController's limit of ten alike is never reached.
+			for (int i = 0; i < 20; i++) play.Do("tap SE/Slider");
+			play.Do("wait 0.1");
+			Assert.False(AudioController.IsPlaying(GameDefines.SE_OK));
+			play.Do("tap SE/Slider");
 			Assert.True(AudioController.IsPlaying(GameDefines.SE_OK));
 			Assert.Equal(0.25f, play.Session.Find("BGM/Slider").GetComponent<UISlider>().value);
 			Assert.Equal(0.5f, play.Session.Find("SE/Slider").GetComponent<UISlider>().value);

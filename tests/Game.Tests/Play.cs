@@ -146,6 +146,27 @@ public static class Helpers
 		return json.ToJsonString();
 	}
 
+	/// <summary>How far ahead of the chopper the nearest live enemy of the stage is (MaxValue: none).</summary>
+	private static float EnemyAhead()
+	{
+		return UnityEngine.Object.FindObjectsOfType<Enemy>().Where(e => e.IsInjected && e.EnemyFSM.IsAlive)
+			.Select(e => e.transform.position.z - Player.Instance.transform.position.z).Where(z => z > 0f).DefaultIfEmpty(float.MaxValue).Min();
+	}
+
+	/// <summary>Plays the stage on until DONE (at most SECONDS), tapping as a player would when an
+	/// enemy comes 3.6 ahead of the running chopper: it jumps and comes down on the enemy.</summary>
+	public static bool StompUntil(Play play, Func<bool> done, float seconds)
+	{
+		return play.WaitFor(() =>
+		{
+			if (GameManager.Instance != null && GameManager.Instance.isPlay && PlayerFSM.Instance.IsRun && EnemyAhead() < 3.6f)
+			{
+				play.Do("tap");
+			}
+			return done();
+		}, seconds);
+	}
+
 	/// <summary>START, the download, the news: the Home entry chain begins.</summary>
 	public static void EnterHome(Play play)
 	{

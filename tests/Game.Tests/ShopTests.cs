@@ -77,25 +77,22 @@ public class ShopTests
 	}
 
 	[Theory]
-	[InlineData("star", "canNotBuy")]
-	[InlineData("Item_100", "max")]
-	public void StarTradeIsRefusedWhenStarsAreShortOrTheItemIsAtItsMaximum(string field, string message)
+	[InlineData("Buy#2", "canNotBuy")]
+	[InlineData("Buy", "max")]
+	public void StarTradeIsRefusedWhenStarsAreShortOrTheItemIsAtItsMaximum(string buy, string message)
 	{
+		// The second product, the Success booster, costs 50 of the player's 30 stars.
 		JsonObject player = ServerFile("player/get");
-		if (field == "star")
+		if (buy == "Buy")
 		{
-			player["star"] = 9;
-		}
-		else
-		{
-			player["item_list"][field]["num"] = appUserParam.HAVE_MAX_ITEM;
+			player["item_list"]["Item_100"]["num"] = appUserParam.HAVE_MAX_ITEM;
 		}
 		using (Play play = Shop(null, server => server.SetAnswer("player/get", player.ToJsonString())))
 		{
 			Ready(play, "shopMain");
 			play.Do("tap ButtonTab/Button003");
 			play.Do("wait 0.5");
-			play.Do("tap Item001(Clone)/BG/Buy");
+			play.Do("tap Item001(Clone)/BG/" + buy);
 			Ready(play, "shopStarItemConf");
 			Assert.Equal(ShopText("Star", message), Label(play, "text_Shortage/Label"));
 			Assert.Null(play.Session.Find("ButtonDouble/btn_Buy"));

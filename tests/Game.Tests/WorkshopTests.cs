@@ -101,6 +101,20 @@ public class WorkshopTests
 		}
 	}
 
+	[Fact]
+	public void TheArrowPagesToTheNextRecipeAndMakeCraftsIt()
+	{
+		using (Play play = InWorkshop())
+		{
+			play.Do("tap Button_arrow/Page_Next");
+			Assert.True(play.WaitFor(() => Enabled(play, "PanelButtonStart/ButtonStart") && play.Session.Find("Button_arrow/Page_Next") == null), play.Show());
+			OpenView(play, "tap ButtonStart", "workshopPrep");
+			OpenView(play, "tap ButtonSTART", "workshopResult");
+			Assert.Equal("Recipe_00001", (string)Body(Asked(play, "equip/create").Single())["recipes_id"]);
+			Assert.Equal(appRecipeParam.GetRecipeData("Recipe_00001").GetName(), LabelText(play, "Success/Anchor_Center/window/Item/LabelName"));
+		}
+	}
+
 	private static bool Enabled(Play play, string path)
 	{
 		return play.Session.Find(path).GetComponent<UIButton>().isEnabled;
@@ -198,10 +212,12 @@ public class WorkshopTests
 			OpenView(play, "tap StageIcon/button_item_01/Active", "homeStagePreparation");
 			play.Do("tap ButtonSTART");
 			Assert.True(play.WaitFor(() => GameManager.Instance != null && GameManager.Instance.isPlay, 30f), play.Show());
-			Assert.True(play.WaitFor(() => GameManager.Instance.isGameClear, 200f), play.Show());
+			Assert.True(StompUntil(play, () => GameManager.Instance.isGameClear, 200f), play.Show());
 			Assert.True(play.WaitFor(() => ViewIsOpen("gameResult"), 20f), play.Show());
 			play.Do("tap ResultWindow/ButtonOK");
-			play.Do("tap ResultWindow/ButtonOK");
+			OpenView(play, "tap ResultWindow/ButtonOK", "addEquipXP", 20f);
+			Assert.True(play.WaitFor(() => play.Session.Find("Window/Button/Ok") != null, 20f), play.Show());
+			play.Do("tap Window/Button/Ok");
 
 			Assert.True(play.WaitFor(() => ViewIsOpen("news"), 20f), play.Show());
 			string sweater = appRecipeParam.GetRecipeData("Recipe_00000").GetName();
@@ -243,12 +259,12 @@ public class WorkshopTests
 			OpenView(play, "tap Common/Anchor_Center/window/ButtonNext", "workshopNewRecipe");
 			play.Do("tap NewRecipe/Anchor_Center/window/ButtonNext");
 
-			// Home again, now the closet: with nothing to wear it makes the sweater first.
+			// Home again, now the closet: it holds the sweater just made.
 			Assert.True(play.WaitFor(() => LabelText(play, "cutin/tutorial_cutin_text") == Tutorial("info29") && ViewIsOpen("equipView"), 60f), play.Show());
 			play.Do("tap Grid/Equip_002");
 			Assert.True(play.WaitFor(() => Session.ViewStack().Contains("systemNotification"), 60f), play.Show());
 
-			Assert.Equal(2, Asked(play, "equip/create").Count(c => (string)Body(c)["recipes_id"] == "Recipe_00000"));
+			Assert.Equal("Recipe_00000", (string)Body(Asked(play, "equip/create").Single())["recipes_id"]);
 			Assert.Equal(new[] { 1, 2 }, Asked(play, "tutorial/set").Select(t => (int)Body(t)["step"]).ToArray());
 			Assert.Equal("Equip_002", (string)Body(Asked(play, "equip/set").Single())["equipment"]["body"]);
 			Assert.True(appUserParam.current.IsDoneTutorial(appUserParam.TutotialStep.PLAYABLE_EQUIP));
@@ -283,6 +299,8 @@ public class WorkshopTests
 
 			OpenView(play, "tap ButtonRight/Status/Button", "myRoomFormList");
 			Assert.Equal("Lv.5", LabelText(play, "Grid/List000/Lv"));
+			// Level 5's 1.4 and the dressing's 0.10 (the coat adds no score), shown less one.
+			Assert.Equal("Score bonus 50%", LabelText(play, "Grid/List000/labal"));
 			OpenView(play, "tap List000/Button_detail", "detail");
 			Assert.NotEmpty(LabelText(play, "Dialog/Label/Label_info3"));
 			OpenView(play, "tap Dialog/Button_Close", "myRoomFormList");
