@@ -8,13 +8,14 @@
 // reads the answer as plain JSON text (appNetworkElement.OnParseResponse). The answer is one flat
 // JSON object: the envelope (status_code, reason_phrase, X-Server-Date, X-Request-Id) beside the
 // fields of that API's Response class. The fields come from api/<path>.json (api/player/get.json
-// for /api/player/get), answered as they are; the server adds the envelope (a file may set its
+// for /api/player/get), answered as they are (equip/create's file may give the answer of one recipe,
+// by the recipes_id asked, under "recipes"); the server adds the envelope (a file may set its
 // own status_code). It keeps no game rules. It only hands back, in memory (never saved), what the
 // client itself sent or an earlier answer gave, where the client reads it back: the nickname of player/create and
 // player/setname, the equipment of equip/set and the step of tutorial/set are answered at once
 // and laid over later player/get answers for that X-Uuid (a player made by player/create has
-// done no tutorial until tutorial/set says so); so are the stamina_info of any answer and
-// the equipment_list entries of equip/create (added to player/get's list); a Facebook id
+// done no tutorial until tutorial/set says so); so are the stamina_info and item_list counts of
+// any answer and the equipment_list entries of equip/create (laid over player/get's lists); a Facebook id
 // registered by player/facebook is linked to that X-Uuid (facebookcheck answers 1 for it,
 // player/get facebook_status 1, until player/facebookreset); any other Facebook id gets what
 // the file says.
@@ -63,7 +64,8 @@ namespace GameServer
 		// By X-Uuid of a player not made by player/create: the steps tutorial/set added to the
 		// tutorial_list its player/get answers.
 		private readonly Dictionary<string, JsonObject> m_Tutorials = new Dictionary<string, JsonObject>();
-		// By X-Uuid: the equipment equip/create answered, added to the equipment_list of player/get.
+		// By X-Uuid: the equipment equip/create answered and the item counts any answer gave, laid over
+		// the equipment_list and item_list of player/get.
 		private readonly Dictionary<string, JsonObject> m_Made = new Dictionary<string, JsonObject>();
 		// Set by a test: path -> the fields answered instead of api/<path>.json.
 		private readonly Dictionary<string, string> m_Answers = new Dictionary<string, string>();
@@ -309,19 +311,32 @@ namespace GameServer
 				m_Tutorials.Remove(uuid);
 				m_Made.Remove(uuid);
 			}
+			// equip/create answers the recipe asked for where the file gives one under "recipes".
+			if (fields["recipes"] is JsonObject recipes)
+			{
+				JsonNode one = sent != null && sent["recipes_id"] != null ? recipes[sent["recipes_id"].ToString()] : null;
+				fields.Remove("recipes");
+				foreach (KeyValuePair<string, JsonNode> pair in one != null ? one.AsObject() : new JsonObject())
+				{
+					fields[pair.Key] = pair.Value.DeepClone();
+				}
+			}
 			if (name != "player/get" && fields["stamina_info"] != null)
 			{
 				player["stamina_info"] = fields["stamina_info"].DeepClone();
 			}
-			if (name == "equip/create" && fields["equipment_list"] is JsonObject made)
+			foreach (string list in new[] { "equipment_list", "item_list" })
 			{
-				if (!m_Made.ContainsKey(uuid))
+				if (name != "player/get" && (list == "item_list" || name == "equip/create") && fields[list] is JsonObject made)
 				{
-					m_Made[uuid] = new JsonObject();
-				}
-				foreach (KeyValuePair<string, JsonNode> pair in made)
-				{
-					m_Made[uuid][pair.Key] = pair.Value.DeepClone();
+					if (!m_Made.ContainsKey(uuid))
+					{
+						m_Made[uuid] = new JsonObject { ["equipment_list"] = new JsonObject(), ["item_list"] = new JsonObject() };
+					}
+					foreach (KeyValuePair<string, JsonNode> pair in made)
+					{
+						m_Made[uuid][list][pair.Key] = pair.Value.DeepClone();
+					}
 				}
 			}
 
@@ -396,11 +411,14 @@ namespace GameServer
 					}
 				}
 				JsonObject owned;
-				if (m_Made.TryGetValue(uuid, out owned) && fields["equipment_list"] is JsonObject list)
+				foreach (string list in new[] { "equipment_list", "item_list" })
 				{
-					foreach (KeyValuePair<string, JsonNode> pair in owned)
+					if (m_Made.TryGetValue(uuid, out owned) && fields[list] is JsonObject answeredList)
 					{
-						list[pair.Key] = pair.Value.DeepClone();
+						foreach (KeyValuePair<string, JsonNode> pair in owned[list].AsObject())
+						{
+							answeredList[pair.Key] = pair.Value.DeepClone();
+						}
 					}
 				}
 			}

@@ -141,15 +141,15 @@ public class HomeTests
 			Assert.Equal(0, StaminaIcons(play));
 			OpenView(play, "tap StaminaWindow/Button_Add", "addStamina");
 			appItemParam.ItemData drink = appItemParam.GetItemData("Item_161");
-			Assert.Equal(string.Format(Message("Panel_Home", "Label", "info00").Replace("<name>", drink.GetName()), 4), LabelText(play, "window/Label/LabelINFO"));
+			Assert.Equal(string.Format(Message("Panel_Home", "Label", "info00").Replace("<name>", drink.GetName()), 1), LabelText(play, "window/Label/LabelINFO"));
 
 			OpenView(play, "tap ButtonTriple/btn_YES", "homeMain");
 			Assert.Equal("stamina/recovery {\"item_id\":\"Item_161\"}", Asked(play, "stamina/recovery").Single());
-			// stamina/recovery: full, one drink left.
+			// stamina/recovery: full, no drink left.
 			Assert.Equal(5, StaminaIcons(play));
 			Assert.True(Active(play, "StaminaWindow/Max"));
 			Assert.False(Active(play, "StaminaWindow/Button_Add"));
-			Assert.Equal(2, appUserParam.current.GetItem(appUserParam.UserData.ItemCategory.SP, "Item_161").Num);
+			Assert.Equal(0, appUserParam.current.GetItemNum("Item_161"));
 		}
 	}
 
@@ -188,7 +188,7 @@ public class HomeTests
 			Assert.Equal("Weekly ranking", LabelText(play, "Grid/News001/text"));
 			// The news brings the candy, items and presents waiting on the server.
 			Assert.Equal("1500", LabelText(play, "Panel_HomeUI/AppleCandyNumber"));
-			Assert.Equal(4, appUserParam.current.GetItem(appUserParam.UserData.ItemCategory.SP, "Item_161").Num);
+			Assert.Equal(1, appUserParam.current.GetItem(appUserParam.UserData.ItemCategory.SP, "Item_161").Num);
 
 			OpenView(play, "tap News001/ButtonDetail", "newsDetail");
 			Assert.Equal("Weekly ranking", LabelText(play, "Panel_LawWindow(Clone)/Anchor_TopCenter/Window/BG/Title/LabelTitle"));

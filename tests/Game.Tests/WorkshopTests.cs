@@ -112,6 +112,9 @@ public class WorkshopTests
 			OpenView(play, "tap ButtonSTART", "workshopResult");
 			Assert.Equal("Recipe_00001", (string)Body(Asked(play, "equip/create").Single())["recipes_id"]);
 			Assert.Equal(appRecipeParam.GetRecipeData("Recipe_00001").GetName(), LabelText(play, "Success/Anchor_Center/window/Item/LabelName"));
+			// equip/create answered this recipe: the coat went up a level, no sweater was made.
+			Assert.Equal(2, appUserParam.current.GetEquipment("Equip_001").lv);
+			Assert.Null(appUserParam.current.GetEquipment("Equip_002"));
 		}
 	}
 
