@@ -1482,6 +1482,7 @@ public class GameManager : ManagerBase
 	{
 		Player.Instance.OnPause();
 		sysPauseProc.PauseAll(true);
+		MapManager.Instance.NotifyStopScroll();
 		viewController.Push("gameMenu", new appGameMenuView("gameMenu", OnPauseMenuClosed));
 		viewController.eventPause = false;
 		if (Player.Instance != null && Player.Instance.rigidbody != null)
@@ -1570,6 +1571,7 @@ public class GameManager : ManagerBase
 	{
 		Player.Instance.OnPause();
 		sysPauseProc.PauseAll(true);
+		MapManager.Instance.NotifyStopScroll();
 		viewController.Push("tutoPause", new appTutorialPauseView("tutoPause", OnTutoPauseClosed));
 		viewController.eventPause = false;
 		if (Player.Instance != null && Player.Instance.rigidbody != null)

@@ -251,7 +251,9 @@ public class FreeRunTests
 		{
 			AtHome(play);
 			StartFreeRun(play);
+			// With no tap the first enemy hits: running into it is no stomp.
 			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 30f), play.Show());
+			Assert.Equal(0, GameManager.Instance.DefeatEnemyCount);
 			play.Do("tap Button/Continue");
 			Assert.True(play.WaitFor(() => GameState("play"), 20f), play.Show());
 			Assert.Single(Asked(play, "freerun/continue"));

@@ -245,7 +245,7 @@ public class GameTests
 	}
 
 	[Fact]
-	public void ThePauseMenuResumesOrGivesUp()
+	public void ThePauseMenuHoldsTheStageAndResumesOrGivesUp()
 	{
 		using (Play play = StartAtHome())
 		{
@@ -254,8 +254,11 @@ public class GameTests
 			Assert.Equal(new[] { "Resume", "Give up", "Stage select", "Restart" }, new[] { "01", "02", "03", "05" }.Select(b => LabelText(play, "Button_Group/" + b + "/Label")));
 			Assert.True(GameManager.Instance.isPause);
 			float distance = GameManager.Instance.GetDistance();
+			Func<float[]> stage = () => UnityEngine.Object.FindObjectsOfType<Chunk>().Select(c => c.transform.position.z).ToArray();
+			float[] held = stage();
 			play.Do("wait 2");
 			Assert.Equal(distance, GameManager.Instance.GetDistance());
+			Assert.Equal(held, stage());
 
 			play.Do("tap Button_Group/01");
 			Assert.True(play.WaitFor(() => Playing() && GameManager.Instance.GetDistance() > distance, 5f), play.Show());
