@@ -13,6 +13,7 @@ public class Ad : MonoBehaviour
     IEnumerator mRoutine = null;
     UITexture mTexBaanner = null;
     int mCurrentIndex = -1;
+    Texture2D mBannerTexture = null;
 
     public bool OnTouch(sysEventController.Message msg)
     {
@@ -126,6 +127,11 @@ public class Ad : MonoBehaviour
                     Texture2D texture = new Texture2D(512, 128, TextureFormat.ARGB32, false);
                     www.LoadImageIntoTexture(texture);
                     mTexBaanner.mainTexture = texture;
+                    if (mBannerTexture != null)
+                    {
+                        Destroy(mBannerTexture);
+                    }
+                    mBannerTexture = texture;
                     mCurrentIndex = nextAdIndex;
                 }
             }
