@@ -108,7 +108,7 @@ public class ClickUILabelURL : MonoBehaviour {
 						param.OffsetY = m_LineHeight - m_label.printedSize.y;
 					}
 					
-					if(eTagIndex !=0)
+					if(eTagIndex >= 0)
 					{
 						str3 += str2.Substring(0, eTagIndex + 6);
 						str2 = str2.Remove(0, eTagIndex+6);
@@ -149,7 +149,7 @@ public class ClickUILabelURL : MonoBehaviour {
 					str2 = str2.Remove(0, 4); // [url
 					urlResultTag = true;
 				}
-				else if (sTagIndex == -1 && eTagIndex == -1)
+				else
 				{
 					
 					if (urlResultTag)
