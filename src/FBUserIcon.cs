@@ -14,6 +14,13 @@ public class FBUserIcon : MonoBehaviour
             if (mUser != value)
             {
                 mUser = value;
+
+                if (mDownload != null && mSlotHeld)
+                {
+                    mCount--;
+                }
+
+                mSlotHeld = false;
                 mDownload = download(User.id, User.picture.data.url);
                 enabled = true;
 
@@ -79,6 +86,7 @@ public class FBUserIcon : MonoBehaviour
         }
 
         mCount++;
+        mSlotHeld = true;
 
         yield return null;
 
@@ -134,6 +142,7 @@ public class FBUserIcon : MonoBehaviour
 
     private FBStructures.User mUser = null;
     private IEnumerator mDownload = null;
+    private bool mSlotHeld = false;
     private Texture2D mTextureIcon = null;
     private static int mCount = 0;
 
