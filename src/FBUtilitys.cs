@@ -344,9 +344,14 @@ public class FBUtilitys
 
 		FBStructures.AppRequestResult reqResult = null;
 		if (string.IsNullOrEmpty(fbError)){
-			// Unlike the other requests this parse is not wrapped, so malformed JSON throws out of
-			// the coroutine and done is never called.
-			reqResult = LitJson.JsonMapper.ToObject<FBStructures.AppRequestResult>(fbResult);
+			// Like the other requests a parse failure sets HasError and done receives null.
+			try{
+				reqResult = LitJson.JsonMapper.ToObject<FBStructures.AppRequestResult>(fbResult);
+			}catch(System.Exception e){
+				Debug.LogWarning(e.Message);
+				reqResult = null;
+				HasError = true;
+			}
 			Debug.Log(fbResult);
 		}else{
 			Debug.LogError(fbError);
