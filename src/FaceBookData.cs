@@ -585,7 +585,7 @@ public class FaceBookData : sysMonoSingleton<FaceBookData>
     {
         // A negative value means no score is waiting to be posted. -1 is the "nothing pending"
         // marker used throughout.
-        if (m_RequireUpdateScore < 0)
+        if (m_RequireUpdateScore < 0 || m_UserData == null)
         {
             m_State.RequestState("Idle");
             return;
