@@ -102,8 +102,8 @@ public static class GameObjectExtension
 		EffectManager.Instance.CreateBrokenEffect(p);
 
         // Order matters: a great-grandparent named "object" wins over every "gimmick" case, and
-        // this first test already needs three ancestors.
-        if (go.transform.parent.parent.parent.name.Contains("object"))
+        // this first test is skipped when there are fewer than three ancestors.
+        if (go.transform.parent.parent != null && go.transform.parent.parent.parent != null && go.transform.parent.parent.parent.name.Contains("object"))
         {
             go.transform.parent.parent.parent.gameObject.SetActive(false);
         }
