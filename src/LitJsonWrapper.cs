@@ -152,6 +152,7 @@ public class LitJsonWrapper
         {
         type = obj.type;
         Data = obj.Data;
+        WasChanged = true;
     }
 
     public void Clear () 
@@ -267,9 +268,13 @@ public class LitJsonWrapper
         
         if (JsonDataContainsKey(key))
 		{
-            if (GetFieldString(key).IndexOf("[") >= 0)
+            if (GetFieldString(key).IndexOf("[") >= 0 || GetFieldString(key).IndexOf("{") >= 0)
             {
                 LitJsonWrapper jd = new LitJsonWrapper(GetFieldString(key));
+                if (jd.Data == null)
+                {
+                    jd = new LitJsonWrapper(Data[key]);
+                }
                 
                 if (jd.Data.IsArray)
                 {
@@ -316,7 +321,7 @@ public class LitJsonWrapper
 
 		var item = Data[index];
 		var ret = new LitJsonWrapper(item);
-		if (item.IsString)
+		if (item.IsArray)
 		{
 			ret.type = Type.ARRAY;
 		}
@@ -843,6 +848,10 @@ public class LitJsonWrapper
                 str += "\"";
             }
             string json = GetFieldString(i.ToString());
+            if (IsStrArray && json != null)
+            {
+                json = json.Replace("\\", "\\\\").Replace("\"", "\\\"");
+            }
             
             str += json;
             if (IsStrArray)
