@@ -34,7 +34,8 @@ public class LocalServerDownload : MonoBehaviour
 			yield break;
 		}
 		mResultText = www.text;
-		mResultTexture = www.texture;
+		Texture2D tex = new Texture2D(2, 2);
+		mResultTexture = tex.LoadImage(www.bytes) ? tex : null;
 		mResultBytes = www.bytes;
 		progress = 1.0f;
 	}

@@ -17,6 +17,7 @@ namespace UnityEngine
 		{
 			this.width = width; this.height = height;
 		}
+		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		// Takes the size from a PNG header; the pixels are not decoded.
 		public bool LoadImage(byte[] data)
 		{
