@@ -167,11 +167,13 @@ public class MapManager : MonoBehaviour
 									continue;
 								string name = renderers[i].materials[j].mainTexture.name.Replace("m00", "m01");
 								// Trims anything after the last "m01", so a name like "x_m00_a"
-								// keys as "x_m01". That key must match what ChangeTexture builds
-								// by only swapping m00 for m01. A name with no "m00" gives
-								// LastIndexOf -1, so endIndex is 2 and the name is cut to its
-								// first two characters.
-								int endIndex = name.LastIndexOf("m01") + "m01".Length;
+								// keys as "x_m01". ChangeTexture trims the same way so its
+								// lookup matches this key. A name with no "m01" after the swap
+								// is skipped.
+								int markerIndex = name.LastIndexOf("m01");
+								if (markerIndex < 0)
+									continue;
+								int endIndex = markerIndex + "m01".Length;
 								name = name.Substring(0, endIndex);
 								if (!textureNameList.Contains(name + ".png"))
 									textureNameList.Add(name + ".png");
@@ -201,8 +203,7 @@ public class MapManager : MonoBehaviour
 						m_NightTextures.Add(textureNameList[i], texture);
 					}
 					else
-						while (true)
-							yield return null;
+						appDebugMenu.LogError("夜テクスチャが存在しません > " + textureNameList[i]);
 					yield return 0;
 					//バンドルファイルのバッグスペース解放
 					req.Unload();
@@ -632,6 +633,7 @@ public class MapManager : MonoBehaviour
 					if (!string.IsNullOrEmpty(textureName) && textureName.Contains("m00"))
 					{
 						textureName = textureName.Replace("m00", "m01");
+						textureName = textureName.Substring(0, textureName.LastIndexOf("m01") + "m01".Length);
 						if (m_NightTextures.ContainsKey(textureName) && m_NightTextures[textureName] != null)
 							mats[i].mainTexture = m_NightTextures[textureName];
 					}
