@@ -69,9 +69,9 @@ public class NGUIWindowList : MonoBehaviour
 			}
 			m_Current = null;
 		    
-			// The background closes only once its open animation has finished; while it is still
-			// opening it stays open.
-			if (m_Background != null && m_Background.IsOpened())
+			// The background closes whether its open animation has finished or is still in
+			// progress.
+			if (m_Background != null && !m_Background.IsClose())
 			{
 				m_Background.Close();
 		    }
