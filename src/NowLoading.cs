@@ -370,9 +370,10 @@ public class NowLoading : MonoBehaviour
 			return;
 		}
 
-		// Fade has no case here, so a Fade request on top leaves the view unchanged.
+		// Each request type sets up its own view.
 		switch( CurrentRequest.RequestType )
 		{
+		case Type.Fade: InitializeUIFade(); break;
 		case Type.Loading: InitializeUILoading(); break;
 		case Type.LoadingText: InitializeUILoadingText(); break;
 		case Type.Download: InitializeUIDownload(); break;
