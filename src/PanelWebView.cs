@@ -8,8 +8,8 @@ public class PanelWebView : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		// The child must exist before Show is called, because GetMargin reads it with no null
-		// check.
+		// The child must exist before Show is called, because GetMargin reads it, looking it up
+		// itself if Start has not run yet.
 		mRange = this.transform.Find("Range_WebView");
 	}
 	
@@ -23,6 +23,9 @@ public class PanelWebView : MonoBehaviour {
 	/// </summary>
 	/// <returns>The margin.</returns>
 	private int GetMargin() {
+		if (mRange == null) {
+			mRange = this.transform.Find("Range_WebView");
+		}
 		UIWidget widget = mRange.GetComponent<UIWidget>();
 
 		Bounds bounds = widget.CalculateBounds();
@@ -31,8 +34,8 @@ public class PanelWebView : MonoBehaviour {
 		Matrix4x4 m = cam.projectionMatrix * mRange.localToWorldMatrix;
 
 		Vector3[] points = new Vector3[] {
-			m.MultiplyPoint (new Vector3 (bounds.center.x + bounds.min.x, bounds.center.y + bounds.min.y, 1.0f)),
-			m.MultiplyPoint (new Vector3 (bounds.center.x + bounds.max.x, bounds.center.y + bounds.max.y, 1.0f))
+			m.MultiplyPoint (new Vector3 (bounds.min.x, bounds.min.y, 1.0f)),
+			m.MultiplyPoint (new Vector3 (bounds.max.x, bounds.max.y, 1.0f))
 		};
 
 		float screen_w = Screen.width;
