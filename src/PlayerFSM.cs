@@ -108,6 +108,9 @@ public class PlayerFSM : BaseFSM {
 	}
 	
 	public override void SendFsmEvent(string eventName) {
+		if (IsGoal && !IsAfterGoalEvent(eventName)) {
+			return;
+		}
 		base.SendFsmEvent(eventName);
 	}
 	
