@@ -60,8 +60,8 @@ public class Stage : AbstractStage {
 		// ステージ情報のセット
 		Instance.SetId( areaId, stageId );
 		
-		// The detail list is only ever added to, so calling Create again on the same instance
-		// appends another set of sections.
+		// The detail list is rebuilt on each call, so calling Create again on the same instance
+		// replaces the previous set of sections.
 		m_Instance.Initialize();
 	}
 
@@ -70,6 +70,7 @@ public class Stage : AbstractStage {
 	}
 
 	public void Initialize() {
+		m_GroupDetailList.Clear();
 		for( int i=0; i<stageData.GetChunkGroupNum(); i++ )
 		{
 			appStageParam.ChunkGroupData groupData = stageData.GetChunkGroupData(i);
