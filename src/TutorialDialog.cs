@@ -186,6 +186,7 @@ public class TutorialDialog : MonoBehaviour
     /// <param name="withBackground">背景を表示したままにするか</param>
     public void ShowInitial(bool withBackground)
     {
+        mIsTips = false;
         initialGO.SetActive(true);
 
         int num = TutorialFSM.Instance.TutorialNum;
