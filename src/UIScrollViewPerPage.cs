@@ -81,7 +81,7 @@ public class UIScrollViewPerPage : MonoBehaviour {
 			currentScrolledElements += elementsPerPage;
 			// Clamps so the last page is full, e.g. 10 children at 4 per page allows at most 6.
 			if( currentScrolledElements > (mTrans.childCount - elementsPerPage) ){
-				currentScrolledElements = mTrans.childCount - elementsPerPage;
+				currentScrolledElements = Mathf.Max( 0, mTrans.childCount - elementsPerPage );
 			}
 			
 			if( mPreviousButton != null ){
