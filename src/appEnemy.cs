@@ -387,6 +387,8 @@ public class appEnemyJump : appEnemy {
 		if(ishit) {
 			if(hit.collider.IsGround()) {
 				m_GroundY = hit.point.y + 0.1f;
+			} else {
+				m_GroundY = m_transform.position.y;
 			}
 		} else {
 			// 地面が無いので頭上判定
