@@ -793,8 +793,8 @@ public static class appEquipmentDB
 		public appEquipmentDB.EquipLevelInfo GetLevelInfo_totalXP(long xp,int maxlevel)
 		{
 			// Caps the entry index that can be returned. With thresholds 0, 100 and 300 and a
-			// maxlevel of 1, an xp of 500 still returns the last entry, because the cap only
-			// applies when a higher threshold exists.
+			// maxlevel of 1, an xp of 500 returns the entry at maxlevel, since the cap also
+			// applies when no higher threshold exists.
 			if(maxlevel < 1)
 			{
 				maxlevel = 1;
@@ -820,6 +820,10 @@ public static class appEquipmentDB
 						return m_LevelEffectData[i-1];
 					}
 				}
+			}
+			if(m_LevelEffectData.Count-1 > maxlevel)
+			{
+				return m_LevelEffectData[maxlevel];
 			}
 			return m_LevelEffectData[m_LevelEffectData.Count-1];
 		}
