@@ -226,7 +226,15 @@ public class appGameAddDressingXPView : appViewBase
 		}
 		else
 		{
-			GameManager.Instance.NextResultState();
+			if (m_OnClose != null)
+			{
+				viewController.Pop();
+				m_OnClose();
+			}
+			else
+			{
+				GameManager.Instance.NextResultState();
+			}
 			m_Open = false;
 			state.RequestState("idle");
 		}
@@ -611,6 +619,10 @@ public class appGameAddDressingXPView : appViewBase
 				}
 
 				UpdateExpInfo();
+				if(expMax <= expMin)
+				{
+					this.expPost = this.expNow;
+				}
 			}
 			
 			UpdateUI();
