@@ -766,6 +766,7 @@ public class appGameContinueView : sysViewBase
         {
             if (elm.StatusCode == (int)appNetworkDefines.StatusCode.NOT_ENOUGH_CANDY)
             {
+                state.RequestState("main");
                 this.GoToShop();
             }
             else
@@ -804,6 +805,7 @@ public class appGameContinueView : sysViewBase
         {
             if (elm.StatusCode == (int)appNetworkDefines.StatusCode.NOT_ENOUGH_CANDY)
             {
+                state.RequestState("main");
                 this.GoToShop();
             }
             else
