@@ -89,13 +89,13 @@ public class appHomeMainView : appViewBase
 
 		// Tutorial 29 takes priority over 9; only one tip is pushed per activation, and the
 		// matching debug flag is cleared.
-		if ( HomeManager.Instance.ShouldStart_DialogTutorial29 && !m_TransDialogOpened )
+		if ( HomeManager.Instance != null && HomeManager.Instance.ShouldStart_DialogTutorial29 && !m_TransDialogOpened )
 		{
 			m_TransDialogOpened = true;
 			DebugOption.Instance.DialogTutorial_29 = false;
 			m_ViewController.Push( "tips", new appTipsView( "tips", 32 ) );
 		}
-		else if ( HomeManager.Instance.ShouldStart_DialogTutorial9 && !m_TransDialogOpened )
+		else if ( HomeManager.Instance != null && HomeManager.Instance.ShouldStart_DialogTutorial9 && !m_TransDialogOpened )
 		{
 			m_TransDialogOpened = true;
 			DebugOption.Instance.DialogTutorial_9 = false;
