@@ -1409,6 +1409,7 @@ public class appHomeStagePreparationView : sysViewBase
 		appNetElm_ItemConsume api = new appNetElm_ItemConsume(apiReq);
 		
 		api.OnError = delegate(appNetworkElement req){
+			m_UnLockNum -= 1;
 			state.RequestState("main");
 			return;
 		};
