@@ -162,8 +162,8 @@ public static class appItemParam {
         return null;
     }
     /// <summary>
-    /// Each table is tried with the same index in turn; the index is not offset across tables. An
-    /// index past the end of the common table is tried against the material table as it stands.
+    /// Each table is tried in turn; the index is offset by the sizes of the tables before it. An
+    /// index past the end of the common table is tried against the material table less that size.
     /// </summary>
     public static ItemData GetItemData(int index) {
         ItemData data = null;
@@ -171,14 +171,17 @@ public static class appItemParam {
         if(data != null) {
             return data;
         }
+        index -= GetItemCmnNum();
         data = GetItemMatData(index);
         if(data != null) {
             return data;
         }
+        index -= GetItemMatNum();
         data = GetItemBoostData(index);
         if(data != null) {
             return data;
         }
+        index -= GetItemBoostNum();
         data = GetItemSpData(index);
         if(data != null) {
             return data;
