@@ -237,7 +237,7 @@ public class appMyRoomFormListView : sysViewBase
             string ModelName = appLevelTable.GetModelName((Player.TransformType)i);
             appUserParam.TransformData tData = appUserParam.current.GetTransformData(FormKey);
             
-            if( tData.IsValid==true )
+            if( tData != null && tData.IsValid==true )
             {
                 if (ModelName.Contains("cho_chopperDefault_mdl"))
                 {
