@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 /// <summary>
@@ -119,12 +120,12 @@ public class appParamData
         else if (field.FieldType == typeof(float))
         {
             float value;
-            if (float.TryParse(data, out value)) field.SetValue(this, value);
+            if (float.TryParse(data, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || float.TryParse(data, out value)) field.SetValue(this, value);
         }
         else if (field.FieldType == typeof(double))
         {
             double value;
-            if (double.TryParse(data, out value)) field.SetValue(this, value);
+            if (double.TryParse(data, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || double.TryParse(data, out value)) field.SetValue(this, value);
         }
         else if (field.FieldType == typeof(string))
         {
