@@ -280,6 +280,10 @@ public class appResources : sysResources
 		{
 			requestCount = 0;
 		}
+		if (m_DownloadRequestMax <= 0)
+		{
+			m_DownloadRequestMax = 1;
+		}
 		// Adds the current file's progress as a fraction of one request: 1 done of 4 at 50% gives
 		// (50+100)/4 = 37%.
 		int percent = (Mathf.RoundToInt(progress * 100.0f) + (requestCount * 100));
