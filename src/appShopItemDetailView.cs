@@ -845,7 +845,7 @@ public class appShopItemDetailView : appViewBase
 					if (recipeData != null)
 					{
 						text2 = recipeData.GetName();
-						texture = LoadPackTexture(m_RequestPackEquip, recipeData.GetId());
+						texture = LoadPackTexture(m_RequestPackEquip, recipeData.GainItem);
 					}
 				}
 				UITexture itemComponent4 = GetItemComponent<UITexture>(gameObject4, "BG/Icon");
