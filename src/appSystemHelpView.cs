@@ -216,7 +216,7 @@ public class appSystemHelpView : sysViewBase
             // The prefab's first grid child is kept as the page template and moved out of the
             // grid, so it is not counted as a page. All other children are destroyed.
             int children = m_Grid.transform.childCount;
-            for (int i = 0; i < children; i++)
+            for (int i = children - 1; i >= 0; i--)
             {
                 GameObject obj2 = m_Grid.transform.GetChild(i).gameObject;
                 if (i == 0)
