@@ -191,9 +191,9 @@ public class appTipsView : sysViewBase
 	protected override void StateLoad_Main( sysStateMachine state )
 	{
 		// Leaving the load state needs the panel prefab and the texture request to both be
-		// finished. If the tutorial step has no texture name, m_RequestItem stays null and this
-		// view never reaches idle.
-		if( this.loader.IsLoaded() && m_RequestItem != null && !m_RequestItem.isBusy )
+		// finished. If the tutorial step has no texture name, m_RequestItem stays null and only
+		// the panel prefab is waited for.
+		if( this.loader.IsLoaded() && (m_RequestItem == null || !m_RequestItem.isBusy) )
 		{
 			state.RequestState( "idle" );
 		}
