@@ -662,7 +662,7 @@ public class appTransformBase : MonoBehaviour {
 		// First scan upward in 0.2 steps, up to 4.8, for a height where a 0.5 forward ray is
 		// clear. That spot is used only if its y is below 3. Otherwise scan downward in 0.1 steps,
 		// up to 1.9, and place the player 0.7 below the first clear height.
-		Vector3 pos = Vector3.zero;
+		Vector3 pos = m_transform.position;
 		bool floatFlag = true;
 		for(int i = 0; i < 25; ++i)
 		{
