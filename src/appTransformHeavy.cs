@@ -45,7 +45,7 @@ public class appTransformHeavy : appTransformBase
 		m_type = Player.TransformType.HEAVY;
 
 		// 以下ガジェットの追加効果を適用
-		mMapSpeedUp = -(GameDefines.Instance.HEAVY_CHOPPER_MAP_SCROLL_SUB + GameSetting.Instance.GetEquipEffect(TransformType).GetValue(appEquipmentDB.EffectType.MapSpeedUp));
+		mMapSpeedUp = -GameDefines.Instance.HEAVY_CHOPPER_MAP_SCROLL_SUB;
 		
 		// The equipment value is truncated toward zero, so 1.9 gives one additional jump.
 		MaxAdditionalJumpNum = (int)GameSetting.Instance.GetEquipEffect(m_type).GetValue(appEquipmentDB.EffectType.JumpCountAdd);
