@@ -196,7 +196,7 @@ public class appTutorialMessageView : sysViewBase
 	/// </summary>
 	private void UpdateMessage()
 	{
-		if (m_Param.fields == null)
+		if (m_Param == null || m_Param.fields == null)
 		{
 			// With no fields there is nothing to show, so the view leaves main straight away.
 			// Leaving main pops the view.
@@ -231,7 +231,7 @@ public class appTutorialMessageView : sysViewBase
 	/// </summary>
 	private void SetMessage(int index)
 	{
-		if (m_Param.arrayKey == null || m_Param.setKey == null || m_Param.fields == null)
+		if (m_Param == null || m_Param.arrayKey == null || m_Param.setKey == null || m_Param.fields == null)
 		{
 			return;
 		}
