@@ -1328,11 +1328,11 @@ public static class appUserParam
 		public bool IsStaminaInbox()
 		{
 			if( m_StaminaInbox != null ){
-				// Assumes all three lists are non-null. UpdateStaminaInbox leaves a list null when
-				// the server omitted it.
-				if( ( m_StaminaInbox.begging_list.Length > 0 ) ||
-				    ( m_StaminaInbox.request_list.Length > 0 ) ||
-				    ( m_StaminaInbox.return_list.Length > 0 ) ){
+				// UpdateStaminaInbox leaves a list null when the server omitted it, and a null
+				// list counts as empty.
+				if( ( m_StaminaInbox.begging_list != null && m_StaminaInbox.begging_list.Length > 0 ) ||
+				    ( m_StaminaInbox.request_list != null && m_StaminaInbox.request_list.Length > 0 ) ||
+				    ( m_StaminaInbox.return_list != null && m_StaminaInbox.return_list.Length > 0 ) ){
 					return true;
 				}
 			}
@@ -1887,8 +1887,8 @@ public static class appUserParam
 			if( m_DefaultParam == null ){ return null; }
 			if( m_DefaultParam.recipes_list == null ){ return null; }
 			int num = 0;
-			for( int i = 0; i < m_DefaultParam.recipes_list.Count; ++i ){
-				appRecipeParam.RecipeData data = GetRecipe( i );
+			foreach( string key in m_DefaultParam.recipes_list.Keys ){
+				appRecipeParam.RecipeData data = appRecipeParam.GetRecipeData( m_DefaultParam.recipes_list[key].id );
 				if( data == null ){ continue; }
 				if( IsValidRecipe( data ) == false ){ continue; }
 				if( index == num ){
