@@ -782,6 +782,7 @@ public class appWeeklyRankingView : appViewBase
                 break;
         }
 
+        if (rankers == null) rankers = new appNetElm_RankingList.DataRanker[0];
         foreach(appNetElm_RankingList.DataRanker ranker in rankers)
         {
             if (ranker != null)
@@ -1021,6 +1022,7 @@ public class appWeeklyRankingView : appViewBase
                     for (int i = 0; i < m_RankData.ranking_weekly_high_score.near_rank.Length; i++)
                     {
                         appNetElm_RankingList.DataRanker ranker = m_RankData.ranking_weekly_high_score.near_rank[i];
+                        if (ranker == null) continue;
                         // The player above is found by rank number only. If several entries share
                         // that rank, the first one in the array is taken.
                         if ((ranker.rank + 1) == myRank)
@@ -1044,6 +1046,7 @@ public class appWeeklyRankingView : appViewBase
                     for (int i = 0; i < m_RankData.ranking_weekly_high_score.near_rank.Length; i++)
                     {
                         appNetElm_RankingList.DataRanker ranker = m_RankData.ranking_weekly_high_score.near_rank[i];
+                        if (ranker == null) continue;
                         // A row counts as the player only when both the rank and the nickname
                         // match. When the Facebook id also matches, the result is the same index,
                         // so the first row with the same rank and nickname wins either way.
@@ -1070,6 +1073,7 @@ public class appWeeklyRankingView : appViewBase
                     for (int i = 0; i < m_RankData.ranking_weekly_high_score.higher_order.Length; i++)
                     {
                         appNetElm_RankingList.DataRanker ranker = m_RankData.ranking_weekly_high_score.higher_order[i];
+                        if (ranker == null) continue;
                         if (ranker.rank == myRank && ranker.nickname == appUserParam.current.Name)
                         {
                             if (FB.IsLoggedIn && appUserParam.current.IsFacebookLinked() && !string.IsNullOrEmpty(ranker.facebook_id) && ranker.facebook_id == sysMonoSingleton<FaceBookData>.instance.GetUserData().id)
@@ -1103,6 +1107,7 @@ public class appWeeklyRankingView : appViewBase
                     for (int i = 0; i < m_RankData.ranking_weekly_total_mileage.near_rank.Length; i++)
                     {
                         appNetElm_RankingList.DataRanker ranker = m_RankData.ranking_weekly_total_mileage.near_rank[i];
+                        if (ranker == null) continue;
                         if ((ranker.rank + 1) == myRank)
                         {
                             AboveData aboveData = new AboveData();
@@ -1124,6 +1129,7 @@ public class appWeeklyRankingView : appViewBase
                     for (int i = 0; i < m_RankData.ranking_weekly_total_mileage.near_rank.Length; i++)
                     {
                         appNetElm_RankingList.DataRanker ranker = m_RankData.ranking_weekly_total_mileage.near_rank[i];
+                        if (ranker == null) continue;
                         if (ranker.rank == myRank && ranker.nickname == appUserParam.current.Name)
                         {
                             if (FB.IsLoggedIn && appUserParam.current.IsFacebookLinked() && !string.IsNullOrEmpty(ranker.facebook_id) && ranker.facebook_id == sysMonoSingleton<FaceBookData>.instance.GetUserData().id)
@@ -1147,6 +1153,7 @@ public class appWeeklyRankingView : appViewBase
                     for (int i = 0; i < m_RankData.ranking_weekly_total_mileage.higher_order.Length; i++)
                     {
                         appNetElm_RankingList.DataRanker ranker = m_RankData.ranking_weekly_total_mileage.higher_order[i];
+                        if (ranker == null) continue;
                         if (ranker.rank == myRank && ranker.nickname == appUserParam.current.Name)
                         {
                             if (FB.IsLoggedIn && appUserParam.current.IsFacebookLinked() && !string.IsNullOrEmpty(ranker.facebook_id) && ranker.facebook_id == sysMonoSingleton<FaceBookData>.instance.GetUserData().id)
