@@ -234,12 +234,12 @@ public class appWorkshopNewRecipeView : sysViewBase
 		appUserParam.TransformData transform = appUserParam.current.GetTransformData(appLevelTable.LevelTableKey(0));
 		// A player level below the recipe's level marks the recipe as not ready, which shows the
 		// required-level label further down.
-		if(transform.Level < m_GainRecipeList[0].Level)
+		if(m_GainRecipeList.Count > 0 && transform.Level < m_GainRecipeList[0].Level)
 		{
 			m_IsReady = false;
 		}
 
-		appEquipmentDB.EquipDefaultData equip = appEquipmentDB.GetEquipData(m_GainRecipeList[0].GainItem);
+		appEquipmentDB.EquipDefaultData equip = m_GainRecipeList.Count > 0 ? appEquipmentDB.GetEquipData(m_GainRecipeList[0].GainItem) : null;
 		
 		if(m_ObjPanel != null)
 		{
@@ -289,7 +289,7 @@ public class appWorkshopNewRecipeView : sysViewBase
 						if(label != null)
 						{
 							string labelText = string.Empty;
-							if(m_GainRecipeList[0] != null && equip != null)
+							if(equip != null && m_GainRecipeList[0] != null)
 							{
 								labelText += equip.GetName();
 								
