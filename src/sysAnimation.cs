@@ -225,7 +225,7 @@ public class sysAnimation
 				if( bone != null )
 				{
 					// ボーンの位置をローカルに変換.
-					Vector3 rootBoneLocalPos = m_Animation.transform.worldToLocalMatrix * oldRootBonePos;
+					Vector3 rootBoneLocalPos = m_Animation.transform.worldToLocalMatrix.MultiplyPoint3x4( oldRootBonePos );
 
 					// ローカルに変換したボーン位置から、アニメーションしたボーンの位置を引き、ルートモーション分を割出す.
 					Vector3 rootMotionLocalMatrix = rootBoneLocalPos - bone.localPosition;
