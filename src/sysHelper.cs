@@ -530,9 +530,9 @@ public static class sysHelper
     {
         GUIStyle skin = GUI.skin.GetStyle(style);
         // Expresses the style's pixel line height as a fraction of the screen height, then
-        // converts it to design units using the requested height.
+        // converts it to design units using the fitted height.
         float prop = skin.lineHeight / Screen.height;
 
-        return m_GUIScreenFix.y * prop;
+        return m_GUIScreen.y * prop;
     }
 }
