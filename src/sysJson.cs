@@ -91,6 +91,7 @@ public class sysJson {
 			if (isInt)
 			{
 				f_value = (float)value;
+				s_value = null;
 			}
 		}
 	}
@@ -128,6 +129,7 @@ public class sysJson {
 			if (isFloat)
 			{
 				f_value = value;
+				s_value = null;
 			}
 		}
 	}
@@ -1280,7 +1282,7 @@ public class sysJson {
 			}
 			else
 			{
-				text = f_value.ToString();
+				text = f_value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 			break;
 		case Type.NULL:
