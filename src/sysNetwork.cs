@@ -244,7 +244,12 @@ public class sysNetwork : sysMonoSingleton<sysNetwork> {
                                 m_CurrentRequest.StateSuccess();
                                 if(m_CurrentRequest.NextRequest != null) {
                                     // リクエストを続けて通信開始
+                                    m_CurrentRequest.OnComplete();
+                                    int index = m_ConnectRequestList.IndexOf(m_CurrentRequest);
                                     m_CurrentRequest = m_CurrentRequest.NextRequest;
+                                    if(index >= 0) {
+                                        m_ConnectRequestList[index] = m_CurrentRequest;
+                                    }
 
                                     Debug.Log("sysNetwork Log : 連続通信開始\n" + m_CurrentRequest.ToString());
 
