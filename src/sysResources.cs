@@ -1367,7 +1367,7 @@ public class sysResources : sysMonoSingleton<sysResources>
                     }
                     else if( !req.downloadOnly )
                     {
-                        Load( sysLanguage.NONE, req.unionFile, name, req.callback, false );
+                        Load( sysLanguage.NONE, req.unionFile, ConvertCipherNameToName( name ), req.callback, false );
                     }
                 }
             }
@@ -1572,7 +1572,7 @@ public class sysResources : sysMonoSingleton<sysResources>
                 string outputPath = GetLocalStoragePath( fileName );
                 // バイナリーデータ取得.
                 req.bytes = www.bytes;
-                if( !req.isBinary )
+                if( !req.isBinary && req.downloadOnly )
                 {
                     req.assetBundle = www.assetBundle;      // unityバンドルか.
                 }
@@ -2044,9 +2044,9 @@ public class sysResources : sysMonoSingleton<sysResources>
             }
         }
         // パック情報内のファイル取得.
-        if( req.packLoads != null )
+        if( req.pack != null )
         {
-            while( req.packLoads.Count > 0 )
+            while( req.packLoads != null && req.packLoads.Count > 0 )
             {
                 RequestInfo.PackLoad load = req.packLoads[0];
                 if( load.cancel )
@@ -2677,7 +2677,7 @@ public class sysResources : sysMonoSingleton<sysResources>
         // オブジェクトのキャッシュへの登録
         if( cacheFlag )
         {
-            m_ObjectCache.Add( req.keyName + "@" + objectName, obj );
+            m_ObjectCache[req.keyName + "@" + objectName] = obj;
         }
         return obj;
     }
@@ -2764,7 +2764,8 @@ public class sysResources : sysMonoSingleton<sysResources>
     }
     public PackObject LoadPackObject( int language, string filePath, string objectName, System.Type type, bool cacheFlag )
     {
-        RequestInfo req = FindRequestInfo( filePath );
+        string keyName = GetLanguagePath( language, filePath );
+        RequestInfo req = FindRequestInfo( keyName );
         if( req == null )
         {
             sysDebugMenu.LogError( "パックファイルがロードされていません > " + filePath );
@@ -2786,7 +2787,11 @@ public class sysResources : sysMonoSingleton<sysResources>
     /// </summary>
     protected void AddBundleCache( RequestInfo req )
     {
-        if( req.dontDestroyOnLoad ) return;
+        if( req.dontDestroyOnLoad )
+        {
+            Delete( req, false );
+            return;
+        }
         
         if( !m_BundleCache.ContainsKey( req.keyName ) )
         {
