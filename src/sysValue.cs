@@ -220,15 +220,15 @@ public class sysValue
 			break;
 		
 		case sysValue.Type.Vector2:
-			this.m_Work = Vector2_Parse(this.m_Serialize);
+			if( this.m_Serialize != null ) this.m_Work = Vector2_Parse(this.m_Serialize);
 			break;
 		
 		case sysValue.Type.Vector3:
-			this.m_Work = Vector3_Parse(this.m_Serialize);
+			if( this.m_Serialize != null ) this.m_Work = Vector3_Parse(this.m_Serialize);
 			break;
 		
 		case sysValue.Type.Vector4:
-			this.m_Work = Vector4_Parse(this.m_Serialize);
+			if( this.m_Serialize != null ) this.m_Work = Vector4_Parse(this.m_Serialize);
 			break;
 
 		// GameObject and UILabel keep their object in m_Obj, so they have no working value.
@@ -339,11 +339,10 @@ public class sysValue
 			case	sysValue.Type.Float:	this.SetFloat( value );							break;
 			case	sysValue.Type.String:	this.SetString( value.ToString() );				break;
 
-			// UILabel setters write text to the label. m_Obj must be non-null, because
-			// GetComponent is called on it without a check.
+			// UILabel setters write text to the label, and do nothing while m_Obj is null.
 			case	sysValue.Type.UILabel:
 			{
-				UILabel label = this.m_Obj.GetComponent<UILabel>();
+				UILabel label = (this.m_Obj!=null)?(this.m_Obj.GetComponent<UILabel>()):(null);
 				if( label != null )
 				{
 					label.text = value.ToString();
@@ -373,7 +372,7 @@ public class sysValue
 			// The label text must be a plain integer such as "42"; "4.2" or empty text gives 0.
 			case	sysValue.Type.UILabel:
 			{
-				UILabel label = this.m_Obj.GetComponent<UILabel>();
+				UILabel label = (this.m_Obj!=null)?(this.m_Obj.GetComponent<UILabel>()):(null);
 				if( label != null )
 				{
 					int	i;
@@ -428,7 +427,7 @@ public class sysValue
 
 			case	sysValue.Type.UILabel:
 			{
-				UILabel label = this.m_Obj.GetComponent<UILabel>();
+				UILabel label = (this.m_Obj!=null)?(this.m_Obj.GetComponent<UILabel>()):(null);
 				if( label != null )
 				{
 					label.text = value.ToString();
@@ -458,7 +457,7 @@ public class sysValue
 
 			case	sysValue.Type.UILabel:
 			{
-				UILabel label = this.m_Obj.GetComponent<UILabel>();
+				UILabel label = (this.m_Obj!=null)?(this.m_Obj.GetComponent<UILabel>()):(null);
 				if( label != null )
 				{
 					float	f;
@@ -546,7 +545,7 @@ public class sysValue
 
 			case	sysValue.Type.UILabel:
 			{
-				UILabel label = this.m_Obj.GetComponent<UILabel>();
+				UILabel label = (this.m_Obj!=null)?(this.m_Obj.GetComponent<UILabel>()):(null);
 				if( label != null )
 				{
 					label.text = value;
@@ -567,7 +566,7 @@ public class sysValue
 			case	sysValue.Type.String:	return this.GetString();
 			case	sysValue.Type.UILabel:
 			{
-				UILabel label = this.m_Obj.GetComponent<UILabel>();
+				UILabel label = (this.m_Obj!=null)?(this.m_Obj.GetComponent<UILabel>()):(null);
 				if( label != null )
 				{
 					return label.text;
@@ -601,9 +600,8 @@ public class sysValue
 		}
 		else
 		{
-			// Vector ToString rounds each part to one decimal place, so 0.25 is saved as "0.3" in
-			// the editor.
-			m_Serialize = value.ToString();
+			// The round-trip format keeps each part exact, so 0.25 is saved as "0.25" in the editor.
+			m_Serialize = value.ToString("R");
 		}
 	}
 	
@@ -646,7 +644,7 @@ public class sysValue
 		}
 		else
 		{
-			m_Serialize = value.ToString();
+			m_Serialize = value.ToString("R");
 		}
 	}
 	
@@ -687,7 +685,7 @@ public class sysValue
 		}
 		else
 		{
-			m_Serialize = value.ToString();
+			m_Serialize = value.ToString("R");
 		}
 	}
 	

@@ -16,6 +16,8 @@ namespace UnityEngine
 		public override bool Equals(object o) => o is Vector2 v && x == v.x && y == v.y;
 		public override int GetHashCode() => HashCode.Combine(x, y);
 		public override string ToString() => string.Format("({0:F1}, {1:F1})", x, y);
+		public string ToString(string format) => "(" + F(x, format) + ", " + F(y, format) + ")";
+		internal static string F(float f, string format) => f.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 	public struct Vector3
@@ -53,6 +55,7 @@ namespace UnityEngine
 		public override bool Equals(object o) => o is Vector3 v && x == v.x && y == v.y && z == v.z;
 		public override int GetHashCode() => HashCode.Combine(x, y, z);
 		public override string ToString() => string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z);
+		public string ToString(string format) => "(" + Vector2.F(x, format) + ", " + Vector2.F(y, format) + ", " + Vector2.F(z, format) + ")";
 	}
 
 	public struct Vector4
@@ -67,6 +70,7 @@ namespace UnityEngine
 		public override bool Equals(object o) => o is Vector4 v && this == v;
 		public override int GetHashCode() => HashCode.Combine(x, y, z, w);
 		public override string ToString() => string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
+		public string ToString(string format) => "(" + Vector2.F(x, format) + ", " + Vector2.F(y, format) + ", " + Vector2.F(z, format) + ", " + Vector2.F(w, format) + ")";
 	}
 
 	public struct Quaternion
