@@ -357,7 +357,7 @@ public class appGameResultView : appViewBase {
 		int totalScore = GameManager.Instance.GetScore();
 		// The score is posted only when logged in and it beats the stored best; the Main state
 		// waits for the request before continuing.
-		if (FB.IsLoggedIn && sysMonoSingleton<FaceBookData>.instance.GetUserData().Score < totalScore)
+		if (FB.IsLoggedIn && sysMonoSingleton<FaceBookData>.instance.GetUserData() != null && sysMonoSingleton<FaceBookData>.instance.GetUserData().Score < totalScore)
 		{
 			sysMonoSingleton<FaceBookData>.instance.RequestSetScore(totalScore);
 		}
