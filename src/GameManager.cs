@@ -3006,7 +3006,8 @@ public class GameManager : ManagerBase
 		for (int i = 0; i < 7; i++)
 		{
 			string levelKey = appLevelTable.LevelTableKey(i);
-			if (appUserParam.current.GetTransformData(levelKey).IsValid)
+			appUserParam.TransformData tData = appUserParam.current.GetTransformData(levelKey);
+			if (tData == null || tData.IsValid)
 			{
 				continue;
 			}

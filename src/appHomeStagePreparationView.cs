@@ -1234,19 +1234,19 @@ public class appHomeStagePreparationView : sysViewBase
 						}
 					}
 
-					// The transform data is expected for every type. IsValid is read without a
-					// null check.
+					// A type with no transform data is shown as not owned.
 					string levelTableKey = appLevelTable.LevelTableKey((int)PLAYER_TRANSFORMS[i]);
+					appUserParam.TransformData tData = appUserParam.current.GetTransformData(levelTableKey);
 					int level = 0;
 
 					//...所持しているものは 表示
-					if(appUserParam.current.GetTransformData(levelTableKey).IsValid)
+					if(tData != null && tData.IsValid)
 					{
 						m_TransformButton[i].SetNormalButton();
 						m_TransformButton[i].Usable = true;
 						
 						//...レベルを表示
-						level = appUserParam.current.GetTransformData(levelTableKey).Level;
+						level = tData.Level;
 
 						//...編成されているか
 						for(int j = 0; j < m_SlotItems.Length; j++)

@@ -286,26 +286,26 @@ public class appSystemHelpView : sysViewBase
         {
             case 3:
                  TransParam = appUserParam.current.GetTransformData(appLevelTable.LevelTableKey(1));
-                 bResult = TransParam.IsValid;
+                 bResult = TransParam != null && TransParam.IsValid;
             break;
 
             case 4:
                  TransParam = appUserParam.current.GetTransformData(appLevelTable.LevelTableKey(2));
-                 bResult = TransParam.IsValid;
+                 bResult = TransParam != null && TransParam.IsValid;
             break;
             case 5:
                  TransParam = appUserParam.current.GetTransformData(appLevelTable.LevelTableKey(4));
-                 bResult = TransParam.IsValid;
+                 bResult = TransParam != null && TransParam.IsValid;
             break;
 
             case 6:
                  TransParam = appUserParam.current.GetTransformData(appLevelTable.LevelTableKey(5));
-                 bResult = TransParam.IsValid;
+                 bResult = TransParam != null && TransParam.IsValid;
             break;
 
             case 7:
                  TransParam = appUserParam.current.GetTransformData(appLevelTable.LevelTableKey(3));
-                 bResult = TransParam.IsValid;
+                 bResult = TransParam != null && TransParam.IsValid;
             break;
             case 9:
                 // int.Parse throws if IslandLastAreaId is not numeric.
