@@ -301,6 +301,10 @@ public class appResources : sysResources
 		}
 		// Counts the request that is finishing, since downloadingNum still includes it here.
 		requestCount++;
+		if (m_DownloadRequestMax <= 0)
+		{
+			m_DownloadRequestMax = 1;
+		}
 		int percent = requestCount * 100;
 		percent /= m_DownloadRequestMax;
 		NowLoading.Instance.SetSubText(requestCount + "/" + m_DownloadRequestMax + "(" + percent + "%)");

@@ -1127,7 +1127,7 @@ public class sysJson {
 			type = Type.FLOAT;
 			f_value = float.NaN;
 		}
-		else if (float.TryParse(text, out f_value))
+		else if (float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f_value))
 		{
 			type = Type.FLOAT;
 		}
