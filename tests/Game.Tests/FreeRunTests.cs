@@ -94,6 +94,8 @@ public class FreeRunTests
 			Assert.Equal(1, (int)Sent(play, "item/consume")["item_list"]["Item_101"]["num"]);
 			Assert.Equal("free_02", Common.Instance.valueList.GetFieldString("stage"));
 			Assert.Equal(1, GameManager.Instance.FreeRunChapter);
+			// The stage holds this chapter's sections only, none left from the first.
+			Assert.Equal(Stage.Instance.stageData.GetChunkGroupNum(), Stage.Instance.MaxGroupNum);
 
 			// The chopper runs into an enemy; no continue.
 			Assert.True(play.WaitFor(() => ViewIsOpen("gameContinue"), 30f), play.Show());
@@ -154,6 +156,22 @@ public class FreeRunTests
 
 			OpenView(play, "tap Button/Close", "weeklyRanking");
 			OpenView(play, "tap Panel_HomeUI/ButtonBack", "homeFreeRun");
+		}
+	}
+
+	[Fact]
+	public void WeeklyRankingOpensForAPlayerWithNoRankNearby()
+	{
+		// ranking/list lists no players near me in the score ranking: I have no rank there this week.
+		string list = Answer("ranking/list", l => l["ranking_weekly_high_score"].AsObject().Remove("near_rank"));
+		using (Play play = ReturningPlayer(("ranking/list", list)))
+		{
+			AtHome(play);
+			OpenView(play, "tap FreeRunMode/Button", "homeFreeRun");
+			OpenView(play, "tap ButtonFreeRun/ButtonWeeklyRanking", "weeklyRanking");
+			// The top rankers are still there.
+			play.Do("tap Button/ButtonTOP");
+			Assert.Equal("Mika", LabelText(play, "Grid/List000/bg/Info/AppName"));
 		}
 	}
 

@@ -154,6 +154,24 @@ public class GameTests
 	}
 
 	[Fact]
+	public void DressingExperiencePastTheTopLevelEndsWithTheOkButton()
+	{
+		using (Play play = StartAtHome())
+		{
+			// island/result: the hat at the top dressing level (5, 1000) with 1,200 experience.
+			play.Session.Server.SetAnswer("island/result", Answer("island/result", r => { r["equipment_list"]["Equip_000"]["dressing_lv"] = 5; r["equipment_list"]["Equip_000"]["dressing_exp"] = 1200; }));
+			StartStage(play, 1);
+			Assert.True(StompUntil(play, () => ViewIsOpen("gameResult"), 220f), play.Show());
+			play.Do("tap ResultWindow/ButtonOK");
+			OpenView(play, "tap ResultWindow/ButtonOK", "addEquipXP", 20f);
+			// The bar stops at the top and OK goes on to the stage select.
+			Assert.True(play.WaitFor(() => play.Session.Find("Window/Button/Ok") != null, 20f), play.Show());
+			play.Do("tap Window/Button/Ok");
+			Assert.True(play.WaitFor(() => ManagerBase.current is HomeManager && Session.ViewStack().Contains("homeStageSelect"), 30f), play.Show());
+		}
+	}
+
+	[Fact]
 	public void ATapJumpsTheChopperWhichLandsAndRunsOn()
 	{
 		using (Play play = StartAtHome())
@@ -196,9 +214,17 @@ public class GameTests
 			Assert.True(GameManager.Instance.isGameOver);
 			Assert.Equal(GameManager.Instance.CONTINUE_COST[0].ToString(), LabelText(play, "BG/Ball/Count"));
 
+			// The server refuses it for too little candy: after the error the shop is offered, and NO
+			// comes back to the menu, which works again.
+			play.Session.Server.SetAnswer("island/continue", "{\"status_code\":463,\"reason_phrase\":\"Short\"}");
+			play.Do("tap Button/Continue");
+			Assert.True(play.WaitFor(() => play.Session.Find("check/ButtonOK") != null, 5f), play.Show());
+			OpenView(play, "tap check/ButtonOK", "popup_GoToShop");
+			OpenView(play, "tap btn_NO", "gameContinue");
+			play.Session.Server.SetAnswer("island/continue", ServerFile("island/continue").ToJsonString());
 			play.Do("tap Button/Continue");
 			Assert.True(play.WaitFor(() => Playing(), 10f), play.Show());
-			Assert.Single(play.Session.Server.Asked(), a => a == "island/continue");
+			Assert.Equal(2, play.Session.Server.Asked().Count(a => a == "island/continue"));
 			Assert.True(Player.Instance.IsAlive);
 			// After the continue's dash the chopper is back on the ground, taking candy again.
 			int candy = GameItem.Instance.GetCandy();
