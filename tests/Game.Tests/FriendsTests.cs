@@ -168,6 +168,18 @@ public class FriendsTests : IDisposable
 	}
 
 	[Fact]
+	public void AnInboxAnswerWithoutPleasOpensHomeAndTheInbox()
+	{
+		// stamina/inbox leaves out begging_list: no plea, only Mika's stamina.
+		string noPleas = Answer("stamina/inbox", inbox => inbox.Remove("begging_list"));
+		using (Play play = LinkedAtHome(("stamina/inbox", noPleas)))
+		{
+			OpenView(play, "tap Panel_HomeUI/Button_inbox", "receiveStamina");
+			Assert.Equal(Message("Panel_Inbox", "Label", "info01").Replace("<name>", "Mika"), LabelText(play, "Grid/Item_Dummy01(Clone)/Labe"));
+		}
+	}
+
+	[Fact]
 	public void TheFriendsRankingFromTheFreeRunRanksThePlayerAmongFriendsAndInvites()
 	{
 		using (Play play = LinkedAtHome())

@@ -181,7 +181,9 @@ public class HomeTests
 	[Fact]
 	public void TheNewsListsTheServersNewsAndItsDetailThenThePresentsFollowOneByOne()
 	{
-		using (Play play = Title())
+		// The first news body holds links: a stray closing tag, then a link opened inside another.
+		string body = "see [url=http://x/a]the list[/url] or the stray [/url] tag.\n[url=http://x/a]the list and [url=http://x/b]more";
+		using (Play play = Title("", ("master/news", Answer("master/news", news => news["news_list"]["1"]["body"] = body))))
 		{
 			EnterHome(play);
 			Assert.Equal("Welcome to the islands", LabelText(play, "Grid/News000/text"));
@@ -193,6 +195,12 @@ public class HomeTests
 			OpenView(play, "tap News001/ButtonDetail", "newsDetail");
 			Assert.Equal("Weekly ranking", LabelText(play, "Panel_LawWindow(Clone)/Anchor_TopCenter/Window/BG/Title/LabelTitle"));
 			Assert.EndsWith("The weekly ranking resets every Monday.", LabelText(play, "Text/ScrollView/info"));
+			OpenView(play, "tap Panel_LawWindow(Clone)/Anchor_TopCenter/Window/BG/Button/Ok", "systemNotification");
+			// Its links are coloured and underlined; the text reads as the server gave it.
+			OpenView(play, "tap News000/ButtonDetail", "newsDetail");
+			string text = LabelText(play, "Text/ScrollView/info");
+			Assert.Contains("[0000ff][u][url=http://x/b]more", text);
+			Assert.Equal("see the list or the stray  tag.\nthe list and more", System.Text.RegularExpressions.Regex.Replace(text, @"\[[^\]]*\]", ""));
 			OpenView(play, "tap Panel_LawWindow(Clone)/Anchor_TopCenter/Window/BG/Button/Ok", "systemNotification");
 
 			OpenView(play, "tap Panel_NewsList(Clone)/Anchor_TopCenter/Window/BG/Button/Ok", "scoreReward");
