@@ -1,4 +1,4 @@
-// Job 4, resource download (appResources / sysResources): the download lists, the "downloadconf"
+// Resource download (appResources / sysResources): the download lists, the "downloadconf"
 // confirmation, fetching what is missing or changed (MD5), and the messages and master data read
 // from the downloaded packs.
 public class DownloadTests

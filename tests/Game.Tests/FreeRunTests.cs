@@ -1,4 +1,4 @@
-// Job 18: free run (appFreeMainView, /api/freerun/start, the Game scene's chapters and warp zones,
+// Free run (appFreeMainView, /api/freerun/start, the Game scene's chapters and warp zones,
 // /api/freerun/result), the weekly ranking (appWeeklyRankingView, its reward table) and the weekly
 // result rewards shown on entering Home.
 public class FreeRunTests

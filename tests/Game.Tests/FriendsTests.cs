@@ -1,4 +1,4 @@
-// Job 17: the friends' screens, with the Facebook SDK stand-in's friends (Mika, Ken and Yui play,
+// The friends' screens, with the Facebook SDK stand-in's friends (Mika, Ken and Yui play,
 // Sora does not): sending stamina from the Home entry chain (appFBSendStaminaView), asking for
 // stamina from the add-stamina menu (appFBSendStaminaRequestView), the inbox (appFBReceiveStaminaView),
 // the friends' ranking from the free run (appRankingView) and inviting (appFBSendAppRequestView).

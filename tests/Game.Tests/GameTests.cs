@@ -1,6 +1,6 @@
-// The Game scene (GameManager): island stage select and preparation (job 19), playing a stage to
-// the goal or an enemy hit, the pause and continue menus and the result chain (job 20), the first
-// playable tutorial and the tips (job 21). The chopper jumps on a tap and meets the enemies the stage
+// The Game scene (GameManager): island stage select and preparation, playing a stage to
+// the goal or an enemy hit, the pause and continue menus and the result chain, the first
+// playable tutorial and the tips. The chopper jumps on a tap and meets the enemies the stage
 // places through the engine stand-in's plain physics; the game computes the rest.
 public class GameTests
 {

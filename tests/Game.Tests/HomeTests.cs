@@ -1,9 +1,8 @@
 using System.Globalization;
 
-// The Home scene (HomeManager, appHomeMainView and the HUD): the player's data, stamina and the menus
-// (job 8), adding stamina (job 9), news and presents (job 12), settings (job 13), the daily missions
-// (job 14) and sound through AudioController (job 22). Each starts as a returning player: a saved
-// UUID, the title, START.
+// The Home scene (HomeManager, appHomeMainView and the HUD): the player's data, stamina and the menus,
+// adding stamina, news and presents, settings, the daily missions and sound through AudioController.
+// Each starts as a returning player: a saved UUID, the title, START.
 public class HomeTests
 {
 	private const string UUID = "9e4b1c7a-6d2f-4a8e-b3c5-1f0a7d9e2b64";
@@ -62,7 +61,7 @@ public class HomeTests
 		return Enumerable.Range(1, 5).Count(i => Active(play, "StaminaWindow/Contents/" + i));
 	}
 
-	// ---- Job 8: Home ----
+	// ---- Home ----
 
 	[Fact]
 	public void HomeShowsThePlayerAndStaminaItsMenusOpenTheirScreensAndTheBackKeyLeavesForTheTitle()
@@ -119,7 +118,7 @@ public class HomeTests
 		}
 	}
 
-	// ---- Job 9: stamina ----
+	// ---- stamina ----
 
 	private static string NoStamina(bool withItem)
 	{
@@ -176,7 +175,7 @@ public class HomeTests
 		}
 	}
 
-	// ---- Job 12: news and presents ----
+	// ---- news and presents ----
 
 	[Fact]
 	public void TheNewsListsTheServersNewsAndItsDetailThenThePresentsFollowOneByOne()
@@ -221,7 +220,7 @@ public class HomeTests
 		}
 	}
 
-	// ---- Job 13: settings ----
+	// ---- settings ----
 
 	[Fact]
 	public void SettingsVolumeSlidersAreSavedAndAppliedToTheSound()
@@ -318,7 +317,7 @@ public class HomeTests
 		}
 	}
 
-	// ---- Job 14: missions ----
+	// ---- missions ----
 
 	[Fact]
 	public void TheDailyMissionButtonShowsTheMissionTabsWithTheClearedStamp()
@@ -346,7 +345,7 @@ public class HomeTests
 		}
 	}
 
-	// ---- Job 22: sound ----
+	// ---- sound ----
 
 	[Fact]
 	public void HomePlaysItsMusicAndButtonSoundsAtTheSavedVolumes()

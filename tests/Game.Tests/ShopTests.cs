@@ -1,5 +1,5 @@
-// The shop (appShopMainView and the views it opens): trading stars for an item (job 10) and buying
-// with money through the billing stand-in, which answers unpaid (job 11).
+// The shop (appShopMainView and the views it opens): trading stars for an item and buying
+// with money through the billing stand-in, which answers unpaid.
 public class ShopTests
 {
 	private const string UUID = "5c1e0b7a-2f4d-4e8a-9b63-0a7d2e9f4c18";

@@ -1,5 +1,5 @@
-// The workshop (job 15: recipes, materials and rate items, /api/equip/create, the result, new
-// recipes, finding a material) and my room (job 16: dress up and /api/equip/set, the item list,
+// The workshop (recipes, materials and rate items, /api/equip/create, the result, new
+// recipes, finding a material) and my room (dress up and /api/equip/set, the item list,
 // the forms, the play record). Each starts as a returning player: a saved UUID, the title, START,
 // Home.
 public class WorkshopTests
@@ -62,7 +62,7 @@ public class WorkshopTests
 		return play;
 	}
 
-	// ---- Job 15: the workshop ----
+	// ---- the workshop ----
 
 	[Fact]
 	public void TheWorkshopCraftsTheRecipeWithTheChosenMaterialsAndRateItemAndShowsTheResultAndTheNewRecipe()
@@ -274,7 +274,7 @@ public class WorkshopTests
 		}
 	}
 
-	// ---- Job 16: my room ----
+	// ---- my room ----
 
 	[Fact]
 	public void MyRoomSavesTheDressedUpEquipmentAndShowsTheItemsTheFormsAndThePlayRecord()
