@@ -1259,9 +1259,9 @@ public class sysJson {
 			}
 			break;
 		case Type.STRING:
-			// The stored text is written between quotes as it is, the same raw form Decode reads
-			// back.
-			text = "\"" + s_value + "\"";
+			// The stored text is written between quotes with its quotes and backslashes escaped;
+			// Decode reads them back.
+			text = "\"" + s_value?.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
 			break;
 		case Type.FLOAT:
 			if (isLong)
@@ -1323,6 +1323,13 @@ public class sysJson {
 				if (num == -1)
 				{
 					num = offset;
+				}
+				// Inside quotes a backslash escapes the next character, so an escaped quote does
+				// not end the text.
+				if (flag && c2 == '\\')
+				{
+					num2 = ++offset;
+					continue;
 				}
 				if (!flag2)
 				{
@@ -1479,7 +1486,7 @@ public class sysJson {
 						if (text2 != null)
 						{
 							sysJson4.type = Type.STRING;
-							sysJson4.s_value = text2;
+							sysJson4.s_value = Unescape(text2);
 						}
 						else if (text[num] != '"')
 						{
@@ -1497,7 +1504,7 @@ public class sysJson {
 							sysJson4.type = Type.STRING;
 							// num2 was last set on the final character inside the quotes, so
 							// Substring(num + 1, num2 - num) takes exactly the quoted content.
-							sysJson4.s_value = text.Substring(num + 1, num2 - num);
+							sysJson4.s_value = Unescape(text.Substring(num + 1, num2 - num));
 						}
 					}
 					else if (text[num] != '"')
@@ -1512,7 +1519,7 @@ public class sysJson {
 					else
 					{
 						sysJson4.type = Type.STRING;
-						sysJson4.s_value = text.Substring(num + 1, num2 - num);
+						sysJson4.s_value = Unescape(text.Substring(num + 1, num2 - num));
 					}
 					if (type == Type.OBJECT)
 					{
@@ -1531,6 +1538,14 @@ public class sysJson {
 			return offset;
 		}
 		return offset;
+	}
+
+	/// <summary>
+	/// Reads back the quotes and backslashes that Encode escapes in a string.
+	/// </summary>
+	private static string Unescape(string text)
+	{
+		return text.Replace("\\\"", "\"").Replace("\\\\", "\\");
 	}
 
 	public enum Type

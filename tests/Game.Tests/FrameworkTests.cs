@@ -94,6 +94,19 @@ public class FrameworkTests
 	}
 
 	[Fact]
+	public void SysJsonReadsBackTheQuotesAndBackslashesItWrites()
+	{
+		var write = new sysJson(sysJson.Type.OBJECT);
+		var array = new sysJson(sysJson.Type.ARRAY);
+		array.Add("say \"hi\"");
+		write.AddField("file", "a\\b\"c\\");
+		write.AddField("array", array);
+		var read = new sysJson(write.Print(false));
+		Assert.Equal("a\\b\"c\\", read.GetFieldString("file"));
+		Assert.Equal("say \"hi\"", read.GetField("array").dict["0"].str);
+	}
+
+	[Fact]
 	public void ValueConvertsBetweenTypes()
 	{
 		var list = new sysValueList();
