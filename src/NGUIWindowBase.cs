@@ -98,26 +98,27 @@ public class NGUIWindowBase : MonoBehaviour
 		}
 		
 		// Each finish event is sent once, after which the window stops checking until the next
-		// Open or Close.
+		// Open or Close. The event goes last, so a handler that opens or closes the window again
+		// keeps that.
 		if (m_FlagOpen)
 		{
 	        if (IsOpened())
 			{
-				SendEvent( EVENT_OPENED );
 				m_FlagActive = false;
+				SendEvent( EVENT_OPENED );
 			}
 		}
 		else if (m_FlagClose)
 		{
 			if (IsClosed())
 			{
-				SendEvent( EVENT_CLOSED );
 				m_FlagActive = false;
 				
 				if (m_OperationActive)
 				{
 					gameObject.SetActive(false);
 				}
+				SendEvent( EVENT_CLOSED );
 			}
 		}
 	}

@@ -106,6 +106,26 @@ public class FrameworkTests
 		Assert.Equal("say \"hi\"", read.GetField("array").dict["0"].str);
 	}
 
+	/// <summary>A window's handler for its closed event may open it again; it opens and stays shown.</summary>
+	[Fact]
+	public void AWindowOpenedAgainWhenItClosesStaysOpen()
+	{
+		EngineHost.Reset();
+		var go = new GameObject("window");
+		go.AddComponent<TweenAlpha>().tweenGroup = NGUIBase.NGUIWindowBase.TWEEN_GRP_OPEN;
+		go.AddComponent<TweenAlpha>().tweenGroup = NGUIBase.NGUIWindowBase.TWEEN_GRP_CLOSE;
+		var window = go.AddComponent<NGUIBase.NGUIWindowBase>();
+		int opened = 0;
+		window.AddEvent(NGUIBase.NGUIWindowBase.EVENT_OPENED, desc => opened++);
+		window.AddEvent(NGUIBase.NGUIWindowBase.EVENT_CLOSED, desc => window.Open());
+		window.Open();
+		EngineHost.Run(1.5f);
+		window.Close();
+		EngineHost.Run(3f);
+		Assert.True(go.activeSelf);
+		Assert.Equal(2, opened);
+	}
+
 	[Fact]
 	public void ValueConvertsBetweenTypes()
 	{
