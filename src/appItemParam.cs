@@ -1001,9 +1001,8 @@ public static class appItemParam {
                 m_LotteryItemList = new List<List<LotteryItem>>();
                 for(int i = 0; i < array.Count; i++) {
                     LitJsonWrapper rarity = array[i].GetField("array");
-                    // Rarity groups with no entries are not added, so every later group moves down
-                    // one index. The rarity index used for a draw is therefore a position in this
-                    // list and not the Rarity enum value.
+                    // A rarity group with no entries stays as an empty list, so each group keeps
+                    // its rarity as its index and a draw for it finds nothing.
                     if(rarity != null && rarity.Count > 0) {
                         List<LotteryItem> list = new List<LotteryItem>();
                         for(int j = 0; j < rarity.Count; j++) {
@@ -1013,6 +1012,8 @@ public static class appItemParam {
                             list.Add(item);
                         }
                         m_LotteryItemList.Add(list);
+                    } else {
+                        m_LotteryItemList.Add(new List<LotteryItem>());
                     }
                 }
             }

@@ -210,6 +210,12 @@ public class DownloadTests
 			Assert.Equal(0, appItemParam.GetItemSpNum());
 			Assert.True(appItemParam.GetItemData("Item_000").isAppleCandy);
 
+			// A drop list whose first rarity has no items: a rank-3 box still draws the rank-3 item.
+			Assert.True(appItemParam.Decode(new LitJsonWrapper("{\"droplist\":[{\"id\":\"DropList100000\",\"array\":[{\"id\":\"st01\",\"array\":[{\"array\":[]},"
+				+ "{\"array\":[{\"id\":\"Item_203\",\"incidence\":100}]},{\"array\":[{\"id\":\"Item_205\",\"incidence\":100}]}]}]}],\"cmn\":{}}")));
+			Assert.Equal("Item_205", appItemParam.GetLotteryItem("100000", "st01", 2));
+			Assert.Null(appItemParam.GetLotteryItem("100000", "st01", 0));
+
 			Assert.True(appStageParam.Decode(new LitJsonWrapper("{\"area\":[{\"id\":\"100000\",\"stage\":[{\"id\":\"st01\"}]}],\"free\":[],\"tuto\":[]}")));
 			Assert.Equal(0, appStageParam.GetStageData("100000", "st01").GetChunkGroupNum());
 
