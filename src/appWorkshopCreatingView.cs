@@ -177,10 +177,8 @@ public class appWorkshopCreatingView : appViewBase
             for (int i = 0; i < itemSpNum; i++)
             {
                 appItemParam.ItemData itemSpData = appItemParam.GetItemSpData(i);
-                // The same flowSp count is added under every SP item whose boost type is
-                // CREATERATE, not only under flowSpId. Dictionary.Add throws if two entries share
-                // an id.
-                if (itemSpData != null && itemSpData.GetSpBoostType() == appItemParam.ItemData.SpBoostType.CREATERATE)
+                // The flowSp count is added under the chosen CREATERATE item, flowSpId, alone.
+                if (itemSpData != null && itemSpData.GetSpBoostType() == appItemParam.ItemData.SpBoostType.CREATERATE && itemSpData.GetId() == flowSpId)
                 {
                     appNetworkElement.DataItemCount spItemListElm = new appNetworkElement.DataItemCount();
                     spItemListElm.num = flowSp;

@@ -101,6 +101,34 @@ public class WorkshopTests
 		}
 	}
 
+	/// <summary>With a second support item that raises the rate, the count goes under the one chosen
+	/// (the first) alone.</summary>
+	[Fact]
+	public void TheRateItemCountGoesUnderTheChosenSupportItemAlone()
+	{
+		using (Play play = InWorkshop())
+		{
+			try
+			{
+				JsonObject items = JsonNode.Parse(File.ReadAllText(Path.Combine(Session.FindRoot(), "data", "storage", "Common2", "Param", "Param.pack", "ItemParam.txt"))).AsObject();
+				items["sp"]["Item_163"] = JsonNode.Parse("{\"sp\":[{\"rank\":1,\"prefab\":\"163\",\"iconName\":\"Item_163\",\"target\":2,\"value\":20}]}");
+				Assert.True(appItemParam.Decode(new LitJsonWrapper(items.ToJsonString())));
+
+				OpenView(play, "tap ButtonStart", "workshopPrep");
+				play.Do("tap Grid/Material/ButtonUP");
+				play.Do("tap Item/ButtonUP");
+				OpenView(play, "tap ButtonSTART", "workshopResult");
+				JsonObject rates = Body(Asked(play, "equip/create").Single())["rate_item_list"].AsObject();
+				Assert.Equal(new[] { "Item_162" }, rates.Select(rate => rate.Key));
+			}
+			finally
+			{
+				// The next scene decodes the shipped table again.
+				appItemParam.SetReload();
+			}
+		}
+	}
+
 	[Fact]
 	public void TheArrowPagesToTheNextRecipeAndMakeCraftsIt()
 	{
