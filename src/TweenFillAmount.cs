@@ -64,7 +64,7 @@ public class TweenFillAmount : UITweener
 	/// Start the tweening operation.
 	/// </summary>
 
-	static public TweenFillAmount Begin (UIWidget widget, float duration, int fillAmount)
+	static public TweenFillAmount Begin (UIWidget widget, float duration, float fillAmount)
 	{
 		TweenFillAmount comp = UITweener.Begin<TweenFillAmount>(widget.gameObject, duration);
 		// Starting from the current fill lets a new tween continue from where the widget is,
